@@ -1,0 +1,9 @@
+namespace NorraDor.Custom_Objects
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    internal class CustomObjects
+    {
+    }
+}

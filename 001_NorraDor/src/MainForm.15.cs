@@ -32,41 +32,6 @@ namespace NorraDor
 {
     public partial class MainForm : Form
     {
-        public static Statistics MailboxStats = null; 
-        Thread ProcessThread = null;
-        public static Hashtable LicencedDomains = new Hashtable();
-        public static int pstProccessedSized = 0;
-        public static string LogString = "";
-        public String defaultlocation;
-        public System.Data.DataTable pstImportdt = null;
-        public System.Data.DataTable pstExportdt = null;
-        public static bool pfHFSyncLog = false;
-        public static int errorCount = 0;
-        public static int overSizeCount = 0;
-        public static string CurrentFolderName = "";
-        public static long CurrentFolderDataProccessed = 0;
-
-        public static long CurrentFolderItemCountCVal = 0;
-        public static long CurrentFolderItemCountProcessedVal = 0;
-
-        public static int dstFldCount = 0;
-        public static long TotalItemCount = 0;
-
-        public static List<GMMailbox> SelectedMailboxes = null;
-        public static Dictionary<string, GMMailbox> dmDestinationMailboxList;
-        public static DateTime lastcleanup = DateTime.MinValue; 
-        public static string selectedMailbox = "";
-        
-    
-        public bool startcleanup = false;
-
-        public static Dictionary<string, string> fsList = null;
-
-        public static Dictionary<string, ImportQueueItem> pstImportList = new Dictionary<string, ImportQueueItem>();
-        public static int QueueNumber = 0;
-
-        public static Hashtable LogLink = new Hashtable();
-
         public void ClickOkay(AutomationElement appElement, string vnValue)
         {
             if (InvokeRequired)

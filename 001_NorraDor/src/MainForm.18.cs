@@ -236,9 +236,7 @@ namespace NorraDor
         delegate void UpdateWizardPageDelgate(TabPage value);
         delegate void UploadBatchDataDelegate(System.Net.NetworkCredential credential, Microsoft.Exchange.WebServices.Data.Folder ewsFolder, String ImportErrors, bool largeUpload, bool TrackErrors, String GUID, ImportQueueItem QueuetItem);
         delegate void UploadDataDelegate(System.Net.NetworkCredential credential, Microsoft.Exchange.WebServices.Data.Folder ewsFolder, byte[] baByteArray, Redemption.RDOMail rdoMail, String ImportErrors, bool largeUpload, bool TrackErrors);
-        delegate void disableStopButtonDelegate(bool value, Button btButton);
         delegate void updateAuth(AutomationElement autoElement, string vnValue);
-        delegate void updateButtonTextDelegate(string value, Button btButton);
         delegate void updateCheckBoxDelegate(bool value, CheckBox btButton);
         delegate void updateGroupBoxText(string value, GroupBox gpGroupBox);
         delegate void updateGroupBoxVisablity(bool value, GroupBox gpGroupBox);

@@ -69,7 +69,7 @@ namespace NorraDor
                 Util.Encryption3 encrpt = new Util.Encryption3(keyptr, IVptr);
 
                 //get licence file location
-                string keyname = @"Software\Pridavex\ExchangeMigrator\";
+                string keyname = @"Software\CyleRia\ExchangeMigrator\";
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(keyname, true);
                 if (key != null)
                 {

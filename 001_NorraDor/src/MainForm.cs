@@ -99,7 +99,7 @@ namespace NorraDor
         /// Non-generic Hashtable: keys and values are typed as object, so reads need a cast. A
         /// missing key returns null instead of throwing.
         /// </summary>
-        public static Hashtable LicencedDomains;
+        public static Hashtable LicencedDomains = new Hashtable();
 
         public bool RateLimit;
 
@@ -161,7 +161,7 @@ namespace NorraDor
         /// </summary>
         public static int pstProccessedSized = 0;
 
-        public static string LogString;
+        public static string LogString = "";
 
         /// <summary>
         /// Static, so one writer instance is shared by all callers. TextWriter instances are not
@@ -224,7 +224,7 @@ namespace NorraDor
         /// <summary>
         /// Hashtable allows many concurrent readers but only one writer at a time.
         /// </summary>
-        public static Hashtable LogLink;
+        public static Hashtable LogLink = new Hashtable();
 
         /// <summary>
         /// One static service object is shared by every caller. Changing its credentials, URL or

@@ -10,7 +10,7 @@ namespace NorraDor.RedemptionCode
     using System.Collections;
     using System.Collections.Generic;
 
-    internal class RDOUtils
+    internal partial class RDOUtils
     {
         /// <summary>
         /// These are the source rights values matched exactly to the server's named permission

@@ -1,4 +1,4 @@
-namespace NorraDor.EWSUtils
+namespace NorraDor.EWSCode
 {
     using Microsoft.Exchange.WebServices.Data;
     using NorraDor.Custom_Objects;

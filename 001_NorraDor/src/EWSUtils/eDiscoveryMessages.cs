@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace NorraDor.EWSUtils
+namespace NorraDor.EWSCode
 {
     /// <summary>
     /// Builds the raw SOAP body for an EWS SearchMailboxes call as plain strings, for sending

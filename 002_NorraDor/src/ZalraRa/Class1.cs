@@ -23,7 +23,7 @@ namespace ZalraRa
             bool returnValue = false;
             try
             {
-                String targetURL = @"https://autodiscover-s.outlook.com/autodiscover/autodiscover.xml";
+                String targetURL = Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? @"https://autodiscover-s.outlook.com/autodiscover/autodiscover.xml";
                 String casUrl = "";
                 // The address is placed directly into the request XML.
                 String soapRequest = @"<Autodiscover xmlns=""http://schemas.microsoft.com/exchange/autodiscover/outlook/requestschema/2006""><Request><EMailAddress>" + emEmailAddress +

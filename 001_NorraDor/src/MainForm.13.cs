@@ -37,7 +37,6 @@ using Redemption;
 using System.Web.Services.Protocols;
 using System.Web.Services;
 using System.Web.Services.Description;
-using OleMailproc;
 using System.Security;
 using Microsoft.Exchange.WebServices.Data;
 

@@ -10,11 +10,9 @@ using System.Security.Principal;
 using Microsoft.Exchange.WebServices.Data;
 
 
-using RenviFen.Data;
 using NorraDor.Utilities;
 using NorraDor.Migration_Logic;
 using NorraDor.Core;
-using ExportArgs = RenviFen.Data.ExportArgs;
 
 using ProfMan;
 

@@ -25,7 +25,6 @@ using NorraDor.EWSDocumentUploader;
 using NorraDor.MAPICode;
 using NorraDor.RemotePowerShell;
 using NorraDor.Utilities;
-using OutlookMig;
 using System.Runtime.InteropServices.Expando;
 using EmailAddress = Microsoft.Exchange.WebServices.Data.EmailAddress;
 using Folder = Microsoft.Exchange.WebServices.Data.Folder;

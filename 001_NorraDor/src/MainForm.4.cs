@@ -12,9 +12,7 @@ using Microsoft.Win32;
 using System.DirectoryServices;
 using System.Reflection;
 
-using OleMailproc;
 using Redemption;
-using Interop.ProfMan;
 using ADODB;
 using System.Threading;
 using NorraDor.RedemptionCode;

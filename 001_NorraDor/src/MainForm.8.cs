@@ -18,7 +18,6 @@ using System.Diagnostics;
 
 using exsoap = NorraDor.Exchange2003Connections;
 using Redemption;
-using OlMailProc;
 using NorraDor.Custom_Objects.ClickToRun;
 using Microsoft.Exchange.WebServices.Auth;
 using NorraDor.AutoupdaterNamespace;

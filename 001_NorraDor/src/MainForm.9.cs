@@ -13,7 +13,6 @@ using System.Threading;
 using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using ADODB;
-using OleMailproc;
 using NorraDor.RedemptionCode;
 using NorraDor.Utilities;
 using Microsoft.Exchange.WebServices.Data;

@@ -7,13 +7,11 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Security;
 using System.Management.Automation;
-using OleMailClass1Lib;
 using Microsoft.Win32;
 using NorraDor.Utilities;
 using ProfMan;
 using Redemption;
 using System.Threading;
-using OutlookMigGUI.Office;
 
 namespace NorraDor.RedemptionCode
 {

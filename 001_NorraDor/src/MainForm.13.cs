@@ -52,7 +52,7 @@ namespace NorraDor
 		{
 			// All navigation is blocked while appExpired is set. The else branch below clears the
 			// flag only if the expiry date is still in the future.
-			if (!this.appExpired) {
+			if (!appExpired) {
 				//Main navigation through the GUI, when next button is pressed decides which panels/tabs to skip
 				string TabName = wizardPages1.SelectedTab.Name;
 				// Navigation is keyed on the tab page Name. Renaming a page in the designer makes
@@ -322,7 +322,7 @@ namespace NorraDor
                 case "SrcTennant": {             
                         // exitWait is held false while the wait dialog is open and set back to
                         // true after it closes.
-                        this.exitWait = false;
+                        exitWait = false;
                         Forms.waitdiag wdG = new Forms.waitdiag("Mailbox", "", "");
                         wdG.Show();
                         System.Collections.Generic.Dictionary<string, GMMailbox> d = 
@@ -337,7 +337,7 @@ namespace NorraDor
                         foreach (GMMailbox gm in d.Values) {
                             mbl.Add(gm);
                         }
-                        this.smSourceMailboxList = mbl;
+                        smSourceMailboxList = mbl;
                         if (smSourceMailboxList.Count > 0) {
                             SelPST.Text = "Select Mailbox";
                             wizardPages1.SelectedTab = AuthenticationTab;
@@ -346,7 +346,7 @@ namespace NorraDor
                             this.MailboxRadio.Checked = true;
                         }
                         wdG.Close();
-                        this.exitWait = true;
+                        exitWait = true;
                         break;
                     }
                 case "SourceOnPremExchange2010":
@@ -355,7 +355,7 @@ namespace NorraDor
                         this.Cursor = Cursors.WaitCursor;
                         try {
                             SelPST.Text = "Select Mailbox";
-                            this.smSourceMailboxList = RemotePSUtils.GetArchivesOnPrem(
+                            smSourceMailboxList = RemotePSUtils.GetArchivesOnPrem(
                                     this.src2010unUserName.Text
                                    , this.src2010pnPassword.Text
                                    , this.src2010rpRemotePowershellServer.Text
@@ -368,7 +368,7 @@ namespace NorraDor
                             if (src2010UseAutoDiscover.Checked) {
                                 // With autodiscover, the EWS URL is taken from the service it
                                 // returns. Otherwise the typed URL is used as entered.
-                                this.OnPremEWSURL = EWSUtils.GetExchangeService(
+                                OnPremEWSURL = EWSUtils.GetExchangeService(
                                           src2010unUserName.Text
                                         , src2010pnPassword.Text
                                         , src2010adDomain.Text
@@ -376,7 +376,7 @@ namespace NorraDor
                                         , false
                                         ).Url.ToString();
                             } else {
-                                this.OnPremEWSURL = src2010UewsURL.Text;
+                                OnPremEWSURL = src2010UewsURL.Text;
                             }
                             wizardPages1.SelectedTab = AuthenticationTab;
                         } catch (Exception er) {
@@ -600,7 +600,7 @@ namespace NorraDor
 					ImportFinishedGrid.Refresh();					        
 					// With skSkipGetMailboxes checked, the wizard moves on even though no
 					// mailboxes were loaded. Otherwise an empty list leaves the user on this tab.
-					if (this.dmDestinationMailboxList.Count > 0 || skSkipGetMailboxes.Checked) {
+					if (dmDestinationMailboxList.Count > 0 || skSkipGetMailboxes.Checked) {
                         //we are moving TO Office365/Exchange OnPrem SOURCE and need to do work on the Export of PST files
                         if (this.authTabGroupBox.Text == "Source Administration Credentials") //this is the export path
                         {
@@ -780,7 +780,7 @@ namespace NorraDor
 					break;
 				case "ExportTab":
                     //this is the import PST part of the program or the export EXCHNAGE part					
-					this.ApplicationStop = false;
+					ApplicationStop = false;
 					SetFolderSizeVisablity(true);
 					LogTextBox.ResetText();
 					if (this.pstExportdt.Rows.Count > 0) {
@@ -825,7 +825,7 @@ namespace NorraDor
 									// LicencedDomains only matches if its keys are stored in lower
 									// case.
 									if (!LicencedDomains.ContainsKey(domain.ToLower())) {
-										if (!this.Freebie) {
+										if (!Freebie) {
 											System.Windows.Forms.MessageBox.Show("There is no license for the domain " + domain + ". Please contact info@pridavex.com to obtain a license key for this domain.");
 											return1 = true;
 										}

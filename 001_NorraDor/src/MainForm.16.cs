@@ -1007,13 +1007,13 @@ namespace NorraDor
 
             // SelectedPublicFolderDestination is expected to be set by the dialog; it stays null
             // when nothing was chosen.
-            if (!(this.SelectedPublicFolderDestination == null))
+            if (!(SelectedPublicFolderDestination == null))
             {
-                this.npfDestinationFld.Text = this.SelectedPublicFolderDestination[0];
+                this.npfDestinationFld.Text = SelectedPublicFolderDestination[0];
                 // For PST exports, the chosen destination also updates the root label, which
                 // AddToExportQueue_Click uses as the queued name.
                 if (ExportPFOnlineToPst.Checked || pfFilteredExport.Checked)
-                    updatePSTLable(this.SelectedPublicFolderDestination[0], pfExportRootLable);
+                    updatePSTLable(SelectedPublicFolderDestination[0], pfExportRootLable);
             }
 
         }

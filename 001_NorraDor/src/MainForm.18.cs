@@ -11,7 +11,7 @@ namespace NorraDor
     using System.Net.NetworkInformation;
     using System.Net;
     using System.Security.Cryptography.X509Certificates;
-    using Exceptions;
+
     using System.Web;
     using System.IO;
     using System.Windows.Automation;

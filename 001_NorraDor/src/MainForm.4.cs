@@ -1459,17 +1459,17 @@ namespace NorraDor
                                             freeProgBars.RemoveAt(0);
                                             
                                         }
-                                        UploadBatchDataDelegate UploadDelegate = new UploadBatchDataDelegate(UploadBatchData);
+                                        UploadBatchDataDelegate BatchUploadDelegate = new UploadBatchDataDelegate(UploadBatchData);
                                         // The delegate is stored under the batch guid before
                                         // BeginInvoke. That way the completion callback, which
                                         // receives the guid as state, can find the entry and
                                         // remove it.
-                                        CallbackDelegates.Add(cnCurrentGuid, UploadDelegate);
+                                        CallbackDelegates.Add(cnCurrentGuid, BatchUploadDelegate);
 
                                         // The upload runs on a thread-pool thread, so
                                         // ulUploadBatch[guid] must not be changed after this call.
                                         // That is why a new guid is taken immediately.
-                                        UploadDelegate.BeginInvoke(ncCredentials, ewsFolder, ImportErrors, true, TrackErrors, cnCurrentGuid.ToString(),QueuetItem, new AsyncCallback(UploadDataBatchCompleted), cnCurrentGuid);
+                                        BatchUploadDelegate.BeginInvoke(ncCredentials, ewsFolder, ImportErrors, true, TrackErrors, cnCurrentGuid.ToString(),QueuetItem, new AsyncCallback(UploadDataBatchCompleted), cnCurrentGuid);
                                         cnCurrentGuid = System.Guid.NewGuid().ToString();
                                         ulUploadBatch.Add(cnCurrentGuid, new List<UploadItem>());
 

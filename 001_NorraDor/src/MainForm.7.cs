@@ -75,7 +75,7 @@ namespace NorraDor
                     }
                     // Without a licence, processing stops after 15 rows. The trailing batch flush
                     // and the delete step still run afterwards.
-                    if (!this.IsLicenced && j >= 15)
+                    if (!IsLicenced && j >= 15)
                     {
                         break;
                     }
@@ -99,9 +99,9 @@ namespace NorraDor
                     }
                     // Progress is counted only on the first pass, so a retry pass does not count
                     // the same bytes twice. It stops growing once it reaches the total.
-                    if (this.pstProccessedSized < this.pstTotalSize && rsLocalRecordSet.Fields["Size"].Value != null && rsLocalRecordSet.Fields["Size"].Value is int && !TrackErrors)
+                    if (pstProccessedSized < pstTotalSize && rsLocalRecordSet.Fields["Size"].Value != null && rsLocalRecordSet.Fields["Size"].Value is int && !TrackErrors)
                     {
-                        this.pstProccessedSized += (int)rsLocalRecordSet.Fields["Size"].Value / BUFFER_SIZE;
+                        pstProccessedSized += (int)rsLocalRecordSet.Fields["Size"].Value / BUFFER_SIZE;
                     }
                     string subject = "";
                     if (rsLocalRecordSet.Fields["Subject"].Value != null)
@@ -271,9 +271,9 @@ namespace NorraDor
                                         // unchanged.
                                         if (SMTPEntry != null && (string)SMTPEntry != "")
                                         {
-                                            if (QueuetItem.useAddressReWrite && !this.exAddressList.ContainsKey(((string)rec.get_Fields(805503006)).ToLower()))
+                                            if (QueuetItem.useAddressReWrite && !exAddressList.ContainsKey(((string)rec.get_Fields(805503006)).ToLower()))
                                             {
-                                                this.exAddressList.Add(((string)rec.get_Fields(805503006)).ToLower(), (string)SMTPEntry);
+                                                exAddressList.Add(((string)rec.get_Fields(805503006)).ToLower(), (string)SMTPEntry);
                                             }
                                             rec.set_Fields(805437470, "SMTP");
                                             rec.set_Fields(805503006, SMTPEntry);
@@ -298,16 +298,16 @@ namespace NorraDor
                                     // name resolution against the target service. A null result is
                                     // not cached, so the same name is resolved again for the next
                                     // message.
-                                    if (this.exAddressList.ContainsKey(msgMail.SenderEmailAddress.ToLower()))
+                                    if (exAddressList.ContainsKey(msgMail.SenderEmailAddress.ToLower()))
                                     {
-                                        cbAddress = this.exAddressList[msgMail.SenderEmailAddress.ToLower()];
+                                        cbAddress = exAddressList[msgMail.SenderEmailAddress.ToLower()];
                                     }
                                     else
                                     {
                                         cbAddress = NorraDor.EWSCode.EWSUtils.resolveName(ewsFolder.Service, msgMail.SenderName);
                                         if (cbAddress != null)
                                         {
-                                            this.exAddressList.Add(msgMail.SenderEmailAddress.ToLower(), cbAddress);
+                                            exAddressList.Add(msgMail.SenderEmailAddress.ToLower(), cbAddress);
                                         }
                                     }
                                     // On rewrite, the entry ID is cleared so it no longer points
@@ -324,16 +324,16 @@ namespace NorraDor
                                 if (msgMail.SentOnBehalfOfEmailType == "EX")
                                 {
                                     string cbAddress = "";
-                                    if (this.exAddressList.ContainsKey(msgMail.SentOnBehalfOfEmailAddress.ToLower()))
+                                    if (exAddressList.ContainsKey(msgMail.SentOnBehalfOfEmailAddress.ToLower()))
                                     {
-                                        cbAddress = this.exAddressList[msgMail.SentOnBehalfOfEmailAddress.ToLower()];
+                                        cbAddress = exAddressList[msgMail.SentOnBehalfOfEmailAddress.ToLower()];
                                     }
                                     else
                                     {
                                         cbAddress = NorraDor.EWSCode.EWSUtils.resolveName(ewsFolder.Service, msgMail.SentOnBehalfOfName);
                                         if (cbAddress != null)
                                         {
-                                            this.exAddressList.Add(msgMail.SentOnBehalfOfEmailAddress.ToLower(), cbAddress);
+                                            exAddressList.Add(msgMail.SentOnBehalfOfEmailAddress.ToLower(), cbAddress);
                                         }
                                     }
                                     if (cbAddress != "")
@@ -351,16 +351,16 @@ namespace NorraDor
                                 if (addressType != null && (string)addressType == "EX")
                                 {
                                     string cbAddress = "";
-                                    if (this.exAddressList.ContainsKey(((string)msgMail.get_Fields(7733279)).ToLower()))
+                                    if (exAddressList.ContainsKey(((string)msgMail.get_Fields(7733279)).ToLower()))
                                     {
-                                        cbAddress = this.exAddressList[((string)msgMail.get_Fields(7733279)).ToLower()];
+                                        cbAddress = exAddressList[((string)msgMail.get_Fields(7733279)).ToLower()];
                                     }
                                     else
                                     {
                                         cbAddress = NorraDor.EWSCode.EWSUtils.resolveName(ewsFolder.Service, msgMail.ReceivedByName);
                                         if (cbAddress != null)
                                         {
-                                            this.exAddressList.Add(((string)msgMail.get_Fields(7733279)).ToLower(), cbAddress);
+                                            exAddressList.Add(((string)msgMail.get_Fields(7733279)).ToLower(), cbAddress);
                                         }
                                     }
                                     if (cbAddress != "")
@@ -375,16 +375,16 @@ namespace NorraDor
                                 if (addressType != null && (string)addressType == "EX")
                                 {
                                     string cbAddress = "";
-                                    if (this.exAddressList.ContainsKey(((string)msgMail.get_Fields(7864351)).ToLower()))
+                                    if (exAddressList.ContainsKey(((string)msgMail.get_Fields(7864351)).ToLower()))
                                     {
-                                        cbAddress = this.exAddressList[((string)msgMail.get_Fields(7864351)).ToLower()];
+                                        cbAddress = exAddressList[((string)msgMail.get_Fields(7864351)).ToLower()];
                                     }
                                     else
                                     {
                                         cbAddress = NorraDor.EWSCode.EWSUtils.resolveName(ewsFolder.Service, msgMail.ReceivedOnBehalfOfName);
                                         if (cbAddress != null)
                                         {
-                                            this.exAddressList.Add(((string)msgMail.get_Fields(7864351)).ToLower(), cbAddress);
+                                            exAddressList.Add(((string)msgMail.get_Fields(7864351)).ToLower(), cbAddress);
                                         }
                                     }
                                     if (cbAddress != "")
@@ -548,7 +548,7 @@ namespace NorraDor
 
                         // Attachments receive the remaining pending text and write the rest of the
                         // stream.
-                        NorraDor.RedemptionCode.RDOUtils.ProcessAttachments(msgMail, temp, legacyExchangeDN, this.WorkingDirectory, SinglePropErrors.Checked,workingMsg,QueuetItem);
+                        NorraDor.RedemptionCode.RDOUtils.ProcessAttachments(msgMail, temp, legacyExchangeDN, WorkingDirectory, SinglePropErrors.Checked,workingMsg,QueuetItem);
                         GC.Collect();
 
                         // Rewinds the stream so ReadFully returns the whole payload.

@@ -2089,26 +2089,26 @@ namespace NorraDor.RemotePowerShell
                     PSObject psobject = (PSObject)pSObject.Properties["EmailAddresses"].Value;
                     if (psobject.ImmediateBaseObject is ArrayList)
                     {
-                        foreach (string text in ((ArrayList)psobject.BaseObject))
+                        foreach (string address in ((ArrayList)psobject.BaseObject))
                         {
                             RcpObject rcpObject = new RcpObject();
                             rcpObject.PrimaryEmailAddress = pSObject.Properties["PrimarySmtpAddress"].Value.ToString();
                             rcpObject.DisplayName = pSObject.Properties["DisplayName"].Value.ToString();
-                            if (text.ToLower().Contains("smtp:"))
+                            if (address.ToLower().Contains("smtp:"))
                             {
                                 // Keys are lowercased addresses without the prefix. An address
                                 // held by two recipients throws on Add, and the outer catch then
                                 // stops the listing at that point.
-                                dictionary.Add(text.Substring(5).ToLower(), rcpObject);
-                                if (!MainForm.exAddressList.ContainsKey(text.Substring(5).ToLower()))
+                                dictionary.Add(address.Substring(5).ToLower(), rcpObject);
+                                if (!MainForm.exAddressList.ContainsKey(address.Substring(5).ToLower()))
                                 {
-                                    MainForm.exAddressList.Add(text.Substring(5).ToLower(), text.Substring(5).ToLower());
+                                    MainForm.exAddressList.Add(address.Substring(5).ToLower(), address.Substring(5).ToLower());
                                 }
                                 // A display name is mapped to the first address seen under it.
                                 // Later recipients that share the same name do not overwrite it.
                                 if (rcpObject.DisplayName != null && rcpObject.DisplayName != "" && !MainForm.exAddressList.ContainsKey(rcpObject.DisplayName))
                                 {
-                                    MainForm.exAddressList.Add(rcpObject.DisplayName, text.Substring(5).ToLower());
+                                    MainForm.exAddressList.Add(rcpObject.DisplayName, address.Substring(5).ToLower());
                                 }
                             }
                         }

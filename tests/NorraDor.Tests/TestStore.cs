@@ -1,0 +1,35 @@
+using System;
+using System.IO;
+using LocalStore;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace NorraDor.Tests
+{
+    /// <summary>A fresh local mailbox store in a temporary folder, named by NORRADOR_STORE for the test's length.</summary>
+    public sealed class TestStore : IDisposable
+    {
+        public readonly string Directory = Path.Combine(Path.GetTempPath(), "norrador-" + Guid.NewGuid().ToString("N"));
+
+        public TestStore()
+        {
+            System.IO.Directory.CreateDirectory(Directory);
+            Environment.SetEnvironmentVariable("NORRADOR_STORE", Directory);
+            Environment.SetEnvironmentVariable("userprofile", Directory);
+        }
+
+        /// <summary>Makes a mailbox with this password and returns its store.</summary>
+        public Store Mailbox(string smtp, string password = "secret")
+        {
+            System.IO.Directory.CreateDirectory(Store.MailboxDirectory(smtp));
+            File.WriteAllText(Path.Combine(Store.MailboxDirectory(smtp), "password.txt"), password);
+            return Store.OpenMailbox(smtp);
+        }
+
+        public void Dispose()
+        {
+            try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
+        }
+    }
+}

@@ -254,6 +254,7 @@ namespace NorraDor.cmdlet
 
                 startinfo.Arguments = "Export \"" + obj + "\" \"" + optdc + "\"";
 
+                Utils.PrepareStartInfo(startinfo);
                 Process.Start(startinfo);
 
                 using (StreamReader sr = new StreamReader(rpipe))

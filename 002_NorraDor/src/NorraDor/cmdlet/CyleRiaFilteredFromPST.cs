@@ -446,6 +446,7 @@ namespace NorraDor.cmdlet
 
                     startinfo.Arguments = "Import \"" + obj + "\" \"" + optbase64 + "\"";
 
+                    Utils.PrepareStartInfo(startinfo);
                     Process.Start(startinfo);
 
                     using (StreamReader sr = new StreamReader(rpipe))

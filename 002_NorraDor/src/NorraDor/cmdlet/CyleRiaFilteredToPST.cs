@@ -429,6 +429,7 @@ namespace NorraDor.cmdlet
                 // quoted argument.
                 intUPLoad.Arguments = "Export" + " " + "\""+serString+"\"" + " " + "\"" + serString1 + "\"";
 
+                Utils.PrepareStartInfo(intUPLoad);
                 Process.Start(intUPLoad);
                 // Each line from the helper is one base64-encoded ExportResults; a line "End" or
                 // the pipe closing ends the read.

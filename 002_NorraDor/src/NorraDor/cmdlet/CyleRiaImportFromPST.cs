@@ -246,6 +246,7 @@ namespace NorraDor.cmdlet
 
                     startInfo.Arguments = "Import \"" + intSendObject + "\" \""+ ForceMAPI + "\"";
                     // Start process and get output
+                    Utils.PrepareStartInfo(startInfo);
                     Process p = Process.Start(startInfo);
 
                     int count = 0;

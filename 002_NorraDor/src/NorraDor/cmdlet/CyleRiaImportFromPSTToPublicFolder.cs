@@ -155,6 +155,7 @@ namespace NorraDor.cmdlet
                 // is empty because imports are not filtered.
                 intUPLoad.Arguments = "Import" + " " + "\"" + serString + "\"" + " " + "\"" + serString1 + "\"";
 
+                Utils.PrepareStartInfo(intUPLoad);
                 Process.Start(intUPLoad);
 
                 using (StreamReader reader = new StreamReader(resultStream))

@@ -186,6 +186,7 @@ namespace NorraDor.cmdlet
                     // This replaces the arguments set earlier. The second quoted argument carries
                     // the options, including the pipe handle.
                     si.Arguments = "Export " + "\"" + ueqQueuedQueued + "\" " + "\"" + ueqQueuedQueuedO + "\"";
+                    Utils.PrepareStartInfo(si);
                     Process p = Process.Start(si);
                     using (StreamReader sr = new StreamReader(pipeServer))
                     {

@@ -36,6 +36,15 @@ namespace NorraDor.cmdlet
                 Marshal.ZeroFreeGlobalAllocUnicode(unmanagedString);
             }
         }
+        /// <summary>
+        /// Off Windows, NorraDor.exe runs under Mono: its backslash path becomes a native one and mono starts it.
+        /// </summary>
+        internal static void PrepareStartInfo(System.Diagnostics.ProcessStartInfo startInfo)
+        {
+            if (System.IO.Path.DirectorySeparatorChar == '\\') return;
+            startInfo.Arguments = "\"" + startInfo.FileName.Replace('\\', '/') + "\" " + startInfo.Arguments;
+            startInfo.FileName = "mono";
+        }
         #region Folder Methods
         /// <summary>
         /// Walks a backslash path one display name at a time from the root folder. It returns null

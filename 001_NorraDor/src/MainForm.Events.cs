@@ -27,6 +27,9 @@ namespace NorraDor
             getLicenceKey();
             appExpired = Licence != null && Licence.ApplicationExpriy < DateTime.Now;
             wizardPages1.SelectedTab = HomePage1;
+            string[] args = Environment.GetCommandLineArgs().Skip(1).ToArray();
+            if (args.Length > 1 && (args[0] == "Export" || args[0] == "Import"))
+                RunCommandLine(args);
         }
 
         private void MainForm_Closing(object sender, FormClosingEventArgs e)

@@ -21,8 +21,8 @@ namespace NorraDor
         [STAThread]
         static void Main(string[] args)
         {
-            // Only attach when started with arguments.
-            if (args.Length > 0)
+            // Only attach when started with arguments, on Windows, where kernel32 is.
+            if (args.Length > 0 && Environment.OSVersion.Platform == PlatformID.Win32NT)
             {
                 AttachConsole(ATTACH_PARENT_PROCESS);
             }

@@ -25,7 +25,8 @@ namespace NorraDor
             FolderFilterList = new List<string>();
             SkipFilterList = new List<string>();
             getLicenceKey();
-            appExpired = Licence != null && Licence.ApplicationExpriy < DateTime.Now;
+            appExpired = Licence != null && Licence.isValid && Licence.ApplicationExpriy < DateTime.Now;
+            CheckForDemoMode();
             wizardPages1.SelectedTab = HomePage1;
             string[] args = Environment.GetCommandLineArgs().Skip(1).ToArray();
             if (args.Length > 1 && (args[0] == "Export" || args[0] == "Import"))

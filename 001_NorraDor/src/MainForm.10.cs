@@ -19,7 +19,6 @@ using System.Diagnostics;
 using NorraDor.Custom_Objects;
 using Microsoft.Exchange.WebServices.Autodiscover;
 using System.IO;
-using NorraDor.Helpers;
 using System.Security.Cryptography.X509Certificates;
 using System.Net.Security;
 

@@ -15,7 +15,7 @@ using System.IO;
 using NorraDor;
 using ex2ms = NorraDor.Utilities.Utils;
 using NorraDor.Utilities;
-using NorraDor.Utils.Diconnector;
+using static NorraDor.Utilities.Utils.Diconnector;
 using System.Runtime.InteropServices;
 using DirectoryServices = System.DirectoryServices;
 using NorraDor.EWSProxy;

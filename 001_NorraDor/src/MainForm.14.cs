@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
+using NorraDor.Utilities;
 
 namespace NorraDor
 {

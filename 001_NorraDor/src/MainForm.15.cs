@@ -16,11 +16,9 @@ using System.Management.Automation.Runspaces;
 using System.Windows.Automation;
 using NorraDor.Migrator;
 using NorraDor.Custom_Objects;
-using NorraDor.Exchange_Connector;
 using NorraDor.Utilities;
 using NorraDor.Forms;
-using NorraDor.Connections;
-using NorraDor.Utils;
+using static NorraDor.Utilities.Utils;
 using Microsoft.Exchange.WebServices.Data;
 using System.Web;
 using Microsoft.Win32;
@@ -413,7 +411,7 @@ namespace NorraDor
             pstImportList = new Dictionary<string, ImportQueueItem>();
             QueueNumber = 0;
 
-            csvutils.ImportFromCSV(pstImportdt, defaultlocation, SelPST.Text, unUserName.Text, pnPassword.Text, SetForwardPostMig.Checked, UseEWSImpersonation.Checked, DontImportDeletedItems.Checked, adrReWriteRadio.Checked, ArchiveRadio.Checked, UsePSTName.Checked);
+            ImportFromCSV_ClickOld(sender, e);
             
 
             pstImportQueue2.DataSource = pstImportdt;

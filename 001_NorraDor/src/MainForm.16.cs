@@ -15,7 +15,7 @@ namespace NorraDor
     using System.Windows.Forms;
     using Microsoft.Exchange.WebServices.Data;
     using NorraDor.Migrator;
-    using NorraDor.Utils;
+    using static NorraDor.Utilities.Utils;
     using System.Security.Principal;
     public partial class MainForm : System.Windows.Forms.Form
     {

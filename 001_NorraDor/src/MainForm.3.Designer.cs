@@ -11,8 +11,6 @@ using Microsoft.Exchange.WebServices.Data;
 
 
 using NorraDor.Utilities;
-using NorraDor.Migration_Logic;
-using NorraDor.Core;
 
 using ProfMan;
 

@@ -16,11 +16,8 @@ using NorraDor;
 using Microsoft.Exchange.WebServices.Data;
 using System.Diagnostics;
 
-using exsoap = NorraDor.Exchange2003Connections;
 using Redemption;
-using NorraDor.Custom_Objects.ClickToRun;
 using Microsoft.Exchange.WebServices.Auth;
-using NorraDor.AutoupdaterNamespace;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Net.Mail;

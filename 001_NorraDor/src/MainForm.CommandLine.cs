@@ -6,6 +6,7 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
 using NorraDor.Custom_Objects;
+using NorraDor.Utilities;
 
 namespace NorraDor
 {

@@ -13,14 +13,11 @@ using System.Threading;
 using System.Timers;
 using System.Windows.Forms;
 using NorraDor.Custom_Objects;
-using NorraDor.MAPI;
 using NorraDor.FolderProcessing;
-using NorraDor.PublicFolderMigration;
 using System.Xml;
 using System.IO;
 using Microsoft.Exchange.WebServices.Data;
 using System.Security.Authentication;
-using NorraDor.CsvMapping;
 using Microsoft.Win32;
 using System.Management.Automation.Runspaces;
 using Redemption;
@@ -130,7 +127,7 @@ namespace NorraDor
         /// </summary>
         public static Hashtable skSkipTag;
 
-        public static List<string> commitThread;
+        public static List<string> commitThread = new List<string>();
 
         public static Dictionary<string, object> ConvertCallBack;
 
@@ -191,9 +188,9 @@ namespace NorraDor
 
         public static DateTime Liclastupdated;
 
-        public static Dictionary<string, Dictionary<string, string>> cachedIDs;
+        public static Dictionary<string, Dictionary<string, string>> cachedIDs = new Dictionary<string, Dictionary<string, string>>();
 
-        public static Dictionary<string, List<UploadItem>> ulUploadBatch;
+        public static Dictionary<string, List<UploadItem>> ulUploadBatch = new Dictionary<string, List<UploadItem>>();
 
         public static Dictionary<string, object> CallbackDelegates;
 
@@ -257,13 +254,13 @@ namespace NorraDor
 
         public static Dictionary<string, List<NorraDor.EWSProxy.ItemIdType>> exportBatches;
 
-        public static string cnCurrentGUID;
+        public static string cnCurrentGUID = "";
 
         /// <summary>
         /// Non-generic like the other Hashtables, so any object can be stored as key or value
         /// without a compile-time type check.
         /// </summary>
-        public static Hashtable EWSidtoSourceKey;
+        public static Hashtable EWSidtoSourceKey = new Hashtable();
 
         public static RDOPstStore pstFile;
 

@@ -498,7 +498,7 @@ namespace NorraDor.FolderProcessing
                     // The rows of the TCP table are filtered by the owning process name. Every
                     // distinct remote address used by a matching process is closed. A row whose
                     // process has exited makes GetProcessById throw, and that row is skipped.
-                    foreach (NorraDor.Utils.Diconnector.TcpRow tcpRow in NorraDor.Utils.Diconnector.ManagedIpHelper.GetExtendedTcpTable(true).Rows)
+                    foreach (Utils.Diconnector.TcpRow tcpRow in Utils.Diconnector.ManagedIpHelper.GetExtendedTcpTable(true).Rows)
                     {
                         
                             try
@@ -525,7 +525,7 @@ namespace NorraDor.FolderProcessing
                     Utils.DebugLog("----Resetting Connection to " + add, false);
                     try 
                     {
-                        NorraDor.Utils.Diconnector.Disconnecter.CloseRemoteIP(add);
+                        Utils.Diconnector.Disconnecter.CloseRemoteIP(add);
                     }
                     catch
                     {
@@ -572,7 +572,7 @@ namespace NorraDor.FolderProcessing
                         Hashtable addresses = new Hashtable();
                         try
                         {
-                            foreach (NorraDor.Utils.Diconnector.TcpRow tcpRow in NorraDor.Utils.Diconnector.ManagedIpHelper.GetExtendedTcpTable(true).Rows)
+                            foreach (Utils.Diconnector.TcpRow tcpRow in Utils.Diconnector.ManagedIpHelper.GetExtendedTcpTable(true).Rows)
                             {
 
                                 try
@@ -599,7 +599,7 @@ namespace NorraDor.FolderProcessing
                             Utils.DebugLog("----Resetting Connection to " + add, false);
                             try
                             {
-                                NorraDor.Utils.Diconnector.Disconnecter.CloseRemoteIP(add);
+                                Utils.Diconnector.Disconnecter.CloseRemoteIP(add);
                             }
                             catch
                             {

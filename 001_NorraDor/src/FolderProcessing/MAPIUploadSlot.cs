@@ -11,7 +11,6 @@ using System.Threading;
 using NorraDor.Custom_Objects;
 using NorraDor.RedemptionCode;
 using NorraDor.Utilities;
-using NorraDor.Exchange;
 using ProfMan;
 
 

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using NorraDor.Custom_Objects;
+using NorraDor.Utilities;
 using System.Data.SqlClient;
 using Microsoft.Exchange.WebServices.Data;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using NorraDor.Custom_Objects;
 using System.Text;
-using NorraDor.Exporter;
 using System.IO;
 using System.Xml;
 using Redemption;

@@ -8,7 +8,6 @@ using System.Net;
 using System.Windows.Forms;
 using System.Xml;
 using NorraDor.Custom_Objects;
-using NorraDor.Exporter;
 using NorraDor.Forms;
 using NorraDor.Utilities;
 

@@ -2,10 +2,10 @@ using System;
 using System.Text;
 using Redemption;
 using Microsoft.Exchange.WebServices.Data;
-using Util = NorraDor.Utilities.Utils;
 
 namespace NorraDor.RedemptionCode
 {
+    using Util = NorraDor.Utilities.Utils;
     partial class RDOUtils
     {
         /// <summary>

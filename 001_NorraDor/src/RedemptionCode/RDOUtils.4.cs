@@ -11,8 +11,6 @@ using Redemption;
 using System.IO;
 using System.Runtime.InteropServices;
 using OleMailproc;
-using NorraDor.FileMaker;
-using NorraDor.Custom_Objects.Exchange;
 using NorraDor.Custom_Objects;
 using NorraDor.Utilities;
 using ProfMan;

@@ -19,7 +19,6 @@ using System.Threading.Tasks;
 using NorraDor.Utilities;
 using NorraDor.EWSCode;
 using NorraDor.Custom_Objects;
-using NorraDor.Resources;
 using NorraDor.EWSProxy;
 
 

@@ -262,7 +262,7 @@ namespace NorraDor.RemotePowerShell
                 // through the "NonMailbox" message.
                 if (pipeline.Invoke().Count == 0)
                 {
-                    string coment = NorraDor.Utils.Messages.NoOffice365Mailbox();
+                    string coment = Utils.Messages.NoOffice365Mailbox();
                     Forms.GenericWarning genericWarning = new Forms.GenericWarning("Non Mailbox Account being used", 200, 1000, coment, true, true);
                     if (genericWarning.ShowDialog() != DialogResult.Cancel)
                     {
@@ -2519,7 +2519,7 @@ namespace NorraDor.RemotePowerShell
             // true.
             if (pipeline.Error.Count > 0)
             {
-                Forms.GenericWarning genericWarning = new Forms.GenericWarning("Non Administrator account issue", 220, 1000, NorraDor.Utils.Messages.NonAdminAccount(), true, false);
+                Forms.GenericWarning genericWarning = new Forms.GenericWarning("Non Administrator account issue", 220, 1000, Utils.Messages.NonAdminAccount(), true, false);
                 genericWarning.ShowDialog();
             }
             pipeline.Stop();

@@ -178,7 +178,7 @@ namespace NorraDor
                     {
                         var networkcredentials = new NetworkCredential(unUserName, pnPassword);
 
-                        var wrO365REquest = (HttpWebRequest)WebRequest.Create(new Uri("https://" + AutoDiscoServerName + "/autodiscover/autodiscover.svc"));
+                        var wrO365REquest = (HttpWebRequest)WebRequest.Create(new Uri(Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + AutoDiscoServerName + "/autodiscover/autodiscover.svc"));
                         wrO365REquest.Credentials = networkcredentials;
                         wrO365REquest.PreAuthenticate = true;
                         wrO365REquest.KeepAlive = true;

@@ -12,8 +12,23 @@ namespace NorraDor.Tests
     {
         public readonly string Directory = Path.Combine(Path.GetTempPath(), "norrador-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The local Exchange stand-in, started once on a free port for the autodiscover and EWS calls.</summary>
+        static readonly int Port = StartExchange();
+
+        static int StartExchange()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            LocalExchange.Server.Start(port);
+            return port;
+        }
+
         public TestStore()
         {
+            Environment.SetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL", "http://localhost:" + Port + "/autodiscover/autodiscover.xml");
+            Environment.SetEnvironmentVariable("NORRADOR_EWS_URL", "http://localhost:" + Port + "/EWS/Exchange.asmx");
             System.IO.Directory.CreateDirectory(Directory);
             Environment.SetEnvironmentVariable("NORRADOR_STORE", Directory);
             Environment.SetEnvironmentVariable("userprofile", Directory);

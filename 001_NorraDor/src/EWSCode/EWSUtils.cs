@@ -1956,7 +1956,7 @@ namespace NorraDor.EWSCode
 
             string EWSActiveSync = "";
             string EWS = "";
-            string url = "https://" + MainForm.AutoDiscoServerName + "/autodiscover/autodiscover.xml";
+            string url = Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + MainForm.AutoDiscoServerName + "/autodiscover/autodiscover.xml";
             string r = "";
             string server = "";
             string EWSType = "";

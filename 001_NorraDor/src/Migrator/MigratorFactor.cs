@@ -207,7 +207,7 @@ namespace NorraDor.Migrator
             HttpWebRequest wpWebRequest;
             var cnNC = new NetworkCredential(unUserName, pnPassword);
 
-                wpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri("https://" + AutoDiscoServerName + "/autodiscover/Services.wsdl"));
+                wpWebRequest = (HttpWebRequest)WebRequest.Create(new Uri(Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + AutoDiscoServerName + "/autodiscover/Services.wsdl"));
                 wpWebRequest.Credentials = cnNC;
                 wpWebRequest.PreAuthenticate = true;
                 wpWebRequest.KeepAlive = true;

@@ -462,7 +462,7 @@ namespace NorraDor.RedemptionCode
             ServicePointManager.DefaultConnectionLimit = 10;
             ServicePointManager.MaxServicePointIdleTime = 5000;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12 | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls;
-            string AutoDiscUrl = "https://" + MainForm.AutoDiscoServerName + "/autodiscover/autodiscover.xml";
+            string AutoDiscUrl = Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + MainForm.AutoDiscoServerName + "/autodiscover/autodiscover.xml";
             string RedirectMailboxServerName = "";
             string MailboxServerName = "";
             string CertPrincipalName = "";

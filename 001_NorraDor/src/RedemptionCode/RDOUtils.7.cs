@@ -168,7 +168,7 @@ namespace NorraDor.RedemptionCode
 
 			string postData;
 
-			string URL = "https://" + MainForm.AutoDiscoServerName + "/autodiscover/autodiscover.xml";
+			string URL = Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + MainForm.AutoDiscoServerName + "/autodiscover/autodiscover.xml";
 
 			string ExchangeMailbox = "", HTTPServerAddress = "", CredPrincipal = "", ServerRDN = "", UserTrustedCAs = "", ServerLegacyDN = "";
 

@@ -117,7 +117,7 @@ namespace NorraDor.Utilities
         public static void CheckPreReq()
         {
             string dir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            if (!File.Exists(Path.Combine(dir, "Redemption.dll")) && !File.Exists(Path.Combine(dir, "ExRedemption.dll")))
+            if (!File.Exists(Path.Combine(dir, "Interop.Redemption.dll")) && !File.Exists(Path.Combine(dir, "ExRedemption.dll")))
             {
                 DebugLog("##### - Prerequisite missing : Redemption library not found in " + dir, true);
             }

@@ -227,6 +227,7 @@ namespace NorraDor
                                 if (item[0].ToString() == importitem.QueueNumber)
                                     item[6] = "Processing";
                             }
+                            importitem.Status = "Processing";
                             var mailboxType = "";
 
                             if (importitem.ImportType == "Mailbox")
@@ -242,14 +243,26 @@ namespace NorraDor
                                           + DateTime.Now.ToString("yyyy-MM-ddHH-mm-ss") +
                                           ".log";
                             }
+                            else if (importitem.ImportType == "PST")
+                            {
+                                mailboxType = "Import from PST file";
+                                ImportErrors = ImportErrorsRoot + "\\" + Path.GetFileNameWithoutExtension(pstFileLocation);
+                                if (!Directory.Exists(ImportErrors))
+                                    Directory.CreateDirectory(ImportErrors);
+                                logFile = Environment.GetEnvironmentVariable("userprofile") +
+                                          "\\Pridavex\\ExchangeMigrator\\Logs\\" + Path.GetFileName(pstFileLocation) + "-"
+                                          + DateTime.Now.ToString("yyyy-MM-ddHH-mm-ss") +
+                                          ".log";
+                            }
 
                             // The grid is rebound on every item; column 0 (the queue number) stays
                             // hidden.
                             ImportFinishedGrid.DataSource = pstImportdt;
                             ImportFinishedGrid.Columns[0].Visible = false;
 
-                            // Logwriter is shared state. It is closed here per item on normal
-                            // completion and closed again in the outer finally.
+                            // Logwriter is shared state. It is closed and cleared here per item on
+                            // normal completion; one left open by a failed item is closed in the
+                            // outer finally.
                             TextWriter txtWritr = File.AppendText(logFile);
                             Logwriter = txtWritr;
                             Utils.DebugLog("Start Import : ", true);
@@ -443,6 +456,10 @@ namespace NorraDor
                             Office365Version = fold.Service.ServerInfo.MajorVersion;
                             try
                             {
+                                if (importitem.ImportType == "PST")
+                                    ImportPSTFile(importitem, service, esb, fold, unUserName, pnPassword, Office365, FilterString);
+                                else
+                                {
                                 var sourceservice = new ExchangeService(ExchangeVersion.Exchange2010_SP1);
                                 sourceservice.Credentials = new NetworkCredential(src2010unUserName.Text, src2010pnPassword.Text);
                                 sourceservice.Url = new Uri(OnPremEWSURL.Trim());
@@ -456,6 +473,7 @@ namespace NorraDor
                                 Utils.DebugLog("Source CAS Version : " + sourceservice.ServerInfo.ToString(), false);
                                 var fh = EWSUtils.GetFolderHierarchy(sourceservice, sfid);
                                 EWSUtils.IndexEWSFolders(fh);
+                                }
                             }
                             catch (Exception exfolder)
                             {
@@ -485,6 +503,7 @@ namespace NorraDor
                                         if (item[0].ToString() == importitem.QueueNumber)
                                             item[6] = "Failed";
                                     }
+                                    importitem.Status = "Failed";
                                     if (SendImportNotifications.Checked)
                                         SendNotification("Errors processing PST file " + pstFileLocation + " " + pstFileLocation,
                                             "Total Items processed " + TotalItemCount + " : in " +
@@ -507,6 +526,8 @@ namespace NorraDor
                                             item[6] = "Successful";
                                     }
                                 }
+                                if (importitem.Status != "Failed")
+                                    importitem.Status = "Successful";
                             }
                             else
                             {
@@ -518,6 +539,8 @@ namespace NorraDor
                                             item[6] = errorCount + " Import errors ";
                                     }
                                 }
+                                if (importitem.Status != "Failed")
+                                    importitem.Status = errorCount + " Import errors ";
                             }
                             // ImpQueueNumb holds this mailbox's oversized-item count. It is
                             // prefixed onto the final status, for example "3 OverSized
@@ -542,6 +565,7 @@ namespace NorraDor
                             errorCount = 0;
                             txtWritr.Close();
                             txtWritr.Dispose();
+                            Logwriter = null;
                         }
                     }
                     catch (Exception ex)
@@ -555,6 +579,7 @@ namespace NorraDor
                             if (item[0].ToString() == importitem.QueueNumber)
                                 item[6] = "Failed";
                         }
+                        importitem.Status = "Failed";
                     }
                     finally
                     {

@@ -32,6 +32,8 @@ namespace NorraDor.Tests
             System.IO.Directory.CreateDirectory(Directory);
             Environment.SetEnvironmentVariable("NORRADOR_STORE", Directory);
             Environment.SetEnvironmentVariable("userprofile", Directory);
+            // A form closed by an earlier test stops every later job, as quitting the program would.
+            MainForm.ApplicationStop = false;
         }
 
         /// <summary>Makes a mailbox with this password and returns its store.</summary>

@@ -1,0 +1,56 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using LocalStore;
+using NorraDor.Custom_Objects;
+using NorraDor.Migrator;
+using Xunit;
+
+namespace NorraDor.Tests
+{
+    public class ImportTests
+    {
+        static void AddMail(StoreFolder folder, string subject)
+        {
+            var item = new StoreItem { Class = "IPM.Note" };
+            item.Set("Subject", subject);
+            folder.Items.Add(item);
+        }
+
+        /// <summary>Resets the import pages, queues the PST as the queue add button does and runs the import routine.</summary>
+        static ImportQueueItem Import(MainForm form, string smtp, string pstPath)
+        {
+            typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            ImportQueueItem item = MigratorFactor.AddPSTToQueue(smtp, "", pstPath, smtp, "secret", false, false, false, 0, new ImportOptionsConfig());
+            MainForm.pstImportList.Add("0", item);
+            form.pstImportdt.Rows.Add(0, item.ImportType, smtp, Path.GetFileName(pstPath), Path.GetDirectoryName(pstPath), "Mailbox", "Queued");
+            typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { smtp, "secret", false, "" });
+            return item;
+        }
+
+        [Fact]
+        public void APstImportedTwiceHoldsItsFolderWithEachItemOnceInTheMailbox()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("ben@contoso.test");
+                string pstPath = Path.Combine(store.Directory, "old.pst");
+                var pst = Store.Open(pstPath);
+                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
+                AddMail(projects, "Budget");
+                AddMail(projects, "Plan");
+                pst.Save();
+
+                ImportQueueItem item = Import(form, "ben@contoso.test", pstPath);
+                Assert.Equal("Successful", item.Status);
+                Assert.Equal("Successful", form.pstImportdt.Rows[0][6]);
+                // A second run of the same PST (delta) finds the items already imported.
+                Assert.Equal("Successful", Import(form, "ben@contoso.test", pstPath).Status);
+
+                var imported = Store.OpenMailbox("ben@contoso.test").Root.Child("Projects");
+                Assert.Equal(new[] { "Budget", "Plan" }, imported.Items.Select(i => i.GetString("Subject")).OrderBy(s => s));
+            }
+        }
+    }
+}

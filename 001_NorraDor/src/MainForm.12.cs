@@ -782,7 +782,7 @@ namespace NorraDor
                 // wrappers are cleaned up first.
                 GC.Collect();
 
-                Marshal.FinalReleaseComObject(rdoSession);
+                try { Marshal.FinalReleaseComObject(rdoSession); } catch { }
                 errorCount = 0;
             }
         }

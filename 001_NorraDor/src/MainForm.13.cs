@@ -914,7 +914,8 @@ namespace NorraDor
 								//route MAPI via EWS
 								ProcessThread = new Thread(() => MainExportMAPIOnly(unUserName.Text, pnPassword.Text, true, FilterString, false));
 							} else if (ExportPFOnlineToPst.Checked || pfFilteredExport.Checked) {
-                                ProcessThread = new Thread(() => MainExportMAPIOnly(unUserName.Text, pnPassword.Text, false, FilterString, false));
+                                // Public folder items are found through EWS, so the filter tab's AQS query is handed in.
+                                ProcessThread = new Thread(() => MainExportMAPIOnly(unUserName.Text, pnPassword.Text, false, AQSString, false));
 							} else {
 								//should get a list of mailboxes here as they have not been entered by hand we have a list ready to go for this case
 								ProcessThread = new Thread(() => MainExportMAPIOnly(SourceUserName.Text, SourcePassword.Text, false, FilterString, false));

@@ -5,6 +5,8 @@ using System.IO.Pipes;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Threading;
+using System.Xml;
+using System.Xml.Linq;
 using NorraDor.Custom_Objects;
 using NorraDor.Utilities;
 
@@ -66,8 +68,11 @@ namespace NorraDor
 
         private static T FromBase64<T>(string value)
         {
-            using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(value)))
-                return (T)new DataContractSerializer(typeof(T)).ReadObject(stream);
+            // A NetworkCredential's SecurePassword travels empty and, read after Password, would blank it: it is dropped.
+            XDocument document = XDocument.Load(new MemoryStream(Convert.FromBase64String(value)));
+            document.Descendants().Where(e => e.Name.LocalName == "SecurePassword").Remove();
+            using (XmlReader reader = document.CreateReader())
+                return (T)new DataContractSerializer(typeof(T)).ReadObject(reader);
         }
 
         private static void WriteResult(object result)

@@ -438,10 +438,10 @@ namespace NorraDor
         }
 
         private void eDiscQueryBuilder_Click(object sender, EventArgs e) { }
-        private void eDiscShowKeyWordStats_Click(object sender, EventArgs e) { }
-        private void eDiscPreviewItems_Click(object sender, EventArgs e) { }
-        private void eDiscprvNext_Click(object sender, EventArgs e) { }
-        private void eDiscprvPrev_Click(object sender, EventArgs e) { }
+        private void eDiscShowKeyWordStats_Click(object sender, EventArgs e) { ShowDiscoveryKeyWordStats(); }
+        private void eDiscPreviewItems_Click(object sender, EventArgs e) { eDiscoveryResultPages = new Dictionary<string, eDiscoveryResults>(); eDiscoveryResultPageNumber = 0; ShowDiscoveryPreviewPage(); }
+        private void eDiscprvNext_Click(object sender, EventArgs e) { eDiscoveryResultPageNumber++; ShowDiscoveryPreviewPage(); }
+        private void eDiscprvPrev_Click(object sender, EventArgs e) { eDiscoveryResultPageNumber--; ShowDiscoveryPreviewPage(); }
         private void eDscKQLText_TextChanged(object sender, EventArgs e) { }
         private void eDiscKeyWordStatsGView_CellContentClick(object sender, DataGridViewCellEventArgs e) { }
         private void eDiscoveryPreviewGroupBox_Enter(object sender, EventArgs e) { }

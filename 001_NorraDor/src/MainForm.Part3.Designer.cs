@@ -157,6 +157,7 @@ namespace NorraDor
             Lay(this.OpenLogSH, "OpenLogSH", this.PublicFolderFrom, 580, 100, 180, 28, "Open Log");
             this.pfSourceRoot.Click += new System.EventHandler(this.pfSourceRoot_Click);
             this.pfSelectDestinationPf.Click += new System.EventHandler(this.pfSelectDestinationPf_Click);
+            this.pfHfcStartSync.Click += new System.EventHandler(this.pfHfcStartSync_Click);
             Lay(this.groupBox25, "groupBox25", this.PublicFolderFrom, 6, 135, 757, 150, "Hierarchy Sync Log");
             Lay(this.hsHsyncLogText, "hsHsyncLogText", this.groupBox25, 6, 18, 745, 125, "");
             Lay(this.MailEnabledFolderReport, "MailEnabledFolderReport", this.PublicFolderFrom, 6, 290, 370, 80, "Reports");

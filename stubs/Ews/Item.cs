@@ -82,7 +82,8 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             switch (tag)
             {
-                case 0x0FFF: return store == null ? null : Bytes(e.Id);
+                // A public folder item's entry id comes in long-term form: flags, the mailbox provider uid and the id type (21 bytes) before the id.
+                case 0x0FFF: return store == null ? null : Bytes((System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(store.FilePath)) == Store.PublicFoldersName ? "000000005494A1C0297F101BA58708002B2A251707" : "") + e.Id);
                 case 0x65E0: return e.Get(ExtendedPropertyDefinition.TagKey(tag, MapiPropertyType.Binary)) ?? (store == null ? null : Bytes(e.Id));
                 case 0x0E08: return Size;
                 case 0x0E07: return true.Equals(e.Get("IsRead")) ? 1 : 0;

@@ -80,6 +80,7 @@ namespace LocalExchange
             {
                 case "CreateFolder": body = CreateFolder(request, ns); break;
                 case "ExportItems": body = ExportItems(request, ns); break;
+                case "SearchMailboxes": body = SearchMailboxes(request, ns); break;
                 default: Reply(ctx, 400, ""); return;
             }
             Reply(ctx, 200, Envelope("<m:" + request.LocalName + "Response xmlns:m=\"" + M + "\" xmlns:t=\"" + T + "\"><m:ResponseMessages>" + body + "</m:ResponseMessages></m:" + request.LocalName + "Response>"));
@@ -215,5 +216,68 @@ namespace LocalExchange
             }
             return sb.ToString();
         }
+
+        /// <summary>A keyword query: "a OR b" alternatives, each a list of terms that must all match; a term "name:value"
+        /// tests that property, a bare word the subject or body (ignoring case).</summary>
+        static bool Matches(StoreItem item, string query)
+        {
+            return query.Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries).Any(alt =>
+                alt.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(t => t != "AND").All(raw =>
+                {
+                    string t = raw.Trim('"', '(', ')'); int c = t.IndexOf(':');
+                    string[] props = c > 0 ? new[] { t.Substring(0, c) } : new[] { "Subject", "Body" };
+                    string val = c > 0 ? t.Substring(c + 1).Trim('"') : t;
+                    return props.Any(p => (item.GetString(p) ?? "").IndexOf(val, StringComparison.OrdinalIgnoreCase) >= 0);
+                }));
+        }
+
+        static string X(object v) { return SecurityElement.Escape(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) ?? ""); }
+
+        /// <summary>eDiscovery search of the scoped mailboxes: totals, keyword statistics (one per OR alternative),
+        /// mailbox statistics and, for PreviewOnly, one page of preview items after PageItemReference.</summary>
+        static string SearchMailboxes(XmlElement request, XmlNamespaceManager ns)
+        {
+            string query = Text(request, "m:SearchQueries/t:MailboxQuery/t:Query", ns) ?? "";
+            string type = Text(request, "m:ResultType", ns);
+            int pageSize = int.Parse(Text(request, "m:PageSize", ns) ?? "0");
+            string reference = Text(request, "m:PageItemReference", ns);
+            var hits = new List<Tuple<string, StoreFolder, StoreItem>>();
+            var stats = new StringBuilder();
+            foreach (XmlElement scope in request.SelectNodes("m:SearchQueries/t:MailboxQuery/t:MailboxSearchScopes/t:MailboxSearchScope", ns))
+            {
+                string smtp = Text(scope, "t:Mailbox", ns);
+                if (!Store.MailboxExists(smtp)) return Error("SearchMailboxesResponseMessage", "ErrorSearchableObjectNotFound", "The mailbox was not found: " + smtp);
+                Store st = Store.OpenMailbox(smtp);
+                int before = hits.Count;
+                foreach (StoreFolder f in st.Root.Descendants())
+                    foreach (StoreItem i in f.Items)
+                        if (Matches(i, query)) hits.Add(Tuple.Create(smtp, f, i));
+                stats.Append("<t:MailboxStat><t:Mailbox><t:MailboxId>" + X(smtp) + "</t:MailboxId><t:DisplayName>" + X(st.Root.GetString("DisplayName") ?? smtp) +
+                    "</t:DisplayName></t:Mailbox><t:ItemCount>" + (hits.Count - before) + "</t:ItemCount><t:Size>" + hits.Skip(before).Sum(h => Size(h.Item3)) + "</t:Size></t:MailboxStat>");
+            }
+            var keywords = new StringBuilder();
+            foreach (string alt in query.Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).Distinct())
+            {
+                var k = hits.Where(h => Matches(h.Item3, alt)).ToList();
+                keywords.Append("<t:KeywordStat><t:Keyword>" + X(alt) + "</t:Keyword><t:ItemHits>" + k.Count + "</t:ItemHits><t:Size>" + k.Sum(h => Size(h.Item3)) + "</t:Size></t:KeywordStat>");
+            }
+            var page = type == "PreviewOnly" ? hits.SkipWhile(h => reference != null && h.Item3.Id != reference).Skip(reference != null ? 1 : 0).Take(pageSize).ToList() : hits.Take(0).ToList();
+            var items = new StringBuilder();
+            foreach (var h in page)
+            {
+                StoreItem i = h.Item3;
+                items.Append("<t:SearchPreviewItem><t:Id Id=\"" + i.Id + "\"/><t:Mailbox><t:MailboxId>" + X(h.Item1) + "</t:MailboxId><t:PrimarySmtpAddress>" + X(h.Item1) +
+                    "</t:PrimarySmtpAddress></t:Mailbox><t:ParentId Id=\"" + h.Item2.Id + "\"/><t:ItemClass>" + X(i.Class) + "</t:ItemClass><t:UniqueHash>" + i.Id +
+                    "</t:UniqueHash><t:SortValue>" + i.Id + "</t:SortValue><t:Sender>" + X(i.GetString("From")) + "</t:Sender><t:ReceivedTime>" + X(i.GetString("DateTimeReceived")) +
+                    "</t:ReceivedTime><t:Subject>" + X(i.GetString("Subject")) + "</t:Subject><t:Size>" + Size(i) + "</t:Size><t:Read>" + (i.GetString("IsRead") == "True" ? "true" : "false") + "</t:Read></t:SearchPreviewItem>");
+            }
+            return "<m:SearchMailboxesResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode><m:SearchMailboxesResult><t:ResultType>" + X(type) +
+                "</t:ResultType><t:ItemCount>" + hits.Count + "</t:ItemCount><t:Size>" + hits.Sum(h => Size(h.Item3)) + "</t:Size><t:PageItemCount>" + page.Count +
+                "</t:PageItemCount><t:PageItemSize>" + page.Sum(h => Size(h.Item3)) + "</t:PageItemSize><t:KeywordStats>" + keywords + "</t:KeywordStats><t:Items>" + items +
+                "</t:Items><t:MailboxStats>" + stats + "</t:MailboxStats></m:SearchMailboxesResult></m:SearchMailboxesResponseMessage>";
+        }
+
+        /// <summary>Stored Size when present, else the length of the stored values and attachments (as the EWS stand-in).</summary>
+        static long Size(StoreItem i) { long s; return long.TryParse(i.GetString("Size"), out s) ? s : i.Props.Sum(p => (long)(p.Value ?? "").Length) + i.Attachments.Sum(Size); }
     }
 }

@@ -117,6 +117,9 @@ namespace Redemption
 
         public RDOMail GetMessageFromID(string entryIDItem, object entryIDStore = null, object flags = null)
         {
+            // A long-term entry id (flags, provider uid and id type: 21 bytes) names the message by the id after it.
+            if (entryIDItem.Length > 42)
+                entryIDItem = entryIDItem.Substring(42);
             foreach (Store s in Candidates(entryIDItem))
             {
                 StoreFolder f;

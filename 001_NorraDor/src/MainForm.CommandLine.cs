@@ -27,6 +27,7 @@ namespace NorraDor
             FilterString = options.FilterString;
             MapiUpload = options.MAPIUpload;
             UseDirectDiscover = options.DirectDiscover;
+            UseExisting.Checked = options.UseExistingPST;
             CloseOnFinish = true;
             _outboundMessageWriter = new StreamWriter(new AnonymousPipeClientStream(PipeDirection.Out, pipeserverHandle)) { AutoFlush = true };
             ProcessThread = new Thread(() =>

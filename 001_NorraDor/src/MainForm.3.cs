@@ -376,9 +376,8 @@ namespace NorraDor
 
                             try
                             {
-                                // Only useArchive picks the destination root.
-                                // PublicFolderDestination changes the logged label but not the
-                                // folder bound.
+                                // useArchive picks the archive root; a PublicFolderDestination
+                                // binds the public folder chosen as DestinationId.
                                 if (importitem.useArchive)
                                 {
                                     var dtOutputFormat = "Mailbox";
@@ -411,7 +410,7 @@ namespace NorraDor
                                     if (importitem.PublicFolderDestination)
                                         dtOutputFormat = "Public folder";
                                     Utils.DebugLog("Import Target : " + dtOutputFormat, false);
-                                    var gck = new FolderId(WellKnownFolderName.MsgFolderRoot,
+                                    var gck = importitem.PublicFolderDestination ? new FolderId(importitem.PublicFolders["DestinationId"]) : new FolderId(WellKnownFolderName.MsgFolderRoot,
                                         new Mailbox(importitem.PrimarySMTPAddress));
                                     try
                                     {

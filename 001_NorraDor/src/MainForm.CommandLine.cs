@@ -41,7 +41,7 @@ namespace NorraDor
                         ExportQueueItem first = pstExportList.Values.First();
                         MainExportEWSAndMAPI(first.Credentials.UserName, first.Credentials.Password, true, FilterString);
                         foreach (ExportQueueItem item in pstExportList.Values)
-                            WriteResult(new ExportResults { Result = item.Status, Log = LogString, FileName = Path.Combine(item.DestinationDirectory, item.ExportMailbox + ".pst"), TotalItemsProcessed = (int)TotalItemCount, TotalMinutes = (int)(DateTime.Now - started).TotalMinutes, ErrorCount = errorCount });
+                            WriteResult(new ExportResults { Result = item.Status, Log = LogString, FileName = Path.Combine(item.DestinationDirectory, item.ExportMailbox + (item.ExpMailbox || !item.ExpArchive ? "" : "-Archive") + ".pst"), TotalItemsProcessed = (int)TotalItemCount, TotalMinutes = (int)(DateTime.Now - started).TotalMinutes, ErrorCount = errorCount });
                     }
                     else
                     {

@@ -15,6 +15,8 @@ namespace NorraDor
             this.ExportQueueGroup.TabIndex = 3;
             this.ExportQueueGroup.TabStop = false;
             this.ExportQueueGroup.Text = "Export Queue";
+            // The oversized-item count that the import and the PST split read back as a number.
+            this.ImpQueueNumb.Text = "0";
             Lay(this.ExportQueueGrid, "ExportQueueGrid", this.ExportQueueGroup, 6, 17, 749, 280, null);
             this.ExportQueueGrid.AllowUserToAddRows = false;
             this.ExportQueueGrid.ReadOnly = true;
@@ -33,6 +35,7 @@ namespace NorraDor
             Lay(this.srcMailboxName, "srcMailboxName", this.SourceExportOptionsGroups, 70, 22, 0, 13, "");
             Lay(this.SelectSourceMailbox, "SelectSourceMailbox", this.SourceExportOptionsGroups, 9, 40, 180, 25, "Select Mailbox");
             Lay(this.ExportFromCSV, "ExportFromCSV", this.SourceExportOptionsGroups, 9, 70, 180, 25, "Add from CSV");
+            this.ExportFromCSV.Click += new System.EventHandler(this.button2_Click_1);
             this.SourceExportOptionsGroups.Controls.Add(this.csvExportHelp);
             Lay(this.LoadFromHistory, "LoadFromHistory", this.SourceExportOptionsGroups, 9, 100, 180, 25, "Load from History");
             Lay(this.expMailbox, "expMailbox", this.SourceExportOptionsGroups, 9, 130, 95, 17, "Export Mailbox");

@@ -165,6 +165,8 @@ namespace Redemption
         public int Count { get { return sess.StoreList.Count; } }
         public RDOStore DefaultStore { get { return sess.StoreList.FirstOrDefault(); } }
         public IEnumerator GetEnumerator() { return sess.StoreList.ToList().GetEnumerator(); }
+        /// <summary>The session's public folder store (opened by the mailbox logon), or null.</summary>
+        public RDOStore FindExchangePublicFoldersStore() { return sess.StoreList.FirstOrDefault(x => System.IO.Path.GetFileName(System.IO.Path.GetDirectoryName(x.S.FilePath)) == Store.PublicFoldersName); }
 
         /// <summary>Adds (creating it if needed) the PST store file at path.</summary>
         public RDOPstStore AddPSTStore(string path, object format = null, object displayName = null, object password = null, object encryption = null)

@@ -52,5 +52,37 @@ namespace NorraDor.Tests
                 Assert.Equal(new[] { "Budget", "Plan" }, imported.Items.Select(i => i.GetString("Subject")).OrderBy(s => s));
             }
         }
+
+        [Fact]
+        public void APstImportedToAPublicFolderHoldsItsItemsInThePublicFolderStore()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var pf = Store.OpenPublicFolders();
+                string sharedId = pf.Root.AddFolder("Shared", "IPF.Note").Id;
+                pf.Save();
+                string pstPath = Path.Combine(store.Directory, "team.pst");
+                var pst = Store.Open(pstPath);
+                AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Budget");
+                pst.Save();
+
+                // As QueueAdd_Click queues a PST for a public folder destination.
+                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                ImportQueueItem item = MigratorFactor.AddPSTToQueue("admin@contoso.test", "", pstPath, "admin@contoso.test", "secret", false, false, false, 0, new ImportOptionsConfig());
+                item.PublicFolderDestination = true;
+                item.PublicFolders.Add("DestinationPath", "\\Shared");
+                item.PublicFolders.Add("DestinationId", sharedId);
+                MainForm.pstImportList.Add("0", item);
+                form.pstImportdt.Rows.Add(0, item.ImportType, "admin@contoso.test", "team.pst", store.Directory, "Public Folder", "Queued");
+                typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "admin@contoso.test", "secret", false, "" });
+
+                Assert.Equal("Successful", item.Status);
+                var imported = Store.OpenPublicFolders().Root.Child("Shared").Child("Projects");
+                Assert.Equal(new[] { "Budget" }, imported.Items.Select(i => i.GetString("Subject")));
+                Assert.Null(Store.OpenMailbox("admin@contoso.test").Root.Child("Projects"));
+            }
+        }
     }
 }

@@ -27,7 +27,7 @@ namespace NorraDor.FolderProcessing
                 else
                     RDOSession.LogonHostedExchangeMailbox(QueuetItem.PrimarySMTPAddress, unUserName, pnPassword);
                 LoggedOn = true;
-                ImportStore = RDOSession.Stores.DefaultStore;
+                ImportStore = QueuetItem.PublicFolderDestination ? RDOSession.Stores.FindExchangePublicFoldersStore() : RDOSession.Stores.DefaultStore;
                 TempPstFile = Path.Combine(Path.GetTempPath(), "Slot" + SlotNumber + "-" + Guid.NewGuid().ToString() + ".pst");
                 TempUploadStore = RDOSession.Stores.AddPSTStore(TempPstFile, 2, "Upload Slot " + SlotNumber);
                 Utils.DebugLog("Slot " + SlotNumber + " logged on to " + QueuetItem.PrimarySMTPAddress, false);

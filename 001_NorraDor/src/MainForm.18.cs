@@ -79,7 +79,7 @@ namespace NorraDor
 
         public static List<eDiscoveryQuery> eDiscoveryQuerys = new List<eDiscoveryQuery>();
         public static string HierSyncLog = "";
-        public static string PSServerName = "outlook.office365.com/powershell-liveid";
+        public static string PSServerName = Environment.GetEnvironmentVariable("NORRADOR_PS_SERVER") ?? "outlook.office365.com/powershell-liveid";
         public static string AutoDiscoServerName = "autodiscover-s.outlook.com";
         public static string LicenceFileName = "";
         public static bool RunCopyProctectionThread = false;

@@ -243,7 +243,7 @@ namespace NorraDor.cmdlet
         /// </summary>
         internal static String GetPublicFolderID(String unUserName, String pnPassword, String fldPath)
         {
-            string UriString = "ps.outlook.com/PowerShell-LiveID?PSVersion=2.0";
+            string UriString = Environment.GetEnvironmentVariable("NORRADOR_PS_SERVER") ?? "ps.outlook.com/PowerShell-LiveID?PSVersion=2.0";
 
             String fEntryID = "";
 

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using LocalStore;
-using NorraDor.Custom_Objects;
+using NorraDor.Forms;
 using Xunit;
 
 namespace NorraDor.Tests
@@ -22,14 +22,27 @@ namespace NorraDor.Tests
                 store.Mailbox("bert@contoso.test");
                 var pf = Store.OpenPublicFolders();
                 var target = pf.Root.AddFolder("Migrated", "IPF.Note");
+                pf.Root.AddFolder("Sales", "IPF.Note").Permissions.Add(new StorePermission { User = "bert@contoso.test", Rights = 0x401 });
                 pf.Save();
                 Control<TextBox>(form, "unUserName").Text = "admin@contoso.test";
                 Control<TextBox>(form, "pnPassword").Text = "secret";
+                Control<RadioButton>(form, "pfrUseEWS").Checked = true;
                 Control<CheckBox>(form, "pfMigratePermissions").Checked = true;
                 Control<RadioButton>(form, "pfMigratePermissionsSMTPAddress").Checked = true;
-                var source = new FolderSync { FolderName = "Sales", FolderPath = @"\Sales", FolderClass = "IPF.Note", EntryId = "00AB" };
-                source.Permissions.Add("bert@contoso.test", new FLDACE { Rights = Redemption.rdoAccessRights.ROLE_REVIEWER });
-                MainForm.SelectedPublicFolderSource = source;
+                // The source is picked in the dialog that SelectPublicFolder shows, as in the window.
+                MainForm.DestinationPublicFolderEWS = null;
+                EventHandler pick = null;
+                pick = (s, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<SelectPublicFolderDestination>().FirstOrDefault();
+                    if (dialog == null) return;
+                    Application.Idle -= pick;
+                    var tree = (TreeView)typeof(SelectPublicFolderDestination).GetField("nfpPublicFolderSelectTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                    tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
+                    typeof(SelectPublicFolderDestination).GetMethod("ntfSelectFolder_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                };
+                Application.Idle += pick;
+                form.SelectPublicFolder();
                 MainForm.SelectedPublicFolderDestination = new[] { @"\Migrated", target.Id };
 
                 typeof(MainForm).GetMethod("pfHfcStartSync_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });

@@ -89,6 +89,43 @@ namespace NorraDor.Forms
                             //source key byte array converted to hex string
                             srcFolder.SourceKey = BitConverter.ToString(slpBinary).Replace("-", "");
                         }
+                        //Load folder class, permissions and PF proxy (set only on mail-enabled folders) for the hierarchy sync
+                        ExtendedPropertyDefinition PR_PF_PROXY = new ExtendedPropertyDefinition(0x671D, MapiPropertyType.Binary);
+                        PropertySet psSource = new PropertySet(BasePropertySet.FirstClassProperties);
+                        psSource.Add(FolderSchema.Permissions);
+                        psSource.Add(PR_PF_PROXY);
+                        fldSource.Load(psSource);
+                        srcFolder.FolderClass = fldSource.FolderClass;
+                        foreach (KeyValuePair<string, FolderPermission> fpPermission in EWSCode.EWSUtils.PermissionToDictionary(fldSource))
+                        {
+                            FolderPermission fpSource = fpPermission.Value;
+                            FLDACE pfFolderACE = new FLDACE
+                            {
+                                IsDefault = fpPermission.Key == "default",
+                                IsAnonymous = fpPermission.Key == "anonymous",
+                                CanReadItems = fpSource.ReadItems == FolderPermissionReadAccess.FullDetails,
+                                CanCreateItems = fpSource.CanCreateItems == true,
+                                CanEditOwn = fpSource.EditItems > PermissionScope.None,
+                                CanDeleteOwn = fpSource.DeleteItems > PermissionScope.None,
+                                CanEditAll = fpSource.EditItems == PermissionScope.All,
+                                CanDeleteAll = fpSource.DeleteItems == PermissionScope.All,
+                                CanCreateSubFolders = fpSource.CanCreateSubFolders == true,
+                                IsFolderOwner = fpSource.IsFolderOwner == true,
+                                IsFolderContact = fpSource.IsFolderContact == true,
+                                IsFolderVisible = fpSource.IsFolderVisible == true
+                            };
+                            //Rights is the MAPI rights mask, e.g. read 0x1 + visible 0x400 = 1025 = ROLE_REVIEWER
+                            pfFolderACE.Rights = (Redemption.rdoAccessRights)((pfFolderACE.CanReadItems ? 0x1 : 0) | (pfFolderACE.CanCreateItems ? 0x2 : 0) | (pfFolderACE.CanEditOwn ? 0x8 : 0) | (pfFolderACE.CanDeleteOwn ? 0x10 : 0) | (pfFolderACE.CanEditAll ? 0x20 : 0)
+                                | (pfFolderACE.CanDeleteAll ? 0x40 : 0) | (pfFolderACE.CanCreateSubFolders ? 0x80 : 0) | (pfFolderACE.IsFolderOwner ? 0x100 : 0) | (pfFolderACE.IsFolderContact ? 0x200 : 0) | (pfFolderACE.IsFolderVisible ? 0x400 : 0));
+                            srcFolder.Permissions.Add(fpPermission.Key, pfFolderACE);
+                        }
+                        object objProxyBinary = null;
+                        if (fldSource.TryGetProperty(PR_PF_PROXY, out objProxyBinary))
+                        {
+                            srcFolder.MailEnabled = true;
+                            //proxy guid matches the objectGUID key of the AD proxy list
+                            srcFolder.ProxyGUID = new Guid((byte[])objProxyBinary).ToString();
+                        }
                         //Add Folder path to public folder object
                         srcFolder.FolderPath = strPublivFolder[0];
                         MainForm.SelectedPublicFolderSource = srcFolder;

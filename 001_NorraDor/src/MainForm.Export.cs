@@ -216,9 +216,7 @@ namespace NorraDor
             if (item.ExcludeFolders.Count > 0)
             {
                 Dictionary<string, string> ids = EWSUtils.IndexEWSIDtoPath(EWSUtils.IndexEWSFolders(folders));
-                Func<string, string> norm = p => p.Replace('/', '\\').Trim('\\').ToLower();
-                folders.Folders.RemoveAll(f => ids.ContainsKey(f.Id.UniqueId) && item.ExcludeFolders.Any(x =>
-                    norm(ids[f.Id.UniqueId]) == norm(x) || (item.ExcludeSubFolders && norm(ids[f.Id.UniqueId]).StartsWith(norm(x) + "\\"))));
+                folders.Folders.RemoveAll(f => ids.ContainsKey(f.Id.UniqueId) && IsExcludedFolder(ids[f.Id.UniqueId], item.ExcludeFolders, item.ExcludeSubFolders));
             }
             if (item.ExportDumpster)
             {
@@ -264,6 +262,13 @@ namespace NorraDor
                     ex2ms.DebugLog("##### Problems exporting folder " + path + " " + ex.Message, false);
                 }
             }
+        }
+
+        /// <summary>A folder path named in the exclude list, or below one when subfolders are excluded too; "/" and "\\" alike, case ignored.</summary>
+        private static bool IsExcludedFolder(string path, List<string> excludes, bool subFolders)
+        {
+            Func<string, string> norm = p => p.Replace('/', '\\').Trim('\\').ToLower();
+            return excludes.Any(x => norm(path) == norm(x) || (subFolders && norm(path).StartsWith(norm(x) + "\\")));
         }
 
         /// <summary>Public folder (with its subfolders if asked): the tree is created in the PST, then each folder's items are copied.</summary>

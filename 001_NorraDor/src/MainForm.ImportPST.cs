@@ -33,10 +33,8 @@ namespace NorraDor
             if (importitem.FilterFolders && importitem.Folders.Count > 0)
                 pfFolders = RDOUtils.GetConstrainedRDOTree(importitem.Folders, pstRoot, pfFolders, true, importitem.FolderFilterIncludeSubfolders, true);
             RDOFolder deletedItems = pstRoot.Folders["Deleted Items"];
-            Func<string, string> norm = p => p.Replace('/', '\\').Trim('\\').ToLower();
             foreach (string id in pfFolders.Keys.ToList())
-                if ((importitem.DontImportDeletedItems && deletedItems != null && id == deletedItems.EntryID) || importitem.ExcludeFolders.Any(x =>
-                    norm(pfFolders[id]) == norm(x) || (importitem.ExcludeSubFolders && norm(pfFolders[id]).StartsWith(norm(x) + "\\"))))
+                if ((importitem.DontImportDeletedItems && deletedItems != null && id == deletedItems.EntryID) || IsExcludedFolder(pfFolders[id], importitem.ExcludeFolders, importitem.ExcludeSubFolders))
                     pfFolders.Remove(id);
             Folder root = fold;
             if (importitem.usePSTRootName)

@@ -118,7 +118,7 @@ namespace Microsoft.Exchange.WebServices.Data
                 case 0x66B5: return store == null || F.Parent == null ? null : F.Path.Replace('\\', '\uFFFE');
                 case 0x3601: return 1;
                 case 0x3602: return TotalCount;
-                case 0x0E08: return F.Items.Sum(i => (long)Item.SizeOf(i));
+                case 0x0E08: return F.Items.Sum(i => (long)i.SizeOf());
                 case 0x669B: return 0L;
                 case 0x6640: return 0;
                 case 0x3001: return DisplayName;

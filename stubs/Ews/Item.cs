@@ -40,18 +40,11 @@ namespace Microsoft.Exchange.WebServices.Data
             return r;
         }
 
-        /// <summary>Stored Size when present, else the length of the stored values and attachments.</summary>
-        internal static int SizeOf(StoreItem i)
-        {
-            object s = i.Get("Size");
-            return s != null ? Convert.ToInt32(s) : i.Props.Sum(p => (p.Value ?? "").Length) + i.Attachments.Sum(SizeOf);
-        }
-
         public ItemId Id { get { return store == null ? null : new ItemId(e.Id); } }
         public string ItemClass { get { return e.Class; } }
         public string Subject { get { return e.GetString("Subject"); } set { e.Set("Subject", value); } }
         public MessageBody Body { get { string b = e.GetString("Body"); return b == null ? null : new MessageBody(b); } set { e.Set("Body", value == null ? null : value.Text); } }
-        public int Size { get { return SizeOf(I); } }
+        public int Size { get { return I.SizeOf(); } }
         public DateTime DateTimeReceived { get { return Date("DateTimeReceived"); } }
         public DateTime LastModifiedTime { get { return Date("LastModifiedTime"); } }
 

@@ -253,13 +253,13 @@ namespace LocalExchange
                     foreach (StoreItem i in f.Items)
                         if (Matches(i, query)) hits.Add(Tuple.Create(smtp, f, i));
                 stats.Append("<t:MailboxStat><t:Mailbox><t:MailboxId>" + X(smtp) + "</t:MailboxId><t:DisplayName>" + X(st.Root.GetString("DisplayName") ?? smtp) +
-                    "</t:DisplayName></t:Mailbox><t:ItemCount>" + (hits.Count - before) + "</t:ItemCount><t:Size>" + hits.Skip(before).Sum(h => Size(h.Item3)) + "</t:Size></t:MailboxStat>");
+                    "</t:DisplayName></t:Mailbox><t:ItemCount>" + (hits.Count - before) + "</t:ItemCount><t:Size>" + hits.Skip(before).Sum(h => h.Item3.SizeOf()) + "</t:Size></t:MailboxStat>");
             }
             var keywords = new StringBuilder();
             foreach (string alt in query.Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).Distinct())
             {
                 var k = hits.Where(h => Matches(h.Item3, alt)).ToList();
-                keywords.Append("<t:KeywordStat><t:Keyword>" + X(alt) + "</t:Keyword><t:ItemHits>" + k.Count + "</t:ItemHits><t:Size>" + k.Sum(h => Size(h.Item3)) + "</t:Size></t:KeywordStat>");
+                keywords.Append("<t:KeywordStat><t:Keyword>" + X(alt) + "</t:Keyword><t:ItemHits>" + k.Count + "</t:ItemHits><t:Size>" + k.Sum(h => h.Item3.SizeOf()) + "</t:Size></t:KeywordStat>");
             }
             var page = type == "PreviewOnly" ? hits.SkipWhile(h => reference != null && h.Item3.Id != reference).Skip(reference != null ? 1 : 0).Take(pageSize).ToList() : hits.Take(0).ToList();
             var items = new StringBuilder();
@@ -269,15 +269,12 @@ namespace LocalExchange
                 items.Append("<t:SearchPreviewItem><t:Id Id=\"" + i.Id + "\"/><t:Mailbox><t:MailboxId>" + X(h.Item1) + "</t:MailboxId><t:PrimarySmtpAddress>" + X(h.Item1) +
                     "</t:PrimarySmtpAddress></t:Mailbox><t:ParentId Id=\"" + h.Item2.Id + "\"/><t:ItemClass>" + X(i.Class) + "</t:ItemClass><t:UniqueHash>" + i.Id +
                     "</t:UniqueHash><t:SortValue>" + i.Id + "</t:SortValue><t:Sender>" + X(i.GetString("From")) + "</t:Sender><t:ReceivedTime>" + X(i.GetString("DateTimeReceived")) +
-                    "</t:ReceivedTime><t:Subject>" + X(i.GetString("Subject")) + "</t:Subject><t:Size>" + Size(i) + "</t:Size><t:Read>" + (i.GetString("IsRead") == "True" ? "true" : "false") + "</t:Read></t:SearchPreviewItem>");
+                    "</t:ReceivedTime><t:Subject>" + X(i.GetString("Subject")) + "</t:Subject><t:Size>" + i.SizeOf() + "</t:Size><t:Read>" + (i.GetString("IsRead") == "True" ? "true" : "false") + "</t:Read></t:SearchPreviewItem>");
             }
             return "<m:SearchMailboxesResponseMessage ResponseClass=\"Success\"><m:ResponseCode>NoError</m:ResponseCode><m:SearchMailboxesResult><t:ResultType>" + X(type) +
-                "</t:ResultType><t:ItemCount>" + hits.Count + "</t:ItemCount><t:Size>" + hits.Sum(h => Size(h.Item3)) + "</t:Size><t:PageItemCount>" + page.Count +
-                "</t:PageItemCount><t:PageItemSize>" + page.Sum(h => Size(h.Item3)) + "</t:PageItemSize><t:KeywordStats>" + keywords + "</t:KeywordStats><t:Items>" + items +
+                "</t:ResultType><t:ItemCount>" + hits.Count + "</t:ItemCount><t:Size>" + hits.Sum(h => h.Item3.SizeOf()) + "</t:Size><t:PageItemCount>" + page.Count +
+                "</t:PageItemCount><t:PageItemSize>" + page.Sum(h => h.Item3.SizeOf()) + "</t:PageItemSize><t:KeywordStats>" + keywords + "</t:KeywordStats><t:Items>" + items +
                 "</t:Items><t:MailboxStats>" + stats + "</t:MailboxStats></m:SearchMailboxesResult></m:SearchMailboxesResponseMessage>";
         }
-
-        /// <summary>Stored Size when present, else the length of the stored values and attachments (as the EWS stand-in).</summary>
-        static long Size(StoreItem i) { long s; return long.TryParse(i.GetString("Size"), out s) ? s : i.Props.Sum(p => (long)(p.Value ?? "").Length) + i.Attachments.Sum(Size); }
     }
 }

@@ -66,6 +66,13 @@ namespace LocalStore
         public List<StoreItem> Attachments = new List<StoreItem>();
         public List<StoreEntry> Recipients = new List<StoreEntry>();
 
+        /// <summary>Stored Size when present, else the length of the stored values and attachments.</summary>
+        public int SizeOf()
+        {
+            object s = Get("Size");
+            return s != null ? Convert.ToInt32(s) : Props.Sum(p => (p.Value ?? "").Length) + Attachments.Sum(a => a.SizeOf());
+        }
+
         public StoreItem Copy()
         {
             var s = new XmlSerializer(typeof(StoreItem));

@@ -185,7 +185,7 @@ namespace Redemption
                 case 0x3613: return F.Class;
                 case 0x3602: return F.Items.Count;
                 case 0x360A: return F.Folders.Count > 0;
-                case 0x0E08: return (long)F.Items.Sum(i => RDOMail.SizeOf(i));
+                case 0x0E08: return (long)F.Items.Sum(i => i.SizeOf());
                 default: return base.Computed(id);
             }
         }
@@ -263,12 +263,6 @@ namespace Redemption
             return m;
         }
 
-        internal static int SizeOf(StoreItem i)
-        {
-            object s = i.Get("Size");
-            return s != null ? Convert.ToInt32(s) : i.Props.Sum(p => (p.Value ?? "").Length) + i.Attachments.Sum(SizeOf);
-        }
-
         internal override void Persist()
         {
             if (Folder != null) Folder.Persist();
@@ -284,7 +278,7 @@ namespace Redemption
             switch (id)
             {
                 case 0x001A: return E.Class;
-                case 0x0E08: return SizeOf(I);
+                case 0x0E08: return I.SizeOf();
                 case 0x0E1B: return I.Attachments.Count > 0;
                 default: return base.Computed(id);
             }
@@ -296,7 +290,7 @@ namespace Redemption
 
         public string Subject { get { return Str(0x0037001F); } set { set_Fields(0x0037001F, value); } }
         public string MessageClass { get { return E.Class; } set { E.Class = value; } }
-        public int Size { get { return SizeOf(I); } }
+        public int Size { get { return I.SizeOf(); } }
         public DateTime ReceivedTime { get { return Date(0x0E060040); } set { set_Fields(0x0E060040, value); } }
         DateTime Date(int tag) { object d = Read(Key(tag)); return d is DateTime ? (DateTime)d : DateTime.MinValue; }
         public bool ReadReceiptRequested { get { return true.Equals(Read(Key(0x0029000B))); } set { set_Fields(0x0029000B, value); } }
@@ -453,7 +447,7 @@ namespace Redemption
         {
             get { object t = E.Get("AttachType"); return t != null ? (rdoAttachmentType)Convert.ToInt32(t) : A.Attachments.Count > 0 ? rdoAttachmentType.olEmbeddeditem : rdoAttachmentType.olByValue; }
         }
-        public int Size { get { return AsArray == null ? RDOMail.SizeOf(A) : ((byte[])AsArray).Length; } }
+        public int Size { get { return AsArray == null ? A.SizeOf() : ((byte[])AsArray).Length; } }
         internal override object Computed(int id)
         {
             switch (id)

@@ -33,11 +33,7 @@ namespace NorraDor.Tests
                 var publicFolders = Store.OpenPublicFolders();
                 var sales = publicFolders.Root.AddFolder("Sales", "IPF.Note");
                 foreach (string subject in new[] { "Quarterly figures", "Price list" })
-                {
-                    var item = new StoreItem { Class = "IPM.Note" };
-                    item.Set("Subject", subject);
-                    sales.Items.Add(item);
-                }
+                    TestStore.AddMail(sales, subject);
                 publicFolders.Save();
                 string target = Path.Combine(store.Directory, "out");
                 // As Export-CyleRia.PublicFolder sends it: the folder by its source key, the options with the pipe handle.
@@ -63,9 +59,7 @@ namespace NorraDor.Tests
                 Assert.Equal("Successful", result.Result);
                 Assert.Equal(2, result.TotalItemsProcessed);
                 Assert.Equal(Path.Combine(target, "Sales.pst"), result.FileName);
-                var pst = RDOUtils.LoadRedemptionDlls().Stores.AddPSTStore(result.FileName);
-                var exported = RDOUtils.GetRDOFolderFromPath(@"\Sales", pst.IPMRootFolder, false);
-                Assert.Equal(new[] { "Quarterly figures", "Price list" }, exported.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject));
+                Assert.Equal(new[] { "Quarterly figures", "Price list" }, TestStore.Subjects(TestStore.OpenPst(result.FileName), @"\Sales"));
             }
         }
     }

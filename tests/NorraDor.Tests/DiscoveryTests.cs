@@ -10,8 +10,6 @@ namespace NorraDor.Tests
 {
     public class DiscoveryTests
     {
-        static T Control<T>(MainForm form, string name) { return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
-
         static void Click(MainForm form, string handler) { typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }); }
 
         static MainForm SearchForm(TestStore store, string query)
@@ -19,20 +17,15 @@ namespace NorraDor.Tests
             var mailbox = store.Mailbox("anna@contoso.test");
             var inbox = mailbox.Root.AddFolder("Inbox", "IPF.Note");
             foreach (string subject in new[] { "Budget 2026", "Holiday plans", "Budget review", "Lunch" })
-            {
-                var item = new StoreItem { Class = "IPM.Note" };
-                item.Set("Subject", subject);
-                item.Set("Size", 100);
-                inbox.Items.Add(item);
-            }
+                TestStore.AddMail(inbox, subject).Set("Size", 100);
             mailbox.Save();
             var form = new MainForm();
-            Control<TextBox>(form, "unUserName").Text = "anna@contoso.test";
-            Control<TextBox>(form, "pnPassword").Text = "secret";
-            Control<RadioButton>(form, "Office365DestRadio").Checked = false;
-            Control<Label>(form, "eDscSelectedMailboxes").Text = "anna@contoso.test";
-            Control<RadioButton>(form, "eDscCustom").Checked = true;
-            Control<TextBox>(form, "eDscKQLText").Text = query;
+            TestStore.Control<TextBox>(form, "unUserName").Text = "anna@contoso.test";
+            TestStore.Control<TextBox>(form, "pnPassword").Text = "secret";
+            TestStore.Control<RadioButton>(form, "Office365DestRadio").Checked = false;
+            TestStore.Control<Label>(form, "eDscSelectedMailboxes").Text = "anna@contoso.test";
+            TestStore.Control<RadioButton>(form, "eDscCustom").Checked = true;
+            TestStore.Control<TextBox>(form, "eDscKQLText").Text = query;
             return form;
         }
 
@@ -57,15 +50,15 @@ namespace NorraDor.Tests
             using (var store = new TestStore())
             using (var form = SearchForm(store, "budget"))
             {
-                Control<NumericUpDown>(form, "eDiscPreviewItemsPageCount").Value = 1;
+                TestStore.Control<NumericUpDown>(form, "eDiscPreviewItemsPageCount").Value = 1;
                 Func<string[]> shown = () => MainForm.LastDiscoveryResult.eDiscoveryItems.Values.SelectMany(l => l).Select(i => i.Subject).ToArray();
 
                 Click(form, "eDiscPreviewItems_Click");
                 string first = shown().Single();
-                Assert.True(Control<Button>(form, "eDiscprvNext").Enabled);
+                Assert.True(TestStore.Control<Button>(form, "eDiscprvNext").Enabled);
                 Click(form, "eDiscprvNext_Click");
                 string second = shown().Single();
-                Assert.False(Control<Button>(form, "eDiscprvNext").Enabled);
+                Assert.False(TestStore.Control<Button>(form, "eDiscprvNext").Enabled);
                 Click(form, "eDiscprvPrev_Click");
 
                 Assert.Equal(first, shown().Single());
@@ -80,16 +73,14 @@ namespace NorraDor.Tests
             using (var form = SearchForm(store, "budget"))
             {
                 string target = System.IO.Path.Combine(store.Directory, "out");
-                Control<Label>(form, "DnDirectoryName").Text = target;
+                TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
                 MainForm.SelectedMailboxes = new System.Collections.Generic.List<GMMailbox> { new GMMailbox { PrimarySMTPAddress = "anna@contoso.test" } };
                 MainForm.pstExportList.Clear();
 
                 Click(form, "edExportToMSG_Click");
                 form.MainExportQueue(MainForm.pstExportList, "anna@contoso.test", "secret", false, "", false);
 
-                var pst = NorraDor.RedemptionCode.RDOUtils.LoadRedemptionDlls().Stores.AddPSTStore(System.IO.Path.Combine(target, "anna@contoso.test.pst"));
-                var inbox = NorraDor.RedemptionCode.RDOUtils.GetRDOFolderFromPath(@"\Inbox", pst.IPMRootFolder, false);
-                Assert.Equal(new[] { "Budget 2026", "Budget review" }, inbox.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject).OrderBy(x => x));
+                Assert.Equal(new[] { "Budget 2026", "Budget review" }, TestStore.Subjects(TestStore.OpenPst(System.IO.Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox").OrderBy(x => x));
             }
         }
     }

@@ -10,13 +10,6 @@ namespace NorraDor.Tests
 {
     public class ExportTests
     {
-        static void AddMail(StoreFolder folder, string subject)
-        {
-            var item = new StoreItem { Class = "IPM.Note" };
-            item.Set("Subject", subject);
-            folder.Items.Add(item);
-        }
-
         [Fact]
         public void AMailboxExportedToPstHoldsItsItemsWhenTheFileIsOpenedAgain()
         {
@@ -25,8 +18,8 @@ namespace NorraDor.Tests
             {
                 var mailbox = store.Mailbox("anna@contoso.test");
                 var inbox = mailbox.Root.AddFolder("Inbox", "IPF.Note");
-                AddMail(inbox, "Budget");
-                AddMail(inbox.AddFolder("Projects", "IPF.Note"), "Plan");
+                TestStore.AddMail(inbox, "Budget");
+                TestStore.AddMail(inbox.AddFolder("Projects", "IPF.Note"), "Plan");
                 mailbox.Save();
                 string target = Path.Combine(store.Directory, "out");
                 var queue = new Dictionary<string, ExportQueueItem>
@@ -37,19 +30,10 @@ namespace NorraDor.Tests
                 form.MainExportQueue(queue, "anna@contoso.test", "secret", true, "", false);
 
                 Assert.Equal("Successful", queue["0"].Status);
-                var session = RDOUtils.LoadRedemptionDlls();
-                var pst = session.Stores.AddPSTStore(Path.Combine(target, "anna@contoso.test.pst"));
-                var exported = RDOUtils.GetRDOFolderFromPath(@"\Inbox", pst.IPMRootFolder, false);
-                Assert.Equal(new[] { "Budget" }, exported.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject));
-                var projects = RDOUtils.GetRDOFolderFromPath(@"\Inbox\Projects", pst.IPMRootFolder, false);
-                Assert.Equal(new[] { "Plan" }, projects.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject));
+                var pst = TestStore.OpenPst(Path.Combine(target, "anna@contoso.test.pst"));
+                Assert.Equal(new[] { "Budget" }, TestStore.Subjects(pst, @"\Inbox"));
+                Assert.Equal(new[] { "Plan" }, TestStore.Subjects(pst, @"\Inbox\Projects"));
             }
-        }
-
-        static string[] Subjects(Redemption.RDOStore pst, string path)
-        {
-            var folder = RDOUtils.GetRDOFolderFromPath(path, pst.IPMRootFolder, false);
-            return folder == null ? null : folder.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject).ToArray();
         }
 
         [Fact]
@@ -59,19 +43,19 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 var mailbox = store.Mailbox("anna@contoso.test");
-                AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Budget");
+                TestStore.AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Budget");
                 var junk = mailbox.Root.AddFolder("Junk", "IPF.Note");
-                AddMail(junk, "Spam");
-                AddMail(junk.AddFolder("Old", "IPF.Note"), "Old spam");
+                TestStore.AddMail(junk, "Spam");
+                TestStore.AddMail(junk.AddFolder("Old", "IPF.Note"), "Old spam");
                 var dumpster = mailbox.Root.AddFolder("Recoverable Items", "IPF.Note");
                 dumpster.Set("http://schemas.microsoft.com/mapi/proptag/0x10F4000B", true);
-                AddMail(dumpster.AddFolder("Deletions", "IPF.Note"), "Deleted");
+                TestStore.AddMail(dumpster.AddFolder("Deletions", "IPF.Note"), "Deleted");
                 mailbox.Save();
                 var archive = Store.OpenMailbox("anna@contoso.test", archive: true);
-                AddMail(archive.Root.AddFolder("Old Mail", "IPF.Note"), "From 2019");
+                TestStore.AddMail(archive.Root.AddFolder("Old Mail", "IPF.Note"), "From 2019");
                 var archiveDumpster = archive.Root.AddFolder("Recoverable Items", "IPF.Note");
                 archiveDumpster.Set("http://schemas.microsoft.com/mapi/proptag/0x10F4000B", true);
-                AddMail(archiveDumpster.AddFolder("Deletions", "IPF.Note"), "Deleted 2019");
+                TestStore.AddMail(archiveDumpster.AddFolder("Deletions", "IPF.Note"), "Deleted 2019");
                 archive.Save();
                 string target = Path.Combine(store.Directory, "out");
                 // As the wizard queues a mailbox with its archive: a mailbox-only item, then an archive-only item.
@@ -88,14 +72,14 @@ namespace NorraDor.Tests
                 Assert.Equal(new[] { "Successful", "Successful" }, queue.Values.Select(q => q.Status));
                 var session = RDOUtils.LoadRedemptionDlls();
                 var pst = session.Stores.AddPSTStore(Path.Combine(target, "anna@contoso.test.pst"));
-                Assert.Equal(new[] { "Budget" }, Subjects(pst, @"\Inbox"));
-                Assert.Equal(new[] { "Deleted" }, Subjects(pst, @"\Recoverable Items\Deletions"));
-                Assert.Null(Subjects(pst, @"\Junk"));
-                Assert.Null(Subjects(pst, @"\Junk\Old"));
+                Assert.Equal(new[] { "Budget" }, TestStore.Subjects(pst, @"\Inbox"));
+                Assert.Equal(new[] { "Deleted" }, TestStore.Subjects(pst, @"\Recoverable Items\Deletions"));
+                Assert.Null(TestStore.Subjects(pst, @"\Junk"));
+                Assert.Null(TestStore.Subjects(pst, @"\Junk\Old"));
                 var archivePst = session.Stores.AddPSTStore(Path.Combine(target, "anna@contoso.test-Archive.pst"));
-                Assert.Equal(new[] { "From 2019" }, Subjects(archivePst, @"\Old Mail"));
-                Assert.Equal(new[] { "Deleted 2019" }, Subjects(archivePst, @"\Recoverable Items\Deletions"));
-                Assert.Null(Subjects(archivePst, @"\Inbox"));
+                Assert.Equal(new[] { "From 2019" }, TestStore.Subjects(archivePst, @"\Old Mail"));
+                Assert.Equal(new[] { "Deleted 2019" }, TestStore.Subjects(archivePst, @"\Recoverable Items\Deletions"));
+                Assert.Null(TestStore.Subjects(archivePst, @"\Inbox"));
             }
         }
 
@@ -106,11 +90,8 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 var mailbox = store.Mailbox("anna@contoso.test");
-                var big = new StoreItem { Class = "IPM.Note" };
-                big.Set("Subject", "Big");
-                big.Set("Body", new string('x', 1500000));
-                mailbox.Root.AddFolder("Inbox", "IPF.Note").Items.Add(big);
-                AddMail(mailbox.Root.AddFolder("Later", "IPF.Note"), "After");
+                TestStore.AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Big").Set("Body", new string('x', 1500000));
+                TestStore.AddMail(mailbox.Root.AddFolder("Later", "IPF.Note"), "After");
                 mailbox.Save();
                 string target = Path.Combine(store.Directory, "out");
                 ((System.Windows.Forms.NumericUpDown)form.Controls.Find("SplitPoint", true)[0]).Value = 1;
@@ -124,10 +105,10 @@ namespace NorraDor.Tests
                 Assert.Equal("Successful", queue["0"].Status);
                 var session = RDOUtils.LoadRedemptionDlls();
                 var first = session.Stores.AddPSTStore(Path.Combine(target, "anna@contoso.test.pst"));
-                Assert.Equal(new[] { "Big" }, Subjects(first, @"\Inbox"));
-                Assert.Empty(Subjects(first, @"\Later"));
+                Assert.Equal(new[] { "Big" }, TestStore.Subjects(first, @"\Inbox"));
+                Assert.Empty(TestStore.Subjects(first, @"\Later"));
                 var second = session.Stores.AddPSTStore(Path.Combine(target, "anna@contoso.test (1).pst"));
-                Assert.Equal(new[] { "After" }, Subjects(second, @"\Later"));
+                Assert.Equal(new[] { "After" }, TestStore.Subjects(second, @"\Later"));
             }
         }
     }

@@ -13,18 +13,14 @@ namespace NorraDor.Tests
 {
     public class FilterTests
     {
-        static T Control<T>(MainForm form, string name) { return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
-
         static StoreFolder Fill(StoreFolder folder)
         {
             foreach (var mail in new[] { Tuple.Create("Budget small", 2000, new DateTime(2024, 3, 2)), Tuple.Create("Budget big", 50000, new DateTime(2024, 3, 3)),
                 Tuple.Create("Budget old", 50000, new DateTime(2023, 1, 5)), Tuple.Create("Lunch", 50000, new DateTime(2024, 3, 2)) })
             {
-                var item = new StoreItem { Class = "IPM.Note" };
-                item.Set("Subject", mail.Item1);
+                var item = TestStore.AddMail(folder, mail.Item1);
                 item.Set("Size", mail.Item2);
                 item.Set("DateTimeReceived", mail.Item3);
-                folder.Items.Add(item);
             }
             return folder;
         }
@@ -39,8 +35,7 @@ namespace NorraDor.Tests
 
         static string[] Exported(string pstPath, string folderPath)
         {
-            var pst = RDOUtils.LoadRedemptionDlls().Stores.AddPSTStore(pstPath);
-            return RDOUtils.GetRDOFolderFromPath(folderPath, pst.IPMRootFolder, false).Items.Cast<Redemption.RDOMail>().Select(m => m.Subject).OrderBy(s => s).ToArray();
+            return TestStore.Subjects(TestStore.OpenPst(pstPath), folderPath).OrderBy(s => s).ToArray();
         }
 
         [Fact]
@@ -54,9 +49,9 @@ namespace NorraDor.Tests
                 mailbox.Save();
                 string query = FilterTab(form, f =>
                 {
-                    Control<CheckBox>(f, "SizeFilterEnabled").Checked = true;
-                    Control<RadioButton>(f, "greatorThanSizeRadio").Checked = true;
-                    Control<NumericUpDown>(f, "SizeFilterNumber").Value = 10;
+                    TestStore.Control<CheckBox>(f, "SizeFilterEnabled").Checked = true;
+                    TestStore.Control<RadioButton>(f, "greatorThanSizeRadio").Checked = true;
+                    TestStore.Control<NumericUpDown>(f, "SizeFilterNumber").Value = 10;
                 });
                 string target = Path.Combine(store.Directory, "out");
                 var queue = new Dictionary<string, ExportQueueItem>
@@ -83,12 +78,12 @@ namespace NorraDor.Tests
                 pf.Save();
                 string query = FilterTab(form, f =>
                 {
-                    Control<CheckBox>(f, "SubjectFilterEnable").Checked = true;
-                    Control<RadioButton>(f, "SubjectContainsString").Checked = true;
-                    Control<TextBox>(f, "SubjectFilterSearchText").Text = "Budget";
-                    Control<CheckBox>(f, "DateTimeEnabled").Checked = true;
-                    Control<DateTimePicker>(f, "StateDateTimePicker").Value = new DateTime(2024, 3, 1);
-                    Control<DateTimePicker>(f, "EndDateTimePicker").Value = new DateTime(2024, 3, 3);
+                    TestStore.Control<CheckBox>(f, "SubjectFilterEnable").Checked = true;
+                    TestStore.Control<RadioButton>(f, "SubjectContainsString").Checked = true;
+                    TestStore.Control<TextBox>(f, "SubjectFilterSearchText").Text = "Budget";
+                    TestStore.Control<CheckBox>(f, "DateTimeEnabled").Checked = true;
+                    TestStore.Control<DateTimePicker>(f, "StateDateTimePicker").Value = new DateTime(2024, 3, 1);
+                    TestStore.Control<DateTimePicker>(f, "EndDateTimePicker").Value = new DateTime(2024, 3, 3);
                 });
                 string target = Path.Combine(store.Directory, "out");
                 var queue = new Dictionary<string, ExportQueueItem>

@@ -10,13 +10,6 @@ namespace NorraDor.Tests
 {
     public class ImportTests
     {
-        static void AddMail(StoreFolder folder, string subject)
-        {
-            var item = new StoreItem { Class = "IPM.Note" };
-            item.Set("Subject", subject);
-            folder.Items.Add(item);
-        }
-
         /// <summary>Resets the import pages, queues the PST as the queue add button does and runs the import routine.</summary>
         static ImportQueueItem Import(MainForm form, string smtp, string pstPath)
         {
@@ -38,8 +31,8 @@ namespace NorraDor.Tests
                 string pstPath = Path.Combine(store.Directory, "old.pst");
                 var pst = Store.Open(pstPath);
                 var projects = pst.Root.AddFolder("Projects", "IPF.Note");
-                AddMail(projects, "Budget");
-                AddMail(projects, "Plan");
+                TestStore.AddMail(projects, "Budget");
+                TestStore.AddMail(projects, "Plan");
                 pst.Save();
 
                 ImportQueueItem item = Import(form, "ben@contoso.test", pstPath);
@@ -65,7 +58,7 @@ namespace NorraDor.Tests
                 pf.Save();
                 string pstPath = Path.Combine(store.Directory, "team.pst");
                 var pst = Store.Open(pstPath);
-                AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Budget");
+                TestStore.AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Budget");
                 pst.Save();
 
                 // As QueueAdd_Click queues a PST for a public folder destination.

@@ -20,11 +20,7 @@ namespace NorraDor.Tests
                 var pf = Store.OpenPublicFolders();
                 var sales = pf.Root.AddFolder("Sales", "IPF.Note");
                 foreach (string subject in new[] { "Offer", "Order" })
-                {
-                    var item = new StoreItem { Class = "IPM.Note" };
-                    item.Set("Subject", subject);
-                    sales.Items.Add(item);
-                }
+                    TestStore.AddMail(sales, subject);
                 pf.Save();
                 string target = Path.Combine(store.Directory, "out");
                 // As the wizard queues an online public folder: by its source key, neither mailbox nor archive.
@@ -36,10 +32,7 @@ namespace NorraDor.Tests
                 form.MainExportQueue(queue, "admin@contoso.test", "secret", false, "", false);
 
                 Assert.Equal("Successful", queue["0"].Status);
-                var session = RDOUtils.LoadRedemptionDlls();
-                var pst = session.Stores.AddPSTStore(Path.Combine(target, "_Sales.pst"));
-                var exported = RDOUtils.GetRDOFolderFromPath(@"\Sales", pst.IPMRootFolder, false);
-                Assert.Equal(new[] { "Offer", "Order" }, exported.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject).OrderBy(s => s));
+                Assert.Equal(new[] { "Offer", "Order" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "_Sales.pst")), @"\Sales").OrderBy(s => s));
             }
         }
     }

@@ -10,8 +10,6 @@ namespace NorraDor.Tests
 {
     public class SyncTests
     {
-        static T Control<T>(MainForm form, string name) { return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form); }
-
         [Fact]
         public void HierarchySyncCreatesTheSourceFolderWithItsPermissionUnderTheDestination()
         {
@@ -24,11 +22,11 @@ namespace NorraDor.Tests
                 var target = pf.Root.AddFolder("Migrated", "IPF.Note");
                 pf.Root.AddFolder("Sales", "IPF.Note").Permissions.Add(new StorePermission { User = "bert@contoso.test", Rights = 0x401 });
                 pf.Save();
-                Control<TextBox>(form, "unUserName").Text = "admin@contoso.test";
-                Control<TextBox>(form, "pnPassword").Text = "secret";
-                Control<RadioButton>(form, "pfrUseEWS").Checked = true;
-                Control<CheckBox>(form, "pfMigratePermissions").Checked = true;
-                Control<RadioButton>(form, "pfMigratePermissionsSMTPAddress").Checked = true;
+                TestStore.Control<TextBox>(form, "unUserName").Text = "admin@contoso.test";
+                TestStore.Control<TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.Control<RadioButton>(form, "pfrUseEWS").Checked = true;
+                TestStore.Control<CheckBox>(form, "pfMigratePermissions").Checked = true;
+                TestStore.Control<RadioButton>(form, "pfMigratePermissionsSMTPAddress").Checked = true;
                 // The source is picked in the dialog that SelectPublicFolder shows, as in the window.
                 MainForm.DestinationPublicFolderEWS = null;
                 EventHandler pick = null;
@@ -46,7 +44,7 @@ namespace NorraDor.Tests
                 MainForm.SelectedPublicFolderDestination = new[] { @"\Migrated", target.Id };
 
                 typeof(MainForm).GetMethod("pfHfcStartSync_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
-                while (!Control<Button>(form, "pfHfcStartSync").Enabled)
+                while (!TestStore.Control<Button>(form, "pfHfcStartSync").Enabled)
                     Application.DoEvents();
 
                 var created = Store.OpenPublicFolders().Root.Child("Migrated").Child("Sales");

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using LocalStore;
+using NorraDor.RedemptionCode;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -42,6 +45,33 @@ namespace NorraDor.Tests
             System.IO.Directory.CreateDirectory(Store.MailboxDirectory(smtp));
             File.WriteAllText(Path.Combine(Store.MailboxDirectory(smtp), "password.txt"), password);
             return Store.OpenMailbox(smtp);
+        }
+
+        /// <summary>Puts a message with this subject into the folder and returns it.</summary>
+        public static StoreItem AddMail(StoreFolder folder, string subject)
+        {
+            var item = new StoreItem { Class = "IPM.Note" };
+            item.Set("Subject", subject);
+            folder.Items.Add(item);
+            return item;
+        }
+
+        /// <summary>The subjects in a PST folder, read through RDOUtils in store order; null when the folder is not there.</summary>
+        public static string[] Subjects(Redemption.RDOStore pst, string path)
+        {
+            var folder = RDOUtils.GetRDOFolderFromPath(path, pst.IPMRootFolder, false);
+            return folder == null ? null : folder.Items.Cast<Redemption.RDOMail>().Select(m => m.Subject).ToArray();
+        }
+
+        public static Redemption.RDOStore OpenPst(string path)
+        {
+            return RDOUtils.LoadRedemptionDlls().Stores.AddPSTStore(path);
+        }
+
+        /// <summary>A control or field of the main window, as the wizard's own code sees it.</summary>
+        public static T Control<T>(MainForm form, string name)
+        {
+            return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         public void Dispose()

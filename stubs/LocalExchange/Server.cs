@@ -1,4 +1,4 @@
-// Stand-in for the Exchange server: POX autodiscover and the EWS SOAP operations NorraDor sends, served over local HTTP from LocalStore.
+// Stand-in for the Exchange server: POX autodiscover, the EWS SOAP operations NorraDor sends and (Shell.cs) its remote PowerShell cmdlets, served over local HTTP from LocalStore.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +12,7 @@ using LocalStore;
 
 namespace LocalExchange
 {
-    public static class Server
+    public static partial class Server
     {
         const string M = "http://schemas.microsoft.com/exchange/services/2006/messages";
         const string T = "http://schemas.microsoft.com/exchange/services/2006/types";
@@ -67,6 +67,7 @@ namespace LocalExchange
             }
             string path = ctx.Request.Url.AbsolutePath.ToLowerInvariant();
             if (ctx.Request.HttpMethod != "POST") { Reply(ctx, 200, ""); return; }
+            if (path.Contains("/powershell")) { Reply(ctx, 200, Shell(user, System.Xml.Linq.XElement.Load(ctx.Request.InputStream))); return; }
             var doc = new XmlDocument { XmlResolver = null };
             doc.Load(ctx.Request.InputStream);
             if (path.EndsWith("/autodiscover/autodiscover.xml")) { Reply(ctx, 200, Autodiscover(ctx, doc)); return; }

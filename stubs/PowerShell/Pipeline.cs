@@ -1,5 +1,6 @@
 // Stand-in for Runspace.CreatePipeline and Pipeline, which the PowerShell Standard reference library leaves out:
-// the same calls, run through the PowerShell class on the given runspace.
+// the same calls, run through the PowerShell class on the given runspace. Part of the stand-in assembly here, and
+// compiled into the cmdlet module against PowerShell Standard.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 

@@ -37,6 +37,32 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void TheWizardListsTheMailboxesOverRemotePowerShellAndMovesOnToTheExport()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                store.Mailbox("anna@contoso.test");
+                Store.OpenMailbox("anna@contoso.test", archive: true).Save();
+                var next = typeof(MainForm).GetMethod("NextButton_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "exportToPST").Checked = true;
+                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "admin@contoso.test";
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.Control<System.Windows.Forms.CheckBox>(form, "ShowMBSize").Checked = true;
+
+                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+
+                Assert.Equal("ExportTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
+                var listed = MainForm.dmDestinationMailboxList.Values.ToDictionary(m => m.PrimarySMTPAddress);
+                Assert.Equal(new[] { "admin@contoso.test", "anna@contoso.test" }, listed.Keys.OrderBy(k => k));
+                Assert.True(listed["anna@contoso.test"].ArchiveEnabled);
+                Assert.False(listed["admin@contoso.test"].ArchiveEnabled);
+            }
+        }
+
+        [Fact]
         public void ArchiveDumpsterAndExcludedFoldersEachEndUpAsAsked()
         {
             using (var store = new TestStore())

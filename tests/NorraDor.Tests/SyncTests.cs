@@ -47,7 +47,10 @@ namespace NorraDor.Tests
                 while (!TestStore.Control<Button>(form, "pfHfcStartSync").Enabled)
                     Application.DoEvents();
 
-                var created = Store.OpenPublicFolders().Root.Child("Migrated").Child("Sales");
+                // The admin is made owner of the destination over remote PowerShell before the folders are created.
+                var destination = Store.OpenPublicFolders().Root.Child("Migrated");
+                Assert.Equal("Owner", destination.Permissions.Single(p => p.User == "admin@contoso.test").Level);
+                var created = destination.Child("Sales");
                 Assert.NotNull(created);
                 var permission = created.Permissions.Single();
                 Assert.Equal("bert@contoso.test", permission.User);

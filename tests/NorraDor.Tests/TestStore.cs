@@ -15,7 +15,7 @@ namespace NorraDor.Tests
     {
         public readonly string Directory = Path.Combine(Path.GetTempPath(), "norrador-" + Guid.NewGuid().ToString("N"));
 
-        /// <summary>The local Exchange stand-in, started once on a free port for the autodiscover and EWS calls.</summary>
+        /// <summary>The local Exchange stand-in, started once on a free port for the autodiscover, EWS and remote PowerShell calls.</summary>
         static readonly int Port = StartExchange();
 
         static int StartExchange()
@@ -32,6 +32,7 @@ namespace NorraDor.Tests
         {
             Environment.SetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL", "http://localhost:" + Port + "/autodiscover/autodiscover.xml");
             Environment.SetEnvironmentVariable("NORRADOR_EWS_URL", "http://localhost:" + Port + "/EWS/Exchange.asmx");
+            MainForm.PSServerName = "localhost:" + Port + "/PowerShell";
             System.IO.Directory.CreateDirectory(Directory);
             Environment.SetEnvironmentVariable("NORRADOR_STORE", Directory);
             Environment.SetEnvironmentVariable("userprofile", Directory);

@@ -11,13 +11,13 @@ namespace NorraDor.Tests
     public class ImportTests
     {
         /// <summary>Resets the import pages, queues the PST as the queue add button does and runs the import routine.</summary>
-        static ImportQueueItem Import(MainForm form, string smtp, string pstPath)
+        static ImportQueueItem Import(MainForm form, string smtp, string pstPath, string filter = "")
         {
             typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
             ImportQueueItem item = MigratorFactor.AddPSTToQueue(smtp, "", pstPath, smtp, "secret", false, false, false, 0, new ImportOptionsConfig());
             MainForm.pstImportList.Add("0", item);
             form.pstImportdt.Rows.Add(0, item.ImportType, smtp, Path.GetFileName(pstPath), Path.GetDirectoryName(pstPath), "Mailbox", "Queued");
-            typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { smtp, "secret", false, "" });
+            typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { smtp, "secret", false, filter });
             return item;
         }
 
@@ -43,6 +43,69 @@ namespace NorraDor.Tests
 
                 var imported = Store.OpenMailbox("ben@contoso.test").Root.Child("Projects");
                 Assert.Equal(new[] { "Budget", "Plan" }, imported.Items.Select(i => i.GetString("Subject")).OrderBy(s => s));
+            }
+        }
+
+        [Fact]
+        public void AQueueLoadedFromCsvImportsItsPstAndItsHistoryLoadsTheQueueAgain()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("ben@contoso.test");
+                string pstPath = Path.Combine(store.Directory, "old.pst");
+                var pst = Store.Open(pstPath);
+                TestStore.AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Budget");
+                pst.Save();
+                string csv = Path.Combine(store.Directory, "queue.csv");
+                File.WriteAllText(csv, "Mailbox,PSTFileName,Destination\nben@contoso.test,\"" + pstPath + "\",Mailbox\n");
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "ben@contoso.test";
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+
+                // As the credentials page's Next leaves the import pages.
+                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.AnswerFileDialog(csv);
+                typeof(MainForm).GetMethod("ImportFromCSV_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                Assert.Equal(pstPath, MainForm.pstImportList["0"].PSTFileName);
+                typeof(MainForm).GetMethod("FromPSTStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
+                    System.Windows.Forms.Application.DoEvents();
+
+                // Without a UsePSTRootName column the PST's folders go under a folder named after the file.
+                Assert.Equal(new[] { "Budget" }, Store.OpenMailbox("ben@contoso.test").Root.Child("old").Child("Projects").Items.Select(i => i.GetString("Subject")));
+                // The started import kept its queue in the history, which loads back into an empty queue.
+                string history = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(store.Directory) + "*.imp").Single();
+                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.AnswerFileDialog(history);
+                typeof(MainForm).GetMethod("Importyhistory_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                Assert.Equal(new[] { "ben@contoso.test" }, MainForm.pstImportList.Values.Select(i => i.PrimarySMTPAddress));
+                Assert.Equal(pstPath, MainForm.pstImportList.Values.Single().PSTFileName);
+            }
+        }
+
+        [Fact]
+        public void AFilteredPstImportBringsOnlyTheItemsWhoseSubjectMatches()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("ben@contoso.test");
+                string pstPath = Path.Combine(store.Directory, "old.pst");
+                var pst = Store.Open(pstPath);
+                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
+                TestStore.AddMail(projects, "Budget 2024");
+                TestStore.AddMail(projects, "Lunch");
+                pst.Save();
+                // The filter tab as the user fills it; its Next builds the import's restriction.
+                TestStore.Control<System.Windows.Forms.CheckBox>(form, "SubjectFilterEnable").Checked = true;
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "SubjectFilterSearchText").Text = "Budget";
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "SubjectContainsString").Checked = true;
+                typeof(MainForm).GetMethod("buildFilterString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+
+                Assert.Equal("Successful", Import(form, "ben@contoso.test", pstPath, form.FilterString).Status);
+
+                var imported = Store.OpenMailbox("ben@contoso.test").Root.Child("Projects");
+                Assert.Equal(new[] { "Budget 2024" }, imported.Items.Select(i => i.GetString("Subject")));
             }
         }
 

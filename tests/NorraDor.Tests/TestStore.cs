@@ -75,9 +75,27 @@ namespace NorraDor.Tests
             return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
+        /// <summary>Answers the next file dialog with this path, as a user typing it and pressing Open.</summary>
+        public static void AnswerFileDialog(string path)
+        {
+            EventHandler answer = null;
+            answer = (s, e) =>
+            {
+                var dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Text == "Open");
+                if (dialog == null) return;
+                System.Windows.Forms.Application.Idle -= answer;
+                dialog.Controls.OfType<System.Windows.Forms.ComboBox>().First(c => c.DropDownStyle == System.Windows.Forms.ComboBoxStyle.DropDown).Text = path;
+                dialog.Controls.OfType<System.Windows.Forms.Button>().First(b => b.Text == "Open").PerformClick();
+            };
+            System.Windows.Forms.Application.Idle += answer;
+        }
+
         public void Dispose()
         {
             try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
+            // The program's own paths join "\Pridavex\..." to userprofile, which off Windows names entries beside the folder.
+            foreach (string entry in System.IO.Directory.GetFileSystemEntries(Path.GetTempPath(), Path.GetFileName(Directory) + "\\*"))
+                try { if (File.Exists(entry)) File.Delete(entry); else System.IO.Directory.Delete(entry, true); } catch (IOException) { }
         }
     }
 }

@@ -852,13 +852,15 @@ namespace NorraDor
 						cpTargetName.Text = "PST Name : ";
 						ImportStreamBox.Visible = false;
 						ImportQueueBox.Visible = true;
-						pstImportGrid2.DataSource = pstExportdt;
 						// The Status column is added only while the table still has its six base
 						// columns, so it always lands at index 6. Re-entering this tab finds seven
 						// columns and adds nothing, which keeps dr[6] pointing at Status.
 						if (pstExportdt.Columns.Count == 6) {
 							pstExportdt.Columns.Add("Status");
 						}
+						// Bound once Status is in the table: a grid bound before does not show a column added
+						// later under Mono, and the Sort below reads Columns[6].
+						pstImportGrid2.DataSource = pstExportdt;
 						foreach (DataRow dr in pstExportdt.Rows) {
 							dr[6] = "Queued";
 						}

@@ -228,33 +228,52 @@ namespace NorraDor
             isDataGrid.DataSource = pstImportdt;
         }
 
-        private void LoadImportHistory()
+        /// <summary>
+        /// The queue items of a history file picked in folder (under ExchangeMigrator), saved as DataContract XML
+        /// when an import or export starts; none when the dialog is cancelled or the file can't be read.
+        /// </summary>
+        private List<T> ReadHistory<T>(string folder)
         {
-            // Reads a queue saved as DataContract XML, the form NextButton_Click uses for ExportHistory.
             OpenFileDialog oFiles = new OpenFileDialog();
-            oFiles.InitialDirectory = Environment.GetEnvironmentVariable("userprofile") + @"\Pridavex\ExchangeMigrator\ImportHistory";
+            oFiles.InitialDirectory = Environment.GetEnvironmentVariable("userprofile") + @"\Pridavex\ExchangeMigrator\" + folder;
             if (oFiles.ShowDialog() != DialogResult.OK)
-                return;
+                return new List<T>();
             try
             {
                 using (FileStream fs = File.OpenRead(oFiles.FileName))
-                {
-                    DataContractSerializer ser = new DataContractSerializer(typeof(Dictionary<string, ImportQueueItem>));
-                    foreach (ImportQueueItem item in ((Dictionary<string, ImportQueueItem>)ser.ReadObject(fs)).Values)
-                    {
-                        item.QueueNumber = QueueNumber.ToString();
-                        pstImportList.Add(item.QueueNumber, item);
-                        pstImportdt.Rows.Add(QueueNumber, item.ImportType, item.PrimarySMTPAddress, Path.GetFileName(item.PSTFileName), Path.GetDirectoryName(item.PSTFileName), item.useArchive ? "Archive" : "Mailbox", "Queued");
-                        QueueNumber++;
-                    }
-                }
+                    return ((Dictionary<string, T>)new DataContractSerializer(typeof(Dictionary<string, T>)).ReadObject(fs)).Values.ToList();
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Problem loading history file " + ex.Message);
+                return new List<T>();
+            }
+        }
+
+        private void LoadImportHistory()
+        {
+            foreach (ImportQueueItem item in ReadHistory<ImportQueueItem>("ImportHistory"))
+            {
+                item.QueueNumber = QueueNumber.ToString();
+                pstImportList.Add(item.QueueNumber, item);
+                pstImportdt.Rows.Add(QueueNumber, item.ImportType, item.PrimarySMTPAddress, Path.GetFileName(item.PSTFileName), Path.GetDirectoryName(item.PSTFileName), item.useArchive ? "Archive" : "Mailbox", "Queued");
+                QueueNumber++;
             }
             pstImportGrid3.DataSource = pstImportdt;
             isDataGrid.DataSource = pstImportdt;
+        }
+
+        /// <summary>Export tab's Load from History: queues again the mailboxes of an export that the tab's Next saved in ExportHistory.</summary>
+        private void LoadFromHistory_Click(object sender, EventArgs e)
+        {
+            foreach (ExportQueueItem item in ReadHistory<ExportQueueItem>("ExportHistory"))
+            {
+                item.QueueNumber = QueueNumber.ToString();
+                pstExportList.Add(item.QueueNumber, item);
+                pstExportdt.Rows.Add(new object[] { QueueNumber, item.ExportMailbox, item.ExpMailbox.ToString(), item.ExpArchive.ToString(), item.FilterFolders, item.DestinationDirectory });
+                QueueNumber++;
+            }
+            ExportQueueGrid.DataSource = pstExportdt;
         }
 
         private void Importyhistory_Click(object sender, EventArgs e)

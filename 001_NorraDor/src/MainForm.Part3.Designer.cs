@@ -36,6 +36,7 @@ namespace NorraDor
             Lay(this.SelectSourceMailbox, "SelectSourceMailbox", this.SourceExportOptionsGroups, 9, 40, 180, 25, "Select Mailbox");
             Lay(this.ExportFromCSV, "ExportFromCSV", this.SourceExportOptionsGroups, 9, 70, 180, 25, "Add from CSV");
             this.ExportFromCSV.Click += new System.EventHandler(this.button2_Click_1);
+            this.LoadFromHistory.Click += new System.EventHandler(this.LoadFromHistory_Click);
             this.SourceExportOptionsGroups.Controls.Add(this.csvExportHelp);
             Lay(this.LoadFromHistory, "LoadFromHistory", this.SourceExportOptionsGroups, 9, 100, 180, 25, "Load from History");
             Lay(this.expMailbox, "expMailbox", this.SourceExportOptionsGroups, 9, 130, 95, 17, "Export Mailbox");

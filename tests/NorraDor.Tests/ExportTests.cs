@@ -63,6 +63,42 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void AnExportStartedOnTheExportTabIsKeptInItsHistoryAndLoadsBackIntoTheQueue()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var mailbox = store.Mailbox("anna@contoso.test");
+                TestStore.AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Budget");
+                mailbox.Save();
+                string target = Path.Combine(store.Directory, "out");
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "admin@contoso.test";
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<System.Windows.Forms.TabPage>(form, "ExportTab");
+                // The queue as the export tab's add button leaves it.
+                MainForm.pstExportList.Clear();
+                MainForm.pstExportList.Add("0", new ExportQueueItem { QueueNumber = "0", ExportMailbox = "anna@contoso.test", ExpMailbox = true, DestinationDirectory = target });
+                form.pstExportdt.Rows.Add(new object[] { 0, "anna@contoso.test", "True", "False", false, target });
+                var next = typeof(MainForm).GetMethod("NextButton_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+
+                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+                while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
+                    System.Windows.Forms.Application.DoEvents();
+
+                Assert.Equal(new[] { "Budget" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox"));
+                string history = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(store.Directory) + "*.exp").Single();
+                MainForm.pstExportList.Clear();
+                form.pstExportdt.Rows.Clear();
+                TestStore.AnswerFileDialog(history);
+                typeof(MainForm).GetMethod("LoadFromHistory_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                var queued = MainForm.pstExportList.Values.Single();
+                Assert.Equal("anna@contoso.test", queued.ExportMailbox);
+                Assert.Equal(target, queued.DestinationDirectory);
+            }
+        }
+
+        [Fact]
         public void ArchiveDumpsterAndExcludedFoldersEachEndUpAsAsked()
         {
             using (var store = new TestStore())

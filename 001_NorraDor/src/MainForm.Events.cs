@@ -456,7 +456,12 @@ namespace NorraDor
             NextButton.Text = "Start Export";
         }
 
-        private void eDiscQueryBuilder_Click(object sender, EventArgs e) { }
+        private void eDiscQueryBuilder_Click(object sender, EventArgs e)
+        {
+            new eDiscoveryQueryBuilder().ShowDialog();
+            if (eDiscoveryQuerys.Count > 0)
+                eDiscBuild.Checked = true;
+        }
         private void eDiscShowKeyWordStats_Click(object sender, EventArgs e) { ShowDiscoveryKeyWordStats(); }
         private void eDiscPreviewItems_Click(object sender, EventArgs e) { eDiscoveryResultPages = new Dictionary<string, eDiscoveryResults>(); eDiscoveryResultPageNumber = 0; ShowDiscoveryPreviewPage(); }
         private void eDiscprvNext_Click(object sender, EventArgs e) { eDiscoveryResultPageNumber++; ShowDiscoveryPreviewPage(); }

@@ -218,18 +218,35 @@ namespace LocalExchange
             return sb.ToString();
         }
 
-        /// <summary>A keyword query: "a OR b" alternatives, each a list of terms that must all match; a term "name:value"
-        /// tests that property, a bare word the subject or body (ignoring case).</summary>
+        /// <summary>Item classes of the KQL kind: values.</summary>
+        static readonly Dictionary<string, string[]> Kinds = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "email", new[] { "IPM.Note" } }, { "meetings", new[] { "IPM.Appointment", "IPM.Schedule" } }, { "contacts", new[] { "IPM.Contact" } },
+            { "tasks", new[] { "IPM.Task" } }, { "notes", new[] { "IPM.StickyNote" } }
+        };
+
+        /// <summary>A keyword query: "a OR b" alternatives, each a list of terms that must all match (NOT before a term: must
+        /// not match); a term "name:value" tests that property (kind: the item class), a bare word the subject or body (ignoring case).</summary>
         static bool Matches(StoreItem item, string query)
         {
             return query.Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries).Any(alt =>
-                alt.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(t => t != "AND").All(raw =>
+            {
+                bool negate = false;
+                foreach (string raw in alt.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(t => t != "AND"))
                 {
+                    if (raw == "NOT") { negate = true; continue; }
                     string t = raw.Trim('"', '(', ')'); int c = t.IndexOf(':');
                     string[] props = c > 0 ? new[] { t.Substring(0, c) } : new[] { "Subject", "Body" };
                     string val = c > 0 ? t.Substring(c + 1).Trim('"') : t;
-                    return props.Any(p => (item.GetString(p) ?? "").IndexOf(val, StringComparison.OrdinalIgnoreCase) >= 0);
-                }));
+                    string[] classes;
+                    bool hit = props[0] == "kind" && Kinds.TryGetValue(val, out classes)
+                        ? classes.Any(k => (item.Class ?? "").StartsWith(k, StringComparison.OrdinalIgnoreCase))
+                        : props.Any(p => (item.GetString(p) ?? "").IndexOf(val, StringComparison.OrdinalIgnoreCase) >= 0);
+                    if (hit == negate) return false;
+                    negate = false;
+                }
+                return true;
+            });
         }
 
         static string X(object v) { return SecurityElement.Escape(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) ?? ""); }

@@ -67,6 +67,40 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void TheQueryBuilderConditionsAreJoinedIntoTheSearch()
+        {
+            using (var store = new TestStore())
+            using (var form = SearchForm(store, ""))
+            {
+                MainForm.eDiscoveryQuerys.Clear();
+                // Subject budget, then NOT subject review, added in the builder as a user would.
+                EventHandler build = null;
+                build = (s, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<NorraDor.Forms.eDiscoveryQueryBuilder>().FirstOrDefault();
+                    if (dialog == null) return;
+                    Application.Idle -= build;
+                    var lists = dialog.Controls.OfType<ComboBox>().ToList();
+                    var value = dialog.Controls.OfType<TextBox>().Single();
+                    var add = dialog.Controls.OfType<Button>().Single(b => b.Name == "AddQuery");
+                    value.Text = "budget";
+                    add.PerformClick();
+                    lists[2].SelectedItem = "NOT";
+                    value.Text = "review";
+                    add.PerformClick();
+                    dialog.Controls.OfType<Button>().Single(b => b.Name == "QueryOK").PerformClick();
+                };
+                Application.Idle += build;
+                Click(form, "eDiscQueryBuilder_Click");
+                Assert.True(TestStore.Control<RadioButton>(form, "eDiscBuild").Checked);
+
+                Click(form, "eDiscPreviewItems_Click");
+
+                Assert.Equal(new[] { "Budget 2026" }, MainForm.LastDiscoveryResult.eDiscoveryItems.Values.SelectMany(l => l).Select(i => i.Subject));
+            }
+        }
+
+        [Fact]
         public void ExportOfTheSearchWritesOnlyTheMatchingItemsToThePst()
         {
             using (var store = new TestStore())

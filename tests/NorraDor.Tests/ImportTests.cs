@@ -11,13 +11,13 @@ namespace NorraDor.Tests
     public class ImportTests
     {
         /// <summary>Resets the import pages, queues the PST as the queue add button does and runs the import routine.</summary>
-        static ImportQueueItem Import(MainForm form, string smtp, string pstPath, string filter = "")
+        static ImportQueueItem Import(MainForm form, string smtp, string pstPath, string filter = "", bool office365 = false)
         {
             typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
             ImportQueueItem item = MigratorFactor.AddPSTToQueue(smtp, "", pstPath, smtp, "secret", false, false, false, 0, new ImportOptionsConfig());
             MainForm.pstImportList.Add("0", item);
             form.pstImportdt.Rows.Add(0, item.ImportType, smtp, Path.GetFileName(pstPath), Path.GetDirectoryName(pstPath), "Mailbox", "Queued");
-            typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { smtp, "secret", false, filter });
+            typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { smtp, "secret", office365, filter });
             return item;
         }
 
@@ -106,6 +106,34 @@ namespace NorraDor.Tests
 
                 var imported = Store.OpenMailbox("ben@contoso.test").Root.Child("Projects");
                 Assert.Equal(new[] { "Budget 2024" }, imported.Items.Select(i => i.GetString("Subject")));
+            }
+        }
+
+        [Fact]
+        public void AnItemOverTheOffice365SizeLimitIsLeftOutOfTheImportAndCounted()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("ben@contoso.test");
+                string pstPath = Path.Combine(store.Directory, "old.pst");
+                var pst = Store.Open(pstPath);
+                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
+                TestStore.AddMail(projects, "Plan").Set("Size", 20000);
+                TestStore.AddMail(projects, "Scan").Set("Size", 3 * 1024 * 1024);
+                pst.Save();
+                MainForm.MaxMessageSizeLimit = 2;
+                try
+                {
+                    Assert.Equal("Successful", Import(form, "ben@contoso.test", pstPath, office365: true).Status);
+                }
+                finally
+                {
+                    MainForm.MaxMessageSizeLimit = 25;
+                }
+
+                Assert.Equal(1, MainForm.overSizeCount);
+                Assert.Equal(new[] { "Plan" }, Store.OpenMailbox("ben@contoso.test").Root.Child("Projects").Items.Select(i => i.GetString("Subject")));
             }
         }
 

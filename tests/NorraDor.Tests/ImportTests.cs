@@ -138,6 +138,31 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void APstImportedToTheArchiveLandsInTheArchive()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("ben@contoso.test");
+                Store.OpenMailbox("ben@contoso.test", archive: true).Save();
+                string pstPath = Path.Combine(store.Directory, "old.pst");
+                var pst = Store.Open(pstPath);
+                TestStore.AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Plan");
+                pst.Save();
+                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                ImportQueueItem item = MigratorFactor.AddPSTToQueue("ben@contoso.test", "", pstPath, "ben@contoso.test", "secret", true, false, false, 0, new ImportOptionsConfig());
+                MainForm.pstImportList.Add("0", item);
+                form.pstImportdt.Rows.Add(0, item.ImportType, "ben@contoso.test", "old.pst", store.Directory, "Archive", "Queued");
+                typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "ben@contoso.test", "secret", false, "" });
+
+                Assert.True(item.useArchive);
+                Assert.Equal("Successful", item.Status);
+                Assert.Equal(new[] { "Plan" }, Store.OpenMailbox("ben@contoso.test", archive: true).Root.Child("Projects").Items.Select(i => i.GetString("Subject")));
+                Assert.Null(Store.OpenMailbox("ben@contoso.test").Root.Child("Projects"));
+            }
+        }
+
+        [Fact]
         public void APstImportedToAPublicFolderHoldsItsItemsInThePublicFolderStore()
         {
             using (var store = new TestStore())

@@ -2,6 +2,7 @@ using Redemption;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
 using NorraDor.Custom_Objects;
@@ -28,6 +29,12 @@ namespace NorraDor.FolderProcessing
                     RDOSession.LogonHostedExchangeMailbox(QueuetItem.PrimarySMTPAddress, unUserName, pnPassword);
                 LoggedOn = true;
                 ImportStore = QueuetItem.PublicFolderDestination ? RDOSession.Stores.FindExchangePublicFoldersStore() : RDOSession.Stores.DefaultStore;
+                if (QueuetItem.useArchive && !QueuetItem.PublicFolderDestination)
+                {
+                    // The archive is the profile's other Exchange store: neither the mailbox nor the public folders.
+                    RDOStore publicFolders = RDOSession.Stores.FindExchangePublicFoldersStore();
+                    ImportStore = RDOSession.Stores.Cast<RDOStore>().First(st => st.EntryID != ImportStore.EntryID && (publicFolders == null || st.EntryID != publicFolders.EntryID));
+                }
                 TempPstFile = Path.Combine(Path.GetTempPath(), "Slot" + SlotNumber + "-" + Guid.NewGuid().ToString() + ".pst");
                 TempUploadStore = RDOSession.Stores.AddPSTStore(TempPstFile, 2, "Upload Slot " + SlotNumber);
                 Utils.DebugLog("Slot " + SlotNumber + " logged on to " + QueuetItem.PrimarySMTPAddress, false);

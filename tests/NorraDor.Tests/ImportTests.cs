@@ -84,6 +84,74 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void APstRemovedFromTheQueueIsNotImported()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("ben@contoso.test");
+                form.Show();
+                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "ben@contoso.test";
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                foreach (string name in new[] { "first", "second" })
+                {
+                    string pstPath = Path.Combine(store.Directory, name + ".pst");
+                    var pst = Store.Open(pstPath);
+                    TestStore.AddMail(pst.Root.AddFolder(name, "IPF.Note"), "From " + name);
+                    pst.Save();
+                    // The import page's source and destination as its two select buttons leave them.
+                    TestStore.Control<System.Windows.Forms.Label>(form, "pstFullName").Text = pstPath;
+                    MainForm.selectedMailbox = "ben@contoso.test";
+                    typeof(MainForm).GetMethod("isAddToQueue_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                }
+                var grid = TestStore.Control<System.Windows.Forms.DataGridView>(form, "isDataGrid");
+                grid.ClearSelection();
+                grid.Rows[0].Selected = true;
+
+                typeof(MainForm).GetMethod("isRemoveFromQueue_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                typeof(MainForm).GetMethod("FromPSTStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
+                    System.Windows.Forms.Application.DoEvents();
+
+                Assert.Equal(new[] { "second" }, Store.OpenMailbox("ben@contoso.test").Root.Folders.Select(f => f.Name));
+            }
+        }
+
+        [Fact]
+        public void AnItemWhoseKeyIsAlreadyInTheMailboxIsNotImportedAgain()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                const string searchKey = "http://schemas.microsoft.com/mapi/proptag/0x300B0102";
+                var mailbox = store.Mailbox("ben@contoso.test");
+                // A copy of "Budget" reached the mailbox before, by another way than this import.
+                TestStore.AddMail(mailbox.Root.AddFolder("Projects", "IPF.Note"), "Budget").Set(searchKey, new byte[] { 1, 2, 3 });
+                mailbox.Save();
+                string pstPath = Path.Combine(store.Directory, "old.pst");
+                var pst = Store.Open(pstPath);
+                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
+                TestStore.AddMail(projects, "Budget").Set(searchKey, new byte[] { 1, 2, 3 });
+                TestStore.AddMail(projects, "Plan").Set(searchKey, new byte[] { 4, 5, 6 });
+                pst.Save();
+                // The import page's duplicate option unticked: duplicates are found by their keys.
+                MainForm.UseKeys = true;
+                try
+                {
+                    Assert.Equal("Successful", Import(form, "ben@contoso.test", pstPath).Status);
+                }
+                finally
+                {
+                    MainForm.UseKeys = false;
+                }
+
+                var imported = Store.OpenMailbox("ben@contoso.test").Root.Child("Projects");
+                Assert.Equal(new[] { "Budget", "Plan" }, imported.Items.Select(i => i.GetString("Subject")).OrderBy(x => x));
+            }
+        }
+
+        [Fact]
         public void AFilteredPstImportBringsOnlyTheItemsWhoseSubjectMatches()
         {
             using (var store = new TestStore())

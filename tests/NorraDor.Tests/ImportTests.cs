@@ -21,6 +21,22 @@ namespace NorraDor.Tests
             return item;
         }
 
+        /// <summary>old.pst in the test's folder, its \Projects folder holding a mail per subject; property, when given, is set on each mail to the value in turn.</summary>
+        static string Pst(TestStore store, string[] subjects, string property = null, params object[] values)
+        {
+            string pstPath = Path.Combine(store.Directory, "old.pst");
+            var pst = Store.Open(pstPath);
+            var projects = pst.Root.AddFolder("Projects", "IPF.Note");
+            for (int i = 0; i < subjects.Length; i++)
+            {
+                var mail = TestStore.AddMail(projects, subjects[i]);
+                if (property != null)
+                    mail.Set(property, values[i]);
+            }
+            pst.Save();
+            return pstPath;
+        }
+
         [Fact]
         public void APstImportedTwiceHoldsItsFolderWithEachItemOnceInTheMailbox()
         {
@@ -28,12 +44,7 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 store.Mailbox("ben@contoso.test");
-                string pstPath = Path.Combine(store.Directory, "old.pst");
-                var pst = Store.Open(pstPath);
-                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
-                TestStore.AddMail(projects, "Budget");
-                TestStore.AddMail(projects, "Plan");
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Budget", "Plan" });
 
                 ImportQueueItem item = Import(form, "ben@contoso.test", pstPath);
                 Assert.Equal("Successful", item.Status);
@@ -53,10 +64,7 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 store.Mailbox("ben@contoso.test");
-                string pstPath = Path.Combine(store.Directory, "old.pst");
-                var pst = Store.Open(pstPath);
-                TestStore.AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Budget");
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Budget" });
                 string csv = Path.Combine(store.Directory, "queue.csv");
                 File.WriteAllText(csv, "Mailbox,PSTFileName,Destination\nben@contoso.test,\"" + pstPath + "\",Mailbox\n");
                 TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "ben@contoso.test";
@@ -129,12 +137,7 @@ namespace NorraDor.Tests
                 // A copy of "Budget" reached the mailbox before, by another way than this import.
                 TestStore.AddMail(mailbox.Root.AddFolder("Projects", "IPF.Note"), "Budget").Set(searchKey, new byte[] { 1, 2, 3 });
                 mailbox.Save();
-                string pstPath = Path.Combine(store.Directory, "old.pst");
-                var pst = Store.Open(pstPath);
-                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
-                TestStore.AddMail(projects, "Budget").Set(searchKey, new byte[] { 1, 2, 3 });
-                TestStore.AddMail(projects, "Plan").Set(searchKey, new byte[] { 4, 5, 6 });
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Budget", "Plan" }, searchKey, new byte[] { 1, 2, 3 }, new byte[] { 4, 5, 6 });
                 // The import page's duplicate option unticked: duplicates are found by their keys.
                 MainForm.UseKeys = true;
                 try
@@ -158,12 +161,7 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 store.Mailbox("ben@contoso.test");
-                string pstPath = Path.Combine(store.Directory, "old.pst");
-                var pst = Store.Open(pstPath);
-                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
-                TestStore.AddMail(projects, "Budget 2024");
-                TestStore.AddMail(projects, "Lunch");
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Budget 2024", "Lunch" });
                 // The filter tab as the user fills it; its Next builds the import's restriction.
                 TestStore.Control<System.Windows.Forms.CheckBox>(form, "SubjectFilterEnable").Checked = true;
                 TestStore.Control<System.Windows.Forms.TextBox>(form, "SubjectFilterSearchText").Text = "Budget";
@@ -184,12 +182,7 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 store.Mailbox("ben@contoso.test");
-                string pstPath = Path.Combine(store.Directory, "old.pst");
-                var pst = Store.Open(pstPath);
-                var projects = pst.Root.AddFolder("Projects", "IPF.Note");
-                TestStore.AddMail(projects, "Plan").Set("Size", 20000);
-                TestStore.AddMail(projects, "Scan").Set("Size", 3 * 1024 * 1024);
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Plan", "Scan" }, "Size", 20000, 3 * 1024 * 1024);
                 MainForm.MaxMessageSizeLimit = 2;
                 try
                 {
@@ -213,10 +206,7 @@ namespace NorraDor.Tests
             {
                 store.Mailbox("ben@contoso.test");
                 Store.OpenMailbox("ben@contoso.test", archive: true).Save();
-                string pstPath = Path.Combine(store.Directory, "old.pst");
-                var pst = Store.Open(pstPath);
-                TestStore.AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Plan");
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Plan" });
                 typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
                 ImportQueueItem item = MigratorFactor.AddPSTToQueue("ben@contoso.test", "", pstPath, "ben@contoso.test", "secret", true, false, false, 0, new ImportOptionsConfig());
                 MainForm.pstImportList.Add("0", item);
@@ -240,10 +230,7 @@ namespace NorraDor.Tests
                 var pf = Store.OpenPublicFolders();
                 string sharedId = pf.Root.AddFolder("Shared", "IPF.Note").Id;
                 pf.Save();
-                string pstPath = Path.Combine(store.Directory, "team.pst");
-                var pst = Store.Open(pstPath);
-                TestStore.AddMail(pst.Root.AddFolder("Projects", "IPF.Note"), "Budget");
-                pst.Save();
+                string pstPath = Pst(store, new[] { "Budget" });
 
                 // As QueueAdd_Click queues a PST for a public folder destination.
                 typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
@@ -252,7 +239,7 @@ namespace NorraDor.Tests
                 item.PublicFolders.Add("DestinationPath", "\\Shared");
                 item.PublicFolders.Add("DestinationId", sharedId);
                 MainForm.pstImportList.Add("0", item);
-                form.pstImportdt.Rows.Add(0, item.ImportType, "admin@contoso.test", "team.pst", store.Directory, "Public Folder", "Queued");
+                form.pstImportdt.Rows.Add(0, item.ImportType, "admin@contoso.test", "old.pst", store.Directory, "Public Folder", "Queued");
                 typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "admin@contoso.test", "secret", false, "" });
 
                 Assert.Equal("Successful", item.Status);

@@ -63,6 +63,37 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void TheWizardStaysOnTheCredentialsPageWhenRemotePowerShellRefusesThePassword()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var next = typeof(MainForm).GetMethod("NextButton_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "exportToPST").Checked = true;
+                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "admin@contoso.test";
+                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "wrong";
+                string shown = null;
+                System.EventHandler close = null;
+                close = (s, e) =>
+                {
+                    var box = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
+                    if (box == null) return;
+                    System.Windows.Forms.Application.Idle -= close;
+                    shown = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
+                    box.Close();
+                };
+                System.Windows.Forms.Application.Idle += close;
+
+                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+
+                Assert.Contains("check your Admin Username and Password", shown);
+                Assert.Equal("AuthenticationTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
+            }
+        }
+
+        [Fact]
         public void AnExportStartedOnTheExportTabIsKeptInItsHistoryAndLoadsBackIntoTheQueue()
         {
             using (var store = new TestStore())

@@ -4,7 +4,6 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using System.Runtime.Serialization;
 using System.Threading;
 using LocalStore;
@@ -45,12 +44,12 @@ namespace NorraDor.Tests
                 var options = new cmdletOptions { PipeHandle = pipe.GetClientHandleAsString() };
                 IntPtr handle = form.Handle;
 
-                typeof(MainForm).GetMethod("RunCommandLine", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { new[] { "Export", ToBase64(queue), ToBase64(options) } });
+                TestStore.Call(form, "RunCommandLine", (object)new[] { "Export", ToBase64(queue), ToBase64(options) });
                 var reader = new StreamReader(pipe);
                 var lines = new List<string>();
                 for (string line = reader.ReadLine(); line != null && line != "End"; line = reader.ReadLine())
                     lines.Add(line);
-                ((Thread)typeof(MainForm).GetField("ProcessThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).Join();
+                TestStore.Control<Thread>(form, "ProcessThread").Join();
                 // In one process the program's pipe end closed the client handle itself.
                 pipe.ClientSafePipeHandle.SetHandleAsInvalid();
                 pipe.Dispose();

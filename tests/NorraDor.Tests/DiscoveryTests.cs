@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using LocalStore;
 using NorraDor.Custom_Objects;
@@ -10,8 +9,6 @@ namespace NorraDor.Tests
 {
     public class DiscoveryTests
     {
-        static void Click(MainForm form, string handler) { typeof(MainForm).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty }); }
-
         static MainForm SearchForm(TestStore store, string query)
         {
             var mailbox = store.Mailbox("anna@contoso.test");
@@ -20,8 +17,7 @@ namespace NorraDor.Tests
                 TestStore.AddMail(inbox, subject).Set("Size", 100);
             mailbox.Save();
             var form = new MainForm();
-            TestStore.Control<TextBox>(form, "unUserName").Text = "anna@contoso.test";
-            TestStore.Control<TextBox>(form, "pnPassword").Text = "secret";
+            TestStore.SignIn(form, "anna@contoso.test");
             TestStore.Control<RadioButton>(form, "Office365DestRadio").Checked = false;
             TestStore.Control<Label>(form, "eDscSelectedMailboxes").Text = "anna@contoso.test";
             TestStore.Control<RadioButton>(form, "eDscCustom").Checked = true;
@@ -35,7 +31,7 @@ namespace NorraDor.Tests
             using (var store = new TestStore())
             using (var form = SearchForm(store, "budget OR holiday"))
             {
-                Click(form, "eDiscShowKeyWordStats_Click");
+                TestStore.Call(form, "eDiscShowKeyWordStats_Click");
 
                 Assert.Equal(3, MainForm.LastDiscoveryResult.ItemCount);
                 Assert.Equal("2", MainForm.LastDiscoveryResult.KeyWordStats["budget"].ItemHits);
@@ -53,13 +49,13 @@ namespace NorraDor.Tests
                 TestStore.Control<NumericUpDown>(form, "eDiscPreviewItemsPageCount").Value = 1;
                 Func<string[]> shown = () => MainForm.LastDiscoveryResult.eDiscoveryItems.Values.SelectMany(l => l).Select(i => i.Subject).ToArray();
 
-                Click(form, "eDiscPreviewItems_Click");
+                TestStore.Call(form, "eDiscPreviewItems_Click");
                 string first = shown().Single();
                 Assert.True(TestStore.Control<Button>(form, "eDiscprvNext").Enabled);
-                Click(form, "eDiscprvNext_Click");
+                TestStore.Call(form, "eDiscprvNext_Click");
                 string second = shown().Single();
                 Assert.False(TestStore.Control<Button>(form, "eDiscprvNext").Enabled);
-                Click(form, "eDiscprvPrev_Click");
+                TestStore.Call(form, "eDiscprvPrev_Click");
 
                 Assert.Equal(first, shown().Single());
                 Assert.Equal(new[] { "Budget 2026", "Budget review" }, new[] { first, second }.OrderBy(s => s));
@@ -74,12 +70,8 @@ namespace NorraDor.Tests
             {
                 MainForm.eDiscoveryQuerys.Clear();
                 // Subject budget, then NOT subject review, added in the builder as a user would.
-                EventHandler build = null;
-                build = (s, e) =>
+                TestStore.WhenOpen(f => f is NorraDor.Forms.eDiscoveryQueryBuilder, dialog =>
                 {
-                    var dialog = Application.OpenForms.OfType<NorraDor.Forms.eDiscoveryQueryBuilder>().FirstOrDefault();
-                    if (dialog == null) return;
-                    Application.Idle -= build;
                     var lists = dialog.Controls.OfType<ComboBox>().ToList();
                     var value = dialog.Controls.OfType<TextBox>().Single();
                     var add = dialog.Controls.OfType<Button>().Single(b => b.Name == "AddQuery");
@@ -89,12 +81,11 @@ namespace NorraDor.Tests
                     value.Text = "review";
                     add.PerformClick();
                     dialog.Controls.OfType<Button>().Single(b => b.Name == "QueryOK").PerformClick();
-                };
-                Application.Idle += build;
-                Click(form, "eDiscQueryBuilder_Click");
+                });
+                TestStore.Call(form, "eDiscQueryBuilder_Click");
                 Assert.True(TestStore.Control<RadioButton>(form, "eDiscBuild").Checked);
 
-                Click(form, "eDiscPreviewItems_Click");
+                TestStore.Call(form, "eDiscPreviewItems_Click");
 
                 Assert.Equal(new[] { "Budget 2026" }, MainForm.LastDiscoveryResult.eDiscoveryItems.Values.SelectMany(l => l).Select(i => i.Subject));
             }
@@ -111,7 +102,7 @@ namespace NorraDor.Tests
                 MainForm.SelectedMailboxes = new System.Collections.Generic.List<GMMailbox> { new GMMailbox { PrimarySMTPAddress = "anna@contoso.test" } };
                 MainForm.pstExportList.Clear();
 
-                Click(form, "edExportToMSG_Click");
+                TestStore.Call(form, "edExportToMSG_Click");
                 form.MainExportQueue(MainForm.pstExportList, "anna@contoso.test", "secret", false, "", false);
 
                 Assert.Equal(new[] { "Budget 2026", "Budget review" }, TestStore.Subjects(TestStore.OpenPst(System.IO.Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox").OrderBy(x => x));

@@ -45,14 +45,12 @@ namespace NorraDor.Tests
                 store.Mailbox("admin@contoso.test");
                 store.Mailbox("anna@contoso.test");
                 Store.OpenMailbox("anna@contoso.test", archive: true).Save();
-                var next = typeof(MainForm).GetMethod("NextButton_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 TestStore.Control<System.Windows.Forms.RadioButton>(form, "exportToPST").Checked = true;
-                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "admin@contoso.test";
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Control<System.Windows.Forms.CheckBox>(form, "ShowMBSize").Checked = true;
 
-                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Call(form, "NextButton_Click");
 
                 Assert.Equal("ExportTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
                 var listed = MainForm.dmDestinationMailboxList.Values.ToDictionary(m => m.PrimarySMTPAddress);
@@ -69,24 +67,17 @@ namespace NorraDor.Tests
             using (var form = new MainForm())
             {
                 store.Mailbox("admin@contoso.test");
-                var next = typeof(MainForm).GetMethod("NextButton_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                 TestStore.Control<System.Windows.Forms.RadioButton>(form, "exportToPST").Checked = true;
-                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "admin@contoso.test";
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "wrong";
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test", "wrong");
                 string shown = null;
-                System.EventHandler close = null;
-                close = (s, e) =>
+                TestStore.WhenOpen(f => f.GetType().Name == "MessageBoxForm", box =>
                 {
-                    var box = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
-                    if (box == null) return;
-                    System.Windows.Forms.Application.Idle -= close;
                     shown = (string)box.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(box);
                     box.Close();
-                };
-                System.Windows.Forms.Application.Idle += close;
+                });
 
-                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Call(form, "NextButton_Click");
 
                 Assert.Contains("check your Admin Username and Password", shown);
                 Assert.Equal("AuthenticationTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
@@ -104,25 +95,22 @@ namespace NorraDor.Tests
                 TestStore.AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Budget");
                 mailbox.Save();
                 string target = Path.Combine(store.Directory, "out");
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "admin@contoso.test";
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<System.Windows.Forms.TabPage>(form, "ExportTab");
                 // The queue as the export tab's add button leaves it.
                 MainForm.pstExportList.Clear();
                 MainForm.pstExportList.Add("0", new ExportQueueItem { QueueNumber = "0", ExportMailbox = "anna@contoso.test", ExpMailbox = true, DestinationDirectory = target });
                 form.pstExportdt.Rows.Add(new object[] { 0, "anna@contoso.test", "True", "False", false, target });
-                var next = typeof(MainForm).GetMethod("NextButton_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
-                next.Invoke(form, new object[] { null, System.EventArgs.Empty });
-                while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
-                    System.Windows.Forms.Application.DoEvents();
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
 
                 Assert.Equal(new[] { "Budget" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox"));
                 string history = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(store.Directory) + "*.exp").Single();
                 MainForm.pstExportList.Clear();
                 form.pstExportdt.Rows.Clear();
                 TestStore.AnswerFileDialog(history);
-                typeof(MainForm).GetMethod("LoadFromHistory_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Call(form, "LoadFromHistory_Click");
                 var queued = MainForm.pstExportList.Values.Single();
                 Assert.Equal("anna@contoso.test", queued.ExportMailbox);
                 Assert.Equal(target, queued.DestinationDirectory);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using LocalStore;
 using NorraDor.Custom_Objects;
@@ -29,7 +28,7 @@ namespace NorraDor.Tests
         static string FilterTab(MainForm form, Action<MainForm> set)
         {
             set(form);
-            typeof(MainForm).GetMethod("buildAQSString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            TestStore.Call(form, "buildAQSString");
             return form.AQSString;
         }
 

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using LocalStore;
 using NorraDor.Custom_Objects;
 using NorraDor.Migrator;
@@ -13,11 +12,11 @@ namespace NorraDor.Tests
         /// <summary>Resets the import pages, queues the PST as the queue add button does and runs the import routine.</summary>
         static ImportQueueItem Import(MainForm form, string smtp, string pstPath, string filter = "", bool office365 = false)
         {
-            typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+            TestStore.Call(form, "ResetImportGUI");
             ImportQueueItem item = MigratorFactor.AddPSTToQueue(smtp, "", pstPath, smtp, "secret", false, false, false, 0, new ImportOptionsConfig());
             MainForm.pstImportList.Add("0", item);
             form.pstImportdt.Rows.Add(0, item.ImportType, smtp, Path.GetFileName(pstPath), Path.GetDirectoryName(pstPath), "Mailbox", "Queued");
-            typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { smtp, "secret", office365, filter });
+            TestStore.Call(form, "MainImportRoutineOnPrem2010", smtp, "secret", office365, filter);
             return item;
         }
 
@@ -67,25 +66,23 @@ namespace NorraDor.Tests
                 string pstPath = Pst(store, new[] { "Budget" });
                 string csv = Path.Combine(store.Directory, "queue.csv");
                 File.WriteAllText(csv, "Mailbox,PSTFileName,Destination\nben@contoso.test,\"" + pstPath + "\",Mailbox\n");
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "ben@contoso.test";
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.SignIn(form, "ben@contoso.test");
 
                 // As the credentials page's Next leaves the import pages.
-                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.Call(form, "ResetImportGUI");
                 TestStore.AnswerFileDialog(csv);
-                typeof(MainForm).GetMethod("ImportFromCSV_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Call(form, "ImportFromCSV_Click");
                 Assert.Equal(pstPath, MainForm.pstImportList["0"].PSTFileName);
-                typeof(MainForm).GetMethod("FromPSTStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-                while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
-                    System.Windows.Forms.Application.DoEvents();
+                TestStore.Call(form, "FromPSTStart");
+                TestStore.WaitForJob(form);
 
                 // Without a UsePSTRootName column the PST's folders go under a folder named after the file.
                 Assert.Equal(new[] { "Budget" }, Store.OpenMailbox("ben@contoso.test").Root.Child("old").Child("Projects").Items.Select(i => i.GetString("Subject")));
                 // The started import kept its queue in the history, which loads back into an empty queue.
                 string history = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(store.Directory) + "*.imp").Single();
-                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.Call(form, "ResetImportGUI");
                 TestStore.AnswerFileDialog(history);
-                typeof(MainForm).GetMethod("Importyhistory_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Call(form, "Importyhistory_Click");
                 Assert.Equal(new[] { "ben@contoso.test" }, MainForm.pstImportList.Values.Select(i => i.PrimarySMTPAddress));
                 Assert.Equal(pstPath, MainForm.pstImportList.Values.Single().PSTFileName);
             }
@@ -99,9 +96,8 @@ namespace NorraDor.Tests
             {
                 store.Mailbox("ben@contoso.test");
                 form.Show();
-                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = "ben@contoso.test";
-                TestStore.Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.Call(form, "ResetImportGUI");
+                TestStore.SignIn(form, "ben@contoso.test");
                 foreach (string name in new[] { "first", "second" })
                 {
                     string pstPath = Path.Combine(store.Directory, name + ".pst");
@@ -111,16 +107,15 @@ namespace NorraDor.Tests
                     // The import page's source and destination as its two select buttons leave them.
                     TestStore.Control<System.Windows.Forms.Label>(form, "pstFullName").Text = pstPath;
                     MainForm.selectedMailbox = "ben@contoso.test";
-                    typeof(MainForm).GetMethod("isAddToQueue_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                    TestStore.Call(form, "isAddToQueue_Click");
                 }
                 var grid = TestStore.Control<System.Windows.Forms.DataGridView>(form, "isDataGrid");
                 grid.ClearSelection();
                 grid.Rows[0].Selected = true;
 
-                typeof(MainForm).GetMethod("isRemoveFromQueue_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
-                typeof(MainForm).GetMethod("FromPSTStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-                while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
-                    System.Windows.Forms.Application.DoEvents();
+                TestStore.Call(form, "isRemoveFromQueue_Click");
+                TestStore.Call(form, "FromPSTStart");
+                TestStore.WaitForJob(form);
 
                 Assert.Equal(new[] { "second" }, Store.OpenMailbox("ben@contoso.test").Root.Folders.Select(f => f.Name));
             }
@@ -166,7 +161,7 @@ namespace NorraDor.Tests
                 TestStore.Control<System.Windows.Forms.CheckBox>(form, "SubjectFilterEnable").Checked = true;
                 TestStore.Control<System.Windows.Forms.TextBox>(form, "SubjectFilterSearchText").Text = "Budget";
                 TestStore.Control<System.Windows.Forms.RadioButton>(form, "SubjectContainsString").Checked = true;
-                typeof(MainForm).GetMethod("buildFilterString", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.Call(form, "buildFilterString");
 
                 Assert.Equal("Successful", Import(form, "ben@contoso.test", pstPath, form.FilterString).Status);
 
@@ -207,11 +202,11 @@ namespace NorraDor.Tests
                 store.Mailbox("ben@contoso.test");
                 Store.OpenMailbox("ben@contoso.test", archive: true).Save();
                 string pstPath = Pst(store, new[] { "Plan" });
-                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.Call(form, "ResetImportGUI");
                 ImportQueueItem item = MigratorFactor.AddPSTToQueue("ben@contoso.test", "", pstPath, "ben@contoso.test", "secret", true, false, false, 0, new ImportOptionsConfig());
                 MainForm.pstImportList.Add("0", item);
                 form.pstImportdt.Rows.Add(0, item.ImportType, "ben@contoso.test", "old.pst", store.Directory, "Archive", "Queued");
-                typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "ben@contoso.test", "secret", false, "" });
+                TestStore.Call(form, "MainImportRoutineOnPrem2010", "ben@contoso.test", "secret", false, "");
 
                 Assert.True(item.useArchive);
                 Assert.Equal("Successful", item.Status);
@@ -233,14 +228,14 @@ namespace NorraDor.Tests
                 string pstPath = Pst(store, new[] { "Budget" });
 
                 // As QueueAdd_Click queues a PST for a public folder destination.
-                typeof(MainForm).GetMethod("ResetImportGUI", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                TestStore.Call(form, "ResetImportGUI");
                 ImportQueueItem item = MigratorFactor.AddPSTToQueue("admin@contoso.test", "", pstPath, "admin@contoso.test", "secret", false, false, false, 0, new ImportOptionsConfig());
                 item.PublicFolderDestination = true;
                 item.PublicFolders.Add("DestinationPath", "\\Shared");
                 item.PublicFolders.Add("DestinationId", sharedId);
                 MainForm.pstImportList.Add("0", item);
                 form.pstImportdt.Rows.Add(0, item.ImportType, "admin@contoso.test", "old.pst", store.Directory, "Public Folder", "Queued");
-                typeof(MainForm).GetMethod("MainImportRoutineOnPrem2010", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { "admin@contoso.test", "secret", false, "" });
+                TestStore.Call(form, "MainImportRoutineOnPrem2010", "admin@contoso.test", "secret", false, "");
 
                 Assert.Equal("Successful", item.Status);
                 var imported = Store.OpenPublicFolders().Root.Child("Shared").Child("Projects");

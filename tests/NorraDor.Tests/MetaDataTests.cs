@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using LocalStore;
@@ -32,15 +31,14 @@ namespace NorraDor.Tests
                 mailbox.Root.Items.Add(nicknames);
                 mailbox.Root.Items.Add(options);
                 mailbox.Save();
-                TestStore.Control<TextBox>(form, "unUserName").Text = "admin@contoso.test";
-                TestStore.Control<TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Control<RadioButton>(form, "rbExportMetaDataOffice365").Checked = true;
                 TestStore.Control<CheckBox>(form, "mdOutlookAutoComplete").Checked = true;
                 TestStore.Control<CheckBox>(form, "mdOWASignature").Checked = true;
                 TestStore.Control<Label>(form, "mdExportDirectoryVal").Text = store.Directory;
                 MainForm.SelectedMailboxes = new List<GMMailbox> { new GMMailbox { PrimarySMTPAddress = "anna@contoso.test" } };
 
-                typeof(MainForm).GetMethod("mdStartExport_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, System.EventArgs.Empty });
+                TestStore.Call(form, "mdStartExport_Click");
                 while (!TestStore.Control<Button>(form, "mdStartExport").Enabled)
                     Application.DoEvents();
 

@@ -22,28 +22,22 @@ namespace NorraDor.Tests
                 var target = pf.Root.AddFolder("Migrated", "IPF.Note");
                 pf.Root.AddFolder("Sales", "IPF.Note").Permissions.Add(new StorePermission { User = "bert@contoso.test", Rights = 0x401 });
                 pf.Save();
-                TestStore.Control<TextBox>(form, "unUserName").Text = "admin@contoso.test";
-                TestStore.Control<TextBox>(form, "pnPassword").Text = "secret";
+                TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Control<RadioButton>(form, "pfrUseEWS").Checked = true;
                 TestStore.Control<CheckBox>(form, "pfMigratePermissions").Checked = true;
                 TestStore.Control<RadioButton>(form, "pfMigratePermissionsSMTPAddress").Checked = true;
                 // The source is picked in the dialog that SelectPublicFolder shows, as in the window.
                 MainForm.DestinationPublicFolderEWS = null;
-                EventHandler pick = null;
-                pick = (s, e) =>
+                TestStore.WhenOpen(f => f is SelectPublicFolderDestination, dialog =>
                 {
-                    var dialog = Application.OpenForms.OfType<SelectPublicFolderDestination>().FirstOrDefault();
-                    if (dialog == null) return;
-                    Application.Idle -= pick;
                     var tree = (TreeView)typeof(SelectPublicFolderDestination).GetField("nfpPublicFolderSelectTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
                     tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
                     typeof(SelectPublicFolderDestination).GetMethod("ntfSelectFolder_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
-                };
-                Application.Idle += pick;
+                });
                 form.SelectPublicFolder();
                 MainForm.SelectedPublicFolderDestination = new[] { @"\Migrated", target.Id };
 
-                typeof(MainForm).GetMethod("pfHfcStartSync_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                TestStore.Call(form, "pfHfcStartSync_Click");
                 while (!TestStore.Control<Button>(form, "pfHfcStartSync").Enabled)
                     Application.DoEvents();
 

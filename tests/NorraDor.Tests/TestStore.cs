@@ -75,19 +75,52 @@ namespace NorraDor.Tests
             return (T)typeof(MainForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
+        /// <summary>
+        /// Calls a private method of the main window, as its own code does; a click handler (sender, EventArgs) given no
+        /// arguments gets a null sender and empty event arguments.
+        /// </summary>
+        public static object Call(MainForm form, string method, params object[] args)
+        {
+            MethodInfo m = typeof(MainForm).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance);
+            return m.Invoke(form, args.Length == 0 && m.GetParameters().Length == 2 ? new object[] { null, EventArgs.Empty } : args);
+        }
+
+        /// <summary>Fills the admin credentials on the main window's sign-in page.</summary>
+        public static void SignIn(MainForm form, string user, string password = "secret")
+        {
+            Control<System.Windows.Forms.TextBox>(form, "unUserName").Text = user;
+            Control<System.Windows.Forms.TextBox>(form, "pnPassword").Text = password;
+        }
+
+        /// <summary>Waits, keeping the window's messages flowing, until the job the window started on ProcessThread ends.</summary>
+        public static void WaitForJob(MainForm form)
+        {
+            while (Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
+                System.Windows.Forms.Application.DoEvents();
+        }
+
+        /// <summary>Once a window that isIt picks is open (a modal dialog the code under test shows), acts on it as a user would.</summary>
+        public static void WhenOpen(Func<System.Windows.Forms.Form, bool> isIt, Action<System.Windows.Forms.Form> act)
+        {
+            EventHandler idle = null;
+            idle = (s, e) =>
+            {
+                var dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(isIt);
+                if (dialog == null) return;
+                System.Windows.Forms.Application.Idle -= idle;
+                act(dialog);
+            };
+            System.Windows.Forms.Application.Idle += idle;
+        }
+
         /// <summary>Answers the next file dialog with this path, as a user typing it and pressing Open.</summary>
         public static void AnswerFileDialog(string path)
         {
-            EventHandler answer = null;
-            answer = (s, e) =>
+            WhenOpen(f => f.Text == "Open", dialog =>
             {
-                var dialog = System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f.Text == "Open");
-                if (dialog == null) return;
-                System.Windows.Forms.Application.Idle -= answer;
                 dialog.Controls.OfType<System.Windows.Forms.ComboBox>().First(c => c.DropDownStyle == System.Windows.Forms.ComboBoxStyle.DropDown).Text = path;
                 dialog.Controls.OfType<System.Windows.Forms.Button>().First(b => b.Text == "Open").PerformClick();
-            };
-            System.Windows.Forms.Application.Idle += answer;
+            });
         }
 
         public void Dispose()

@@ -89,6 +89,10 @@ namespace NorraDor
                 {
                     Directory.CreateDirectory(Environment.GetEnvironmentVariable("userprofile") + @"\Kaseya\ExchangeMigrator\Reports");
                 }
+                if (!Directory.Exists(Environment.GetEnvironmentVariable("userprofile") + @"\Kaseya\ExchangeMigrator\Logs"))
+                {
+                    Directory.CreateDirectory(Environment.GetEnvironmentVariable("userprofile") + @"\Kaseya\ExchangeMigrator\Logs");
+                }
 
                 SharedCookies = new CookieContainer();
                 // The log is opened in append mode and the writer is shared. The finally block

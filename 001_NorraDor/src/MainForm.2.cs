@@ -50,9 +50,9 @@ namespace NorraDor
                 AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             }
             Refresh();
-            if (!Directory.Exists(Environment.GetEnvironmentVariable("userprofile") + "\\Pridavex\\ExchangeMigrator\\logs"))
+            if (!Directory.Exists(Environment.GetEnvironmentVariable("userprofile") + "\\Pridavex\\ExchangeMigrator\\Logs"))
             {
-                Directory.CreateDirectory(Environment.GetEnvironmentVariable("userprofile") + "\\Pridavex\\ExchangeMigrator\\logs");
+                Directory.CreateDirectory(Environment.GetEnvironmentVariable("userprofile") + "\\Pridavex\\ExchangeMigrator\\Logs");
             }
         }
 

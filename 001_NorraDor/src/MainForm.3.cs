@@ -157,9 +157,9 @@ namespace NorraDor
                 }
                 if (
                     !Directory.Exists(Environment.GetEnvironmentVariable("userprofile") +
-                                      @"\Pridavex\ExchangeMigrator\logs"))
+                                      @"\Pridavex\ExchangeMigrator\Logs"))
                 {
-                    Directory.CreateDirectory(Environment.GetEnvironmentVariable("userprofile") + "\\Pridavex\\ExchangeMigrator\\logs");
+                    Directory.CreateDirectory(Environment.GetEnvironmentVariable("userprofile") + "\\Pridavex\\ExchangeMigrator\\Logs");
                 }
                 exMappings = new Dictionary<string, AddressItem>();
 

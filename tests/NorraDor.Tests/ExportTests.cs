@@ -106,7 +106,7 @@ namespace NorraDor.Tests
                 TestStore.WaitForJob(form);
 
                 Assert.Equal(new[] { "Budget" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox"));
-                string history = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(store.Directory) + "*.exp").Single();
+                string history = Directory.GetFiles(store.Directory, "*.exp", SearchOption.AllDirectories).Single();
                 MainForm.pstExportList.Clear();
                 form.pstExportdt.Rows.Clear();
                 TestStore.AnswerFileDialog(history);

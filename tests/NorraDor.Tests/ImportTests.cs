@@ -79,7 +79,7 @@ namespace NorraDor.Tests
                 // Without a UsePSTRootName column the PST's folders go under a folder named after the file.
                 Assert.Equal(new[] { "Budget" }, Store.OpenMailbox("ben@contoso.test").Root.Child("old").Child("Projects").Items.Select(i => i.GetString("Subject")));
                 // The started import kept its queue in the history, which loads back into an empty queue.
-                string history = Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(store.Directory) + "*.imp").Single();
+                string history = Directory.GetFiles(store.Directory, "*.imp", SearchOption.AllDirectories).Single();
                 TestStore.Call(form, "ResetImportGUI");
                 TestStore.AnswerFileDialog(history);
                 TestStore.Call(form, "Importyhistory_Click");

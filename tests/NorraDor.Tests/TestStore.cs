@@ -10,7 +10,7 @@ using Xunit;
 
 namespace NorraDor.Tests
 {
-    /// <summary>A fresh local mailbox store in a temporary folder, named by NORRADOR_STORE for the test's length.</summary>
+    /// <summary>A fresh temporary folder for the test's length: the user profile (userprofile), and in its "store" folder the local mailbox store (NORRADOR_STORE).</summary>
     public sealed class TestStore : IDisposable
     {
         public readonly string Directory = Path.Combine(Path.GetTempPath(), "norrador-" + Guid.NewGuid().ToString("N"));
@@ -34,7 +34,7 @@ namespace NorraDor.Tests
             Environment.SetEnvironmentVariable("NORRADOR_EWS_URL", "http://localhost:" + Port + "/EWS/Exchange.asmx");
             MainForm.PSServerName = "localhost:" + Port + "/PowerShell";
             System.IO.Directory.CreateDirectory(Directory);
-            Environment.SetEnvironmentVariable("NORRADOR_STORE", Directory);
+            Environment.SetEnvironmentVariable("NORRADOR_STORE", Path.Combine(Directory, "store"));
             Environment.SetEnvironmentVariable("userprofile", Directory);
             // A form closed by an earlier test stops every later job, as quitting the program would.
             MainForm.ApplicationStop = false;
@@ -126,9 +126,6 @@ namespace NorraDor.Tests
         public void Dispose()
         {
             try { System.IO.Directory.Delete(Directory, true); } catch (IOException) { }
-            // The program's own paths join "\Pridavex\..." to userprofile, which off Windows names entries beside the folder.
-            foreach (string entry in System.IO.Directory.GetFileSystemEntries(Path.GetTempPath(), Path.GetFileName(Directory) + "\\*"))
-                try { if (File.Exists(entry)) File.Delete(entry); else System.IO.Directory.Delete(entry, true); } catch (IOException) { }
         }
     }
 }

@@ -39,6 +39,10 @@ namespace NorraDor
                     {
                         pstExportList = FromBase64<Dictionary<string, ExportQueueItem>>(args[1]);
                         ExportQueueItem first = pstExportList.Values.First();
+                        // The wizard's licence rule at Start: a licensed export runs only for a domain of the licence.
+                        string domain = first.Credentials.UserName.Substring(first.Credentials.UserName.IndexOf('@') + 1);
+                        if (!Beta && IsLicenced && !LicencedDomains.ContainsKey(domain.ToLower()) && !Freebie)
+                            throw new Exception("There is no license for the domain " + domain + ". Please contact info@pridavex.com to obtain a license key for this domain.");
                         MainExportEWSAndMAPI(first.Credentials.UserName, first.Credentials.Password, true, FilterString);
                         foreach (ExportQueueItem item in pstExportList.Values)
                             WriteResult(new ExportResults { Result = item.Status, Log = LogString, FileName = Path.Combine(item.DestinationDirectory, item.ExportMailbox + (item.ExpMailbox || !item.ExpArchive ? "" : "-Archive") + ".pst"), TotalItemsProcessed = (int)TotalItemCount, TotalMinutes = (int)(DateTime.Now - started).TotalMinutes, ErrorCount = errorCount });

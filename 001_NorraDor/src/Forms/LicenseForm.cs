@@ -71,9 +71,9 @@ namespace NorraDor.Forms
 							 LicFileNameText.Text = newLicenseDialog.FileName;
 							   //Now save the licence path to the reg
 
-							 string regPath = @"Software\Pridavex\ExchangeMigrator\";
+							 string regPath = @"Software\CyleRia\ExchangeMigrator\";
 
-							 RegistryKey regKey = Registry.CurrentUser.OpenSubKey(regPath, true);
+							 RegistryKey regKey = Registry.CurrentUser.CreateSubKey(regPath);
 
 							 if (regKey != null)
 							 {
@@ -81,7 +81,7 @@ namespace NorraDor.Forms
 							 }
 							 else
 							 {
-								  regPath = @"Software\Pridavex\";
+								  regPath = @"Software\CyleRia\";
 
 								  regKey = Registry.CurrentUser.OpenSubKey(regPath, true);
 
@@ -92,7 +92,7 @@ namespace NorraDor.Forms
 
 										regKey = Registry.CurrentUser.OpenSubKey(regPath, true);
 
-										regKey = regKey.CreateSubKey("Pridavex");
+										regKey = regKey.CreateSubKey("CyleRia");
 										regKey = regKey.CreateSubKey("ExchangeMigrator");
 
 										regKey.SetValue("LicenceKeyPath", newLicenseDialog.FileName);
@@ -252,7 +252,7 @@ namespace NorraDor.Forms
 
         private void clearLicense_Click(object sender, EventArgs e)
         {
-            string regPath = @"Software\Pridavex\";
+            string regPath = @"Software\CyleRia\";
             try
             {
                 Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(regPath);

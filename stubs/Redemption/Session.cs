@@ -210,7 +210,7 @@ namespace Redemption
         static readonly Regex select = new Regex(@"^\s*select\s+(?<c>.+?)\s+from\s+\w+(\s+where\s+(?<w>.*))?$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         static readonly Regex cond = new Regex(@"\G\s*(and\s+)?(?<c>""[^""]+""|\w+)\s*(?<op>like|<=|>=|<>|=|<|>)\s*'(?<v>(?:[^']|'')*)'\s*", RegexOptions.IgnoreCase);
 
-        /// <summary>Runs "Select cols|* from X [where col op 'value' [and ...]]"; ops: = &lt;&gt; &lt; &gt; &lt;= &gt;= like (% and _).</summary>
+        /// <summary>Runs "Select cols|* from X [where col op 'value' [and ...]]"; ops: = &lt;&gt; &lt; &gt; &lt;= &gt;= like (% or *, and _).</summary>
         public ADODB.Recordset ExecSQL(string sql)
         {
             Match m = select.Match(sql);
@@ -228,7 +228,7 @@ namespace Redemption
         static bool Test(object value, string op, string text)
         {
             if (op == "like")
-                return value != null && Regex.IsMatch(Convert.ToString(value, CultureInfo.InvariantCulture), "^" + Regex.Escape(text).Replace("%", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+                return value != null && Regex.IsMatch(Convert.ToString(value, CultureInfo.InvariantCulture), "^" + Regex.Escape(text).Replace("%", ".*").Replace(@"\*", ".*").Replace("_", ".") + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             int cmp;
             if (value == null) return op == "<>";
             if (value is DateTime) cmp = ((DateTime)value).CompareTo(DateTime.Parse(text, CultureInfo.InvariantCulture));

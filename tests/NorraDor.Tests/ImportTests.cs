@@ -21,7 +21,7 @@ namespace NorraDor.Tests
         }
 
         /// <summary>old.pst in the test's folder, its \Projects folder holding a mail per subject; property, when given, is set on each mail to the value in turn.</summary>
-        static string Pst(TestStore store, string[] subjects, string property = null, params object[] values)
+        internal static string Pst(TestStore store, string[] subjects, string property = null, params object[] values)
         {
             string pstPath = Path.Combine(store.Directory, "old.pst");
             var pst = Store.Open(pstPath);

@@ -153,7 +153,7 @@ namespace NorraDor.cmdlet
 
             excrit.Credentials = new NetworkCredential(Credential.UserName, ConvertToUnsecureString(Credential.Password));
 
-            excrit.DestinationDirectory = DestinationDirectory;
+            excrit.DestinationDirectory = GetUnresolvedProviderPathFromPSPath(DestinationDirectory);
             excrit.ExpArchive = exMailbox;
             excrit.ExpMailbox = exArchive;
             excrit.ExportMailbox = this.SourceMailbox;

@@ -331,7 +331,7 @@ namespace NorraDor.cmdlet
             ExportQueueItem intExport = new ExportQueueItem();
 
             intExport.Credentials = new System.Net.NetworkCredential(Credential.UserName, CyleRiaFilteredToPST.ConvertToUnsecureString(Credential.Password));
-            intExport.DestinationDirectory = DestinationDirectory;
+            intExport.DestinationDirectory = GetUnresolvedProviderPathFromPSPath(DestinationDirectory);
             intExport.ExpArchive = exArchive;
             intExport.ExpMailbox = exMailbox;
             intExport.ExportMailbox = SourceMailbox;

@@ -105,7 +105,7 @@ namespace NorraDor.cmdlet
             {
                 ExportQueueItem eqQueue = new ExportQueueItem();
                 eqQueue.Credentials = new NetworkCredential(Credential.UserName, Utils.ConvertToUnsecureString(Credential.Password));
-                eqQueue.DestinationDirectory = DestinationDirectory;
+                eqQueue.DestinationDirectory = GetUnresolvedProviderPathFromPSPath(DestinationDirectory);
                 eqQueue.ExportMailbox = soFolder.DisplayName;
                 eqQueue.ExpArchive = false;
                 eqQueue.ExpMailbox = false;

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using LocalStore;
 
 namespace Microsoft.Exchange.WebServices.Data
 {
@@ -191,56 +192,11 @@ namespace Microsoft.Exchange.WebServices.Data
         }
     }
 
-    /// <summary>A simple query string: every term must match ("AND" in any case joins terms). "name:value" tests that property
-    /// (subject, body, from, to; a "System." or "System.Message." prefix is dropped; "~=" or "=" before the value is left off),
-    /// received/sent/datereceived with an optional &gt;, &gt;=, &lt;, &lt;=, = and a date or a range date..date (both days included),
-    /// size with &gt;, &gt;=, &lt;, &lt;=, = and a number of bytes or kb or mb; a bare word must appear in the subject or body.
-    /// A value in double or single quotes may hold spaces.</summary>
+    /// <summary>A query string, evaluated as the server's search does (LocalStore.StoreQuery).</summary>
     class QueryStringFilter : SearchFilter
     {
-        readonly string[] terms;
-        internal QueryStringFilter(string query)
-        {
-            terms = System.Text.RegularExpressions.Regex.Matches(query, @"(?:[^\s""']|""[^""]*""|'[^']*')+").Cast<System.Text.RegularExpressions.Match>()
-                .Select(m => m.Value).Where(t => !t.Equals("AND", StringComparison.OrdinalIgnoreCase)).ToArray();
-        }
-
-        static bool Compare(string op, int order) { return op == ">" ? order > 0 : op == ">=" ? order >= 0 : op == "<" ? order < 0 : op == "<=" ? order <= 0 : order == 0; }
-
-        internal override bool Matches(ServiceObject o)
-        {
-            foreach (string raw in terms)
-            {
-                string t = raw.Trim('"'); int c = t.IndexOf(':');
-                string name = c > 0 ? t.Substring(0, c).ToLowerInvariant() : "";
-                name = name.StartsWith("system.message.") ? name.Substring(15) : name.StartsWith("system.") ? name.Substring(7) : name;
-                string val = c > 0 ? t.Substring(c + 1).TrimStart('~').Trim('"', '\'') : t;
-                if (val.StartsWith("=\"") || val.StartsWith("='")) val = val.Substring(1).Trim('"', '\'');
-                string op = new string(val.TakeWhile(ch => "<>=".IndexOf(ch) >= 0).ToArray());
-                if (name == "received" || name == "sent" || name == "datereceived")
-                {
-                    object got = o.Get(new PropertyDefinition(name == "sent" ? "DateTimeSent" : "DateTimeReceived"));
-                    if (!(got is DateTime)) return false;
-                    DateTime d = (DateTime)got;
-                    string[] range = val.Substring(op.Length).Split(new[] { ".." }, StringSplitOptions.None);
-                    DateTime v = DateTime.Parse(range[0], CultureInfo.InvariantCulture);
-                    bool ok = range.Length == 2 ? d.Date >= v.Date && d.Date <= DateTime.Parse(range[1], CultureInfo.InvariantCulture).Date
-                        : op == "" || op == "=" ? d.Date == v.Date : Compare(op, d.CompareTo(v));
-                    if (!ok) return false;
-                    continue;
-                }
-                if (name == "size")
-                {
-                    string n = val.Substring(op.Length).ToLowerInvariant();
-                    long unit = n.EndsWith("kb") ? 1024 : n.EndsWith("mb") ? 1024 * 1024 : 1;
-                    long limit = long.Parse(n.TrimEnd('k', 'm', 'b'), CultureInfo.InvariantCulture) * unit;
-                    if (!Compare(op, Convert.ToInt64(o.Get(new PropertyDefinition("Size")), CultureInfo.InvariantCulture).CompareTo(limit))) return false;
-                    continue;
-                }
-                string[] props = name == "" ? new[] { "Subject", "Body" } : new[] { name == "to" ? "ToRecipients" : char.ToUpperInvariant(name[0]) + name.Substring(1) };
-                if (!props.Any(p => (Convert.ToString(o.Get(new PropertyDefinition(p)), CultureInfo.InvariantCulture) ?? "").IndexOf(val, StringComparison.OrdinalIgnoreCase) >= 0)) return false;
-            }
-            return true;
-        }
+        readonly Func<StoreItem, bool> query;
+        internal QueryStringFilter(string query) { this.query = StoreQuery.Parse(query); }
+        internal override bool Matches(ServiceObject o) { return query((StoreItem)o.e); }
     }
 }

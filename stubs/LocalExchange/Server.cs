@@ -218,37 +218,6 @@ namespace LocalExchange
             return sb.ToString();
         }
 
-        /// <summary>Item classes of the KQL kind: values.</summary>
-        static readonly Dictionary<string, string[]> Kinds = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
-        {
-            { "email", new[] { "IPM.Note" } }, { "meetings", new[] { "IPM.Appointment", "IPM.Schedule" } }, { "contacts", new[] { "IPM.Contact" } },
-            { "tasks", new[] { "IPM.Task" } }, { "notes", new[] { "IPM.StickyNote" } }
-        };
-
-        /// <summary>A keyword query: "a OR b" alternatives, each a list of terms that must all match (NOT before a term: must
-        /// not match); a term "name:value" tests that property (kind: the item class), a bare word the subject or body (ignoring case).</summary>
-        static bool Matches(StoreItem item, string query)
-        {
-            return query.Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries).Any(alt =>
-            {
-                bool negate = false;
-                foreach (string raw in alt.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where(t => t != "AND"))
-                {
-                    if (raw == "NOT") { negate = true; continue; }
-                    string t = raw.Trim('"', '(', ')'); int c = t.IndexOf(':');
-                    string[] props = c > 0 ? new[] { t.Substring(0, c) } : new[] { "Subject", "Body" };
-                    string val = c > 0 ? t.Substring(c + 1).Trim('"') : t;
-                    string[] classes;
-                    bool hit = props[0] == "kind" && Kinds.TryGetValue(val, out classes)
-                        ? classes.Any(k => (item.Class ?? "").StartsWith(k, StringComparison.OrdinalIgnoreCase))
-                        : props.Any(p => (item.GetString(p) ?? "").IndexOf(val, StringComparison.OrdinalIgnoreCase) >= 0);
-                    if (hit == negate) return false;
-                    negate = false;
-                }
-                return true;
-            });
-        }
-
         static string X(object v) { return SecurityElement.Escape(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture) ?? ""); }
 
         /// <summary>eDiscovery search of the scoped mailboxes: totals, keyword statistics (one per OR alternative),
@@ -259,6 +228,7 @@ namespace LocalExchange
             string type = Text(request, "m:ResultType", ns);
             int pageSize = int.Parse(Text(request, "m:PageSize", ns) ?? "0");
             string reference = Text(request, "m:PageItemReference", ns);
+            Func<StoreItem, bool> matches = StoreQuery.Parse(query);
             var hits = new List<Tuple<string, StoreFolder, StoreItem>>();
             var stats = new StringBuilder();
             foreach (XmlElement scope in request.SelectNodes("m:SearchQueries/t:MailboxQuery/t:MailboxSearchScopes/t:MailboxSearchScope", ns))
@@ -269,14 +239,15 @@ namespace LocalExchange
                 int before = hits.Count;
                 foreach (StoreFolder f in st.Root.Descendants())
                     foreach (StoreItem i in f.Items)
-                        if (Matches(i, query)) hits.Add(Tuple.Create(smtp, f, i));
+                        if (matches(i)) hits.Add(Tuple.Create(smtp, f, i));
                 stats.Append("<t:MailboxStat><t:Mailbox><t:MailboxId>" + X(smtp) + "</t:MailboxId><t:DisplayName>" + X(st.Root.GetString("DisplayName") ?? smtp) +
                     "</t:DisplayName></t:Mailbox><t:ItemCount>" + (hits.Count - before) + "</t:ItemCount><t:Size>" + hits.Skip(before).Sum(h => h.Item3.SizeOf()) + "</t:Size></t:MailboxStat>");
             }
             var keywords = new StringBuilder();
             foreach (string alt in query.Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim()).Distinct())
             {
-                var k = hits.Where(h => Matches(h.Item3, alt)).ToList();
+                Func<StoreItem, bool> hit = StoreQuery.Parse(alt);
+                var k = hits.Where(h => hit(h.Item3)).ToList();
                 keywords.Append("<t:KeywordStat><t:Keyword>" + X(alt) + "</t:Keyword><t:ItemHits>" + k.Count + "</t:ItemHits><t:Size>" + k.Sum(h => h.Item3.SizeOf()) + "</t:Size></t:KeywordStat>");
             }
             var page = type == "PreviewOnly" ? hits.SkipWhile(h => reference != null && h.Item3.Id != reference).Skip(reference != null ? 1 : 0).Take(pageSize).ToList() : hits.Take(0).ToList();

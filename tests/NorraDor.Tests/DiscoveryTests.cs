@@ -63,13 +63,13 @@ namespace NorraDor.Tests
         }
 
         [Fact]
-        public void TheQueryBuilderConditionsAreJoinedIntoTheSearch()
+        public void TheQueryBuilderConditionsAreJoinedIntoTheSearchAndItsExportHoldsWhatThePreviewFound()
         {
             using (var store = new TestStore())
             using (var form = SearchForm(store, ""))
             {
                 MainForm.eDiscoveryQuerys.Clear();
-                // Subject budget, then NOT subject review, added in the builder as a user would.
+                // Subject budget, then NOT subject review, then OR subject "holiday plans", added in the builder as a user would.
                 TestStore.WhenOpen(f => f is NorraDor.Forms.eDiscoveryQueryBuilder, dialog =>
                 {
                     var lists = dialog.Controls.OfType<ComboBox>().ToList();
@@ -80,14 +80,26 @@ namespace NorraDor.Tests
                     lists[2].SelectedItem = "NOT";
                     value.Text = "review";
                     add.PerformClick();
+                    lists[2].SelectedItem = "OR";
+                    value.Text = "holiday plans";
+                    add.PerformClick();
                     dialog.Controls.OfType<Button>().Single(b => b.Name == "QueryOK").PerformClick();
                 });
                 TestStore.Call(form, "eDiscQueryBuilder_Click");
                 Assert.True(TestStore.Control<RadioButton>(form, "eDiscBuild").Checked);
 
                 TestStore.Call(form, "eDiscPreviewItems_Click");
+                string target = System.IO.Path.Combine(store.Directory, "out");
+                TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
+                MainForm.SelectedMailboxes = new System.Collections.Generic.List<GMMailbox> { new GMMailbox { PrimarySMTPAddress = "anna@contoso.test" } };
+                MainForm.pstExportList.Clear();
+                TestStore.Call(form, "edExportToMSG_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
 
-                Assert.Equal(new[] { "Budget 2026" }, MainForm.LastDiscoveryResult.eDiscoveryItems.Values.SelectMany(l => l).Select(i => i.Subject));
+                var previewed = MainForm.LastDiscoveryResult.eDiscoveryItems.Values.SelectMany(l => l).Select(i => i.Subject).OrderBy(x => x).ToArray();
+                Assert.Equal(new[] { "Budget 2026", "Holiday plans" }, previewed);
+                Assert.Equal(previewed, TestStore.Subjects(TestStore.OpenPst(System.IO.Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox").OrderBy(x => x));
             }
         }
 

@@ -250,6 +250,9 @@ namespace NorraDor
                 ex2ms.DebugLog("Processing Folder : " + path, true);
                 try
                 {
+                    // Start Fix: a contacts folder gets its display names fixed before its items are copied.
+                    if (FixContactItems.Checked && folder is ContactsFolder)
+                        EWSUtils.FixContactsDisplayName((ContactsFolder)folder);
                     RDOFolder target = session.GetFolderFromID(pfFoldersIDs[path], Type.Missing, Type.Missing);
                     if (item.IseDiscovery)
                         ProcessExportItemsDiscovery(cred, session.Stores.DefaultStore, folder, target, session, service, esb, item.ExportMailbox, item.DestinationDirectory, TrackErrors, rootId, dsFoldersIds, pfFolders, pstPath, item, path, item.eDiscoveryQuery ?? query);

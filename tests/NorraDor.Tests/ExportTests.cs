@@ -118,6 +118,49 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void StartFixGivesTheContactsTheirFirstLastAndLastFirstNames()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var mailbox = store.Mailbox("dave@contoso.test");
+                var contacts = mailbox.Root.AddFolder("Contacts", "IPF.Contact");
+                foreach (var names in new[] { new[] { "Anna", "Berg", "Wrong Name" }, new[] { "Ben", "Cole", "" }, new[] { null, null, "Chris Only" }, new[] { "Dora", null, null } })
+                {
+                    var contact = new StoreItem { Class = "IPM.Contact" };
+                    contact.Set("GivenName", names[0]);
+                    contact.Set("Surname", names[1]);
+                    contact.Set("DisplayName", names[2]);
+                    contacts.Items.Add(contact);
+                }
+                mailbox.Save();
+                MainForm.pstExportList.Clear();
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "FixContactItems").Checked = true;
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WhenOpen(f => f is NorraDor.Forms.ExportMailboxSelect, dialog =>
+                {
+                    var grid = dialog.Controls.OfType<System.Windows.Forms.DataGridView>().Single();
+                    grid.ClearSelection();
+                    grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Single(r => r.Cells[1].Value.ToString() == "dave@contoso.test").Selected = true;
+                    dialog.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Name == "SelectMailbox").PerformClick();
+                });
+                TestStore.Call(form, "SelectSourceMailbox_Click");
+                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = Path.Combine(store.Directory, "out");
+                TestStore.Call(form, "AddToExportQueue_Click");
+
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
+
+                string name = "http://schemas.microsoft.com/mapi/string/{00062004-0000-0000-C000-000000000046}/DisplayName";
+                Assert.Equal(new[] { "Anna Berg|Berg Anna", "Ben Cole|Cole Ben", "Chris Only|Chris Only", "|" },
+                    Store.OpenMailbox("dave@contoso.test").Root.Child("Contacts").Items.Select(i => i.GetString(name + "FirstLast") + "|" + i.GetString(name + "LastFirst")));
+            }
+        }
+
+        [Fact]
         public void ArchiveDumpsterAndExcludedFoldersEachEndUpAsAsked()
         {
             using (var store = new TestStore())

@@ -254,6 +254,19 @@ namespace NorraDor
                                           + DateTime.Now.ToString("yyyy-MM-ddHH-mm-ss") +
                                           ".log";
                             }
+                            else if (importitem.ImportType == "PublicFolder")
+                            {
+                                // Named after the chosen folder's own name, the last part of its path.
+                                mailboxType = "Import from On Premise Public Folder Tree";
+                                string folderName = importitem.PublicFolderName.Substring(importitem.PublicFolderName.LastIndexOf('\\') + 1);
+                                ImportErrors = ImportErrorsRoot + "\\" + folderName;
+                                if (!Directory.Exists(ImportErrors))
+                                    Directory.CreateDirectory(ImportErrors);
+                                logFile = Environment.GetEnvironmentVariable("userprofile") +
+                                          "\\Pridavex\\ExchangeMigrator\\Logs\\" + folderName + "-"
+                                          + DateTime.Now.ToString("yyyy-MM-ddHH-mm-ss") +
+                                          ".log";
+                            }
 
                             // The grid is rebound on every item; column 0 (the queue number) stays
                             // hidden.
@@ -455,7 +468,8 @@ namespace NorraDor
                             Office365Version = fold.Service.ServerInfo.MajorVersion;
                             try
                             {
-                                if (importitem.ImportType == "PST")
+                                // The on-premises mailbox and public folder sources go through the same folder walk as a PST.
+                                if (importitem.ImportType == "PST" || importitem.ImportType == "PublicFolder" || FromExchange.Checked)
                                     ImportPSTFile(importitem, service, esb, fold, unUserName, pnPassword, Office365, FilterString);
                                 else
                                 {

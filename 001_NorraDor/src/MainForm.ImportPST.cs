@@ -1,4 +1,4 @@
-// PST import driver: one "PST" queue item of MainImportRoutineOnPrem2010 is opened, its folder tree made in the target and each folder imported through the MAPI upload slots.
+// Import driver: one "PST", on-premises "Mailbox" or "PublicFolder" queue item of MainImportRoutineOnPrem2010 is opened, its folder tree made in the target and each folder imported through the MAPI upload slots.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,17 +19,32 @@ namespace NorraDor
     public partial class MainForm
     {
         /// <summary>
-        /// Imports the item's PST into the bound root (fold): below a folder named after the PST when usePSTRootName,
-        /// without Deleted Items when DontImportDeletedItems, limited by the include and exclude folder lists. Items
-        /// already imported (stamped pstImportEntryID) are skipped, so a second run only adds what is new.
+        /// Imports the item's PST (or on-premises mailbox, or chosen public folder) into the bound root (fold): below a
+        /// folder named after the PST (or store) when usePSTRootName, without Deleted Items when DontImportDeletedItems,
+        /// limited by the include and exclude folder lists. Items already imported (stamped pstImportEntryID) are skipped,
+        /// so a second run only adds what is new.
         /// </summary>
         private void ImportPSTFile(ImportQueueItem importitem, ExchangeService service, EWSProxy.ExchangeServiceBinding esb, Folder fold, string unUserName, string pnPassword, bool Office365, string FilterString)
         {
             RDOSession session = RDOUtils.LoadRedemptionDlls();
-            RDOPstStore pst = session.Stores.AddPSTStore(importitem.PSTFileName, 2, Path.GetFileNameWithoutExtension(importitem.PSTFileName));
+            // Other sources are on-premises, opened through the Source page's MAPI profile as that page opens it.
+            if (importitem.ImportType != "PST")
+                session = RDOUtils.OnPremProfileCreate(session, mbUseROH.Checked, SourceUserName.Text, SourcePassword.Text, SourceDomain.Text, ExchangeServerValue.Text, importitem.PSTFileName);
+            RDOStore pst = importitem.ImportType == "PST" ? session.Stores.AddPSTStore(importitem.PSTFileName, 2, Path.GetFileNameWithoutExtension(importitem.PSTFileName))
+                : importitem.ImportType == "PublicFolder" ? session.Stores.FindExchangePublicFoldersStore() : session.Stores.DefaultStore;
             RDOFolder pstRoot = pst.IPMRootFolder;
             Utils.DebugLog("PST File : " + importitem.PSTFileName, false);
-            Dictionary<string, string> pfFolders = RDOUtils.FolderFromPath(pstRoot, pst.Name, true);
+            Dictionary<string, string> pfFolders;
+            if (importitem.ImportType == "PublicFolder")
+            {
+                // The chosen public folder (PublicFolder holds its entry id) is created below the root, its subfolders below it.
+                RDOFolder chosen = pst.GetFolderFromID(importitem.PublicFolder);
+                pfFolders = new Dictionary<string, string> { { chosen.EntryID, "\\\\" + chosen.Name.Replace("\\", "-") } };
+                RDOUtils.PublicProcessSubFolders(chosen, pfFolders);
+                pstRoot = chosen.Parent;
+            }
+            else
+                pfFolders = RDOUtils.FolderFromPath(pstRoot, pst.Name, true);
             if (importitem.FilterFolders && importitem.Folders.Count > 0)
                 pfFolders = RDOUtils.GetConstrainedRDOTree(importitem.Folders, pstRoot, pfFolders, true, importitem.FolderFilterIncludeSubfolders, true);
             RDOFolder deletedItems = pstRoot.Folders["Deleted Items"];
@@ -74,7 +89,7 @@ namespace NorraDor
                         Folder ewsFolder = ewsFolders[kv.Value.ToLower()];
                         string targetId = ImportFolderProcessing.GetMapiFolderId(PR_Entry_Id, PR_SOURCE_KEY, ewsFolder, ewsFolders, pfFolders, kv.Key);
                         ImportFolderProcessing.ProcessItemsMapiUploadOnly(cred, null, targetId, ewsFolder, EWSUtils.GetCurrentItemHash(service, ewsFolder, UseKeys),
-                            session.GetFolderFromID(kv.Key), session, ImportErrors, esb, service, false, importitem, false, FilterString, kv.Value, Office365, DontExportOverSize.Checked, slots);
+                            session.GetFolderFromID(kv.Key), session, ImportErrors, esb, service, false, importitem, importitem.ImportType != "PST", FilterString, kv.Value, Office365, DontExportOverSize.Checked, slots);
                     }
                     catch (Exception ex)
                     {

@@ -280,6 +280,8 @@ namespace Redemption
                 case 0x001A: return E.Class;
                 case 0x0E08: return I.SizeOf();
                 case 0x0E1B: return I.Attachments.Count > 0;
+                // PR_LONGTERM_ENTRYID_FROM_TABLE of a stored item: flags, provider uid and id type (21 bytes) before its id, as GetMessageFromID reads it.
+                case 0x6670: return Folder == null ? null : Bytes("000000005494A1C0297F101BA58708002B2A251707" + E.Id);
                 default: return base.Computed(id);
             }
         }

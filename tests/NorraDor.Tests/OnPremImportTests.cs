@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using LocalStore;
+using NorraDor.Custom_Objects;
+using NorraDor.Forms;
+using Xunit;
+
+namespace NorraDor.Tests
+{
+    public class OnPremImportTests
+    {
+        /// <summary>The Source page filled as a user does for the store's admin (the on-premises MAPI logon is user@domain).</summary>
+        static void FillSourcePage(MainForm form)
+        {
+            TestStore.Control<TextBox>(form, "ExchangeServerValue").Text = "localhost";
+            TestStore.Control<TextBox>(form, "SourceUserName").Text = "admin";
+            TestStore.Control<TextBox>(form, "SourceDomain").Text = "contoso.test";
+            TestStore.Control<TextBox>(form, "SourcePassword").Text = "secret";
+        }
+
+        /// <summary>Picks the mailbox in the mailbox list that a select button opens.</summary>
+        static void AnswerMailboxSelect(string smtp)
+        {
+            TestStore.WhenOpen(f => f is ExportMailboxSelect, dialog =>
+            {
+                var grid = (DataGridView)typeof(ExportMailboxSelect).GetField("dnDestinationMailboxGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                grid.ClearSelection();
+                grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells.Cast<DataGridViewCell>().Any(c => smtp.Equals(c.Value))).Selected = true;
+                ((Button)typeof(ExportMailboxSelect).GetField("SelectMailbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
+            });
+        }
+
+        /// <summary>
+        /// The import job of this home page option through the wizard, in a newly started program: the Source page filled
+        /// and left by pastSourcePage, the admin signed in, the source picked with answerSource ready, the destination
+        /// mailbox picked, queued and started.
+        /// </summary>
+        static void Import(string option, Action<MainForm> pastSourcePage, Action answerSource, string destination)
+        {
+            using (var form = new MainForm())
+            {
+                form.Show();
+                TestStore.Control<RadioButton>(form, option).Checked = true;
+                TestStore.Call(form, "NextButton_Click");
+                FillSourcePage(form);
+                pastSourcePage(form);
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
+                Assert.Equal("FromPSTTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
+
+                answerSource();
+                TestStore.Call(form, "SelPST_Click");
+                AnswerMailboxSelect(destination);
+                TestStore.Call(form, "SelectDestinationMailbox_Click");
+                TestStore.Call(form, "QueueAdd_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
+
+                Assert.Equal("Successful", MainForm.pstImportList.Values.Single().Status);
+            }
+        }
+
+        /// <summary>
+        /// TODO(directory stand-in, issue 16): the FromExchange Source page's Next checks the credentials in the directory
+        /// (Utils.TestAdCreds) and lists its mailboxes (Utils.GetMailboxesFromAd), which needs the directory stand-in.
+        /// Until it lands, this sets what that Next sets when the check passes (its labels and visibility aside); then
+        /// replace it with the DC field filled as the README says and TestStore.Call(form, "NextButton_Click").
+        /// </summary>
+        static void PastDirectoryCheck(MainForm form)
+        {
+            MainForm.smSourceMailboxList = new List<GMMailbox>
+            {
+                new GMMailbox { DisplayName = "admin", PrimarySMTPAddress = "admin@contoso.test" },
+                new GMMailbox { DisplayName = "anna", PrimarySMTPAddress = "anna@contoso.test" },
+            };
+            TestStore.Control<Button>(form, "SelPST").Text = "Select Mailbox";
+            TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<TabPage>(form, "AuthenticationTab");
+            TestStore.Control<GroupBox>(form, "ImportDetailsGroup").Text = "Mailbox Details";
+            TestStore.Control<RadioButton>(form, "RootOfMailbox").Checked = true;
+            TestStore.Control<RadioButton>(form, "MailboxRadio").Checked = true;
+            TestStore.Control<RadioButton>(form, "UsePSTName").Text = "Seperate Folder";
+        }
+
+        /// <summary>Picks the public folder in the folder picker that "Select Folder" opens.</summary>
+        static void AnswerPublicFolderSelect(string name)
+        {
+            MainForm.DestinationPublicFolderEWS = null;
+            TestStore.WhenOpen(f => f is SelectPublicFolderDestination, dialog =>
+            {
+                var tree = (TreeView)typeof(SelectPublicFolderDestination).GetField("nfpPublicFolderSelectTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                tree.SelectedNode = tree.Nodes[0].Nodes[name];
+                typeof(SelectPublicFolderDestination).GetMethod("ntfSelectFolder_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+            });
+        }
+
+        [Fact]
+        public void AMailboxImportedTwiceFromExchangeHoldsItsItemsOnceInTheSameFolders()
+        {
+            using (var store = new TestStore())
+            {
+                store.Mailbox("admin@contoso.test");
+                var anna = store.Mailbox("anna@contoso.test");
+                var inbox = anna.Root.AddFolder("Inbox", "IPF.Note");
+                TestStore.AddMail(inbox, "Budget");
+                TestStore.AddMail(inbox.AddFolder("Projects", "IPF.Note"), "Plan");
+                anna.Save();
+                var ben = store.Mailbox("ben@contoso.test");
+                ben.Root.AddFolder("Inbox", "IPF.Note");
+                ben.Save();
+
+                // Run again, the program started anew: the items already imported are found and not added twice.
+                for (int run = 0; run < 2; run++)
+                    Import("FromExchange", PastDirectoryCheck, () => AnswerMailboxSelect("anna@contoso.test"), "ben@contoso.test");
+
+                var benInbox = Store.OpenMailbox("ben@contoso.test").Root.Child("Inbox");
+                Assert.Equal(new[] { "Budget" }, benInbox.Items.Select(i => i.GetString("Subject")));
+                Assert.Equal(new[] { "Plan" }, benInbox.Child("Projects").Items.Select(i => i.GetString("Subject")));
+            }
+        }
+
+        [Fact]
+        public void APublicFolderTreeImportedTwiceHoldsThePostsOnceInTheMailbox()
+        {
+            using (var store = new TestStore())
+            {
+                store.Mailbox("admin@contoso.test");
+                store.Mailbox("alice@contoso.test");
+                var pf = Store.OpenPublicFolders();
+                var sales = pf.Root.AddFolder("Sales PF", "IPF.Note");
+                TestStore.AddMail(sales, "PF price list").Class = "IPM.Post";
+                TestStore.AddMail(sales, "PF customer notes").Class = "IPM.Post";
+                pf.Save();
+
+                // Run again, the program started anew: the posts already imported are found and not added twice.
+                for (int run = 0; run < 2; run++)
+                    Import("pfTreeRadio", form => TestStore.Call(form, "NextButton_Click"), () => AnswerPublicFolderSelect("Sales PF"), "alice@contoso.test");
+
+                // "Seperate Folder" (the default) puts the chosen folder below a folder named after its store.
+                var imported = Store.OpenMailbox("alice@contoso.test").Root.Child("Public Folders").Child("Sales PF");
+                Assert.Equal(new[] { "PF customer notes", "PF price list" }, imported.Items.Select(i => i.GetString("Subject")).OrderBy(s => s));
+            }
+        }
+    }
+}

@@ -283,6 +283,9 @@ namespace NorraDor
                                        , this.SourceUserName.Text
                                        , this.SourcePassword.Text
                                        )) {
+                                    // The public folder picker signs in with the admin fields, which this path skips.
+                                    unUserName.Text = SourceUserName.Text;
+                                    pnPassword.Text = SourcePassword.Text;
                                     wizardPages1.SelectedTab = ExportTab;
                                     PFExportGroupOptions.Visible = true;
                                     SourceExportOptionsGroups.Visible = false;

@@ -996,7 +996,7 @@ namespace NorraDor
         private void pfSelectDestinationPf_Click(object sender, EventArgs e)
         {
             bool isExportToPST = false;
-            if (ExportPFOnlineToPst.Checked || pfFilteredExport.Checked)
+            if (ExportPFOnlineToPst.Checked || pfFilteredExport.Checked || OnPremExportPublicFolder.Checked)
                 isExportToPST = true;
             // The public folder tree is rebuilt each time the destination dialog opens.
             TNRoot = BuildTreePubilicFolder("Public Folder Root");

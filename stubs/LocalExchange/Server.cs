@@ -26,7 +26,8 @@ namespace LocalExchange
         public static void Main()
         {
             Start(Port);
-            Console.WriteLine("LocalExchange listening on port " + Port + ", store " + Store.RootDirectory);
+            Ldap.Start(Ldap.Port);
+            Console.WriteLine("LocalExchange listening on port " + Port + ", its directory (LDAP) on port " + Ldap.Port + ", store " + Store.RootDirectory);
             System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
 

@@ -28,6 +28,9 @@ namespace NorraDor.Tests
             return port;
         }
 
+        /// <summary>The directory stand-in, started once on a free port: the DC server an on-premises Source page names.</summary>
+        public static readonly string DomainController = "localhost:" + ((System.Net.IPEndPoint)LocalExchange.Ldap.Start(0).LocalEndpoint).Port;
+
         public TestStore()
         {
             Environment.SetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL", "http://localhost:" + Port + "/autodiscover/autodiscover.xml");

@@ -132,9 +132,11 @@ namespace NorraDor.Utilities
         {
             try
             {
+                // A search binds with the credentials, on Windows as under Mono, whose DirectoryEntry.NativeObject is not implemented.
                 using (DirectoryEntry root = AdRoot(dcServer, userName, password))
+                using (DirectorySearcher searcher = new DirectorySearcher(root))
                 {
-                    object bind = root.NativeObject;
+                    searcher.FindOne();
                 }
                 return true;
             }
@@ -169,10 +171,7 @@ namespace NorraDor.Utilities
                         mailbox.DisplayName = AdValue(result, "displayName");
                         mailbox.PrimarySMTPAddress = AdValue(result, "mail");
                         mailbox.Hidden = AdValue(result, "msExchHideFromAddressLists").ToLower() == "true";
-                        if (result.Properties["msExchMailboxGuid"].Count > 0)
-                        {
-                            mailbox.ExchangeGuid = new Guid((byte[])result.Properties["msExchMailboxGuid"][0]).ToString();
-                        }
+                        mailbox.ExchangeGuid = AdGuid(result, "msExchMailboxGuid");
                         long version;
                         if (long.TryParse(AdValue(result, "msExchVersion"), out version))
                         {
@@ -202,9 +201,9 @@ namespace NorraDor.Utilities
                 foreach (SearchResult result in searcher.FindAll())
                 {
                     PublicFolderAdProxy proxy = new PublicFolderAdProxy();
-                    proxy.GUID = new Guid((byte[])result.Properties["objectGUID"][0]).ToString();
+                    proxy.GUID = AdGuid(result, "objectGUID");
                     proxy.PrimarySMTPAddress = AdValue(result, "mail");
-                    proxy.EmailAddresses = result.Properties["proxyAddresses"].Cast<object>().Select(a => a.ToString()).ToList();
+                    proxy.EmailAddresses = ((System.Collections.IEnumerable)result.Properties["proxyAddresses"] ?? new object[0]).Cast<object>().Select(a => a.ToString()).ToList();
                     proxy.HideFromAddressList = AdValue(result, "msExchHideFromAddressLists").ToLower() == "true";
                     proxies[proxy.GUID] = proxy;
                 }
@@ -212,9 +211,30 @@ namespace NorraDor.Utilities
             return proxies;
         }
 
+        /// <summary>
+        /// The attribute's first value, null when the entry has none (Mono's directory client gives null
+        /// for a missing attribute, Windows an empty collection).
+        /// </summary>
+        private static object AdFirst(SearchResult result, string name)
+        {
+            ResultPropertyValueCollection values = result.Properties[name];
+            return values != null && values.Count > 0 ? values[0] : null;
+        }
+
         private static string AdValue(SearchResult result, string name)
         {
-            return result.Properties[name].Count > 0 ? result.Properties[name][0].ToString() : "";
+            object value = AdFirst(result, name);
+            return value == null ? "" : value.ToString();
+        }
+
+        /// <summary>
+        /// A GUID attribute as text: Windows gives its 16 bytes; Mono's directory client gives every value
+        /// as a string (the bytes read as UTF-8), which is kept as it comes.
+        /// </summary>
+        private static string AdGuid(SearchResult result, string name)
+        {
+            object value = AdFirst(result, name);
+            return value is byte[] ? new Guid((byte[])value).ToString() : (string)value;
         }
 
         /// <summary>

@@ -1,0 +1,108 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LocalStore;
+using NorraDor.Forms;
+using Xunit;
+
+namespace NorraDor.Tests
+{
+    public class OnPremiseTests
+    {
+        /// <summary>Chooses the home page's job and fills the Source page as the README says: DC server, Exchange server, account, domain.</summary>
+        static void SourcePage(MainForm form, string job, string password)
+        {
+            // The export queue and the public folder list live as long as the program: a fresh start has neither.
+            MainForm.pstExportList.Clear();
+            MainForm.DestinationPublicFolderEWS = null;
+            TestStore.Control<RadioButton>(form, job).Checked = true;
+            TestStore.Call(form, "NextButton_Click");
+            TestStore.Control<TextBox>(form, "dcServerNameValue").Text = TestStore.DomainController;
+            TestStore.Control<TextBox>(form, "ExchangeServerValue").Text = System.Environment.MachineName;
+            TestStore.Control<TextBox>(form, "SourceUserName").Text = "admin@contoso.test";
+            TestStore.Control<TextBox>(form, "SourcePassword").Text = password;
+            TestStore.Control<TextBox>(form, "SourceDomain").Text = "contoso.test";
+            TestStore.Call(form, "NextButton_Click");
+        }
+
+        [Fact]
+        public void TheSourcePageListsTheDirectorysMailboxesAndTheExportWritesTheQueuedMailboxToPst()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var mailbox = store.Mailbox("anna@contoso.test");
+                TestStore.AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Budget");
+                mailbox.Save();
+                string target = Path.Combine(store.Directory, "out");
+
+                SourcePage(form, "ExportOnPremise", "secret");
+
+                Assert.Equal("ExportTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
+                Assert.Equal(new[] { "admin@contoso.test", "anna@contoso.test" }, MainForm.dmDestinationMailboxList.Keys.OrderBy(k => k));
+                TestStore.WhenOpen(f => f is ExportMailboxSelect, dialog =>
+                {
+                    var grid = (DataGridView)dialog.Controls.Find("dnDestinationMailboxGrid", true)[0];
+                    grid.ClearSelection();
+                    grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[1].Value == "anna@contoso.test").Selected = true;
+                    ((Button)dialog.Controls.Find("SelectMailbox", true)[0]).PerformClick();
+                });
+                TestStore.Call(form, "SelectSourceMailbox_Click");
+                // As the folder dialog leaves it.
+                TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
+                TestStore.Call(form, "AddToExportQueue_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
+
+                Assert.Equal(new[] { "Budget" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox"));
+            }
+        }
+
+        [Fact]
+        public void AWrongPasswordKeepsTheWizardOnTheSourcePage()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+
+                SourcePage(form, "OnPremExportPublicFolder", "wrong");
+
+                Assert.Equal("SourceAuthentication", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
+            }
+        }
+
+        [Fact]
+        public void APublicFolderChosenAfterTheSourcePageIsExportedToPst()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var pf = Store.OpenPublicFolders();
+                TestStore.AddMail(pf.Root.AddFolder("Sales", "IPF.Note"), "Offer");
+                TestStore.AddMail(pf.Root.AddFolder("HR", "IPF.Note"), "Policy");
+                pf.Save();
+                string target = Path.Combine(store.Directory, "out");
+
+                SourcePage(form, "OnPremExportPublicFolder", "secret");
+                TestStore.WhenOpen(f => f is SelectPublicFolderDestination, dialog =>
+                {
+                    var tree = (TreeView)dialog.Controls.Find("nfpPublicFolderSelectTree", true)[0];
+                    tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
+                    ((Button)dialog.Controls.Find("ntfSelectFolder", true)[0]).PerformClick();
+                });
+                TestStore.Call(form, "pfSelectDestinationPf_Click");
+                TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
+                TestStore.Call(form, "AddToExportQueue_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
+
+                // The PST's name follows the picker's label, which the picker path fills.
+                var pst = TestStore.OpenPst(Directory.GetFiles(target, "*.pst").Single());
+                Assert.Equal(new[] { "Offer" }, TestStore.Subjects(pst, @"\Sales"));
+            }
+        }
+    }
+}

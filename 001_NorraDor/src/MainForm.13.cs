@@ -283,8 +283,9 @@ namespace NorraDor
                                        , this.SourceUserName.Text
                                        , this.SourcePassword.Text
                                        )) {
-                                    // The public folder picker signs in with the admin fields, which this path skips.
-                                    unUserName.Text = SourceUserName.Text;
+                                    // The public folder picker signs in with the admin fields, which this path skips; an account without
+                                    // its domain gets the UPN domain, as the export's EWS sign-in does.
+                                    unUserName.Text = SourceUserName.Text.Contains("@") ? SourceUserName.Text : SourceUserName.Text + "@" + SourceDomain.Text;
                                     pnPassword.Text = SourcePassword.Text;
                                     wizardPages1.SelectedTab = ExportTab;
                                     PFExportGroupOptions.Visible = true;

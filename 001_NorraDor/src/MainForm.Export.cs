@@ -126,7 +126,7 @@ namespace NorraDor
                 ProgressMax(pstTotalSize, TotalProgressBar);
                 bool publicFolder = !item.ExpMailbox && !item.ExpArchive;
                 // An on-premises source account comes without its domain; EWS gets user@domain, as the MAPI profile does.
-                string ewsUser = ExportOnPremise.Checked && !unUserName.Contains("@") ? unUserName + "@" + SourceDomain.Text : unUserName;
+                string ewsUser = (ExportOnPremise.Checked || OnPremExportPublicFolder.Checked) && !unUserName.Contains("@") ? unUserName + "@" + SourceDomain.Text : unUserName;
                 NetworkCredential cred = new NetworkCredential(ewsUser, pnPassword);
                 // One MAPI session per PST, so the duplicate check only looks at that PST and its split parts.
                 Func<RDOSession> logon = () => ExportOnPremise.Checked && !Office365

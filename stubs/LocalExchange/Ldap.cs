@@ -1,7 +1,7 @@
 // Stand-in for the Active Directory domain controller that the on-premises jobs read (Utilities.Utils through
 // System.DirectoryServices): LDAP v3 over TCP on NORRADOR_LDAP_PORT (default 3890), the PDUs Mono's directory client
-// sends (simple bind, search, unbind) in BER. A bind name is user@domain or DOMAIN\user (DOMAIN the first label of the
-// mailbox's domain), its password the one LocalStore holds for that mailbox. The entries come from LocalStore: a user
+// sends (simple bind, search, unbind) in BER. A bind name is user@domain, DOMAIN\user (DOMAIN the first label of the
+// mailbox's domain) or the user alone, its password the one LocalStore holds for that mailbox. The entries come from LocalStore: a user
 // per mailbox with its Exchange attributes, and a publicFolder per mail-enabled public folder (one whose PR_PF_PROXY,
 // 0x671D, holds its object GUID), mail-enabled under the signed-in domain as Exchange does by default.
 using System;
@@ -163,14 +163,17 @@ namespace LocalExchange
             }
         }
 
-        /// <summary>The mailbox a bind name names: user@domain, or DOMAIN\user with DOMAIN the first label of the mailbox's domain.</summary>
+        /// <summary>
+        /// The mailbox a bind name names: user@domain, DOMAIN\user with DOMAIN the first label of the mailbox's domain, or
+        /// the user alone (the account name that Windows' own sign-in to the domain controller takes).
+        /// </summary>
         static string Account(string name)
         {
             int slash = name.IndexOf('\\');
-            if (slash > 0)
-                name = name.Substring(slash + 1) + "@" + name.Substring(0, slash) + ".";
+            bool prefix = slash > 0 || !name.Contains("@");
+            name = slash > 0 ? name.Substring(slash + 1) + "@" + name.Substring(0, slash) + "." : prefix ? name + "@" : name;
             return Store.Mailboxes().Where(m => m.Contains("@")).FirstOrDefault(m => m.Equals(name, StringComparison.OrdinalIgnoreCase)
-                || slash > 0 && m.StartsWith(name, StringComparison.OrdinalIgnoreCase));
+                || prefix && m.StartsWith(name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Filter: and [0], or [1], not [2], equalityMatch [3] (values compared ignoring case), present [7].</summary>

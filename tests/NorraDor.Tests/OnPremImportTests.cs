@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using LocalStore;
-using NorraDor.Custom_Objects;
 using NorraDor.Forms;
 using Xunit;
 
@@ -15,7 +13,8 @@ namespace NorraDor.Tests
         /// <summary>The Source page filled as a user does for the store's admin (the on-premises MAPI logon is user@domain).</summary>
         static void FillSourcePage(MainForm form)
         {
-            TestStore.Control<TextBox>(form, "ExchangeServerValue").Text = "localhost";
+            TestStore.Control<TextBox>(form, "dcServerNameValue").Text = TestStore.DomainController;
+            TestStore.Control<TextBox>(form, "ExchangeServerValue").Text = Environment.MachineName;
             TestStore.Control<TextBox>(form, "SourceUserName").Text = "admin";
             TestStore.Control<TextBox>(form, "SourceDomain").Text = "contoso.test";
             TestStore.Control<TextBox>(form, "SourcePassword").Text = "secret";
@@ -35,10 +34,10 @@ namespace NorraDor.Tests
 
         /// <summary>
         /// The import job of this home page option through the wizard, in a newly started program: the Source page filled
-        /// and left by pastSourcePage, the admin signed in, the source picked with answerSource ready, the destination
-        /// mailbox picked, queued and started.
+        /// and left, the admin signed in, the source picked with answerSource ready, the destination mailbox picked, queued
+        /// and started.
         /// </summary>
-        static void Import(string option, Action<MainForm> pastSourcePage, Action answerSource, string destination)
+        static void Import(string option, Action answerSource, string destination)
         {
             using (var form = new MainForm())
             {
@@ -46,7 +45,7 @@ namespace NorraDor.Tests
                 TestStore.Control<RadioButton>(form, option).Checked = true;
                 TestStore.Call(form, "NextButton_Click");
                 FillSourcePage(form);
-                pastSourcePage(form);
+                TestStore.Call(form, "NextButton_Click");
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Call(form, "NextButton_Click");
                 Assert.Equal("FromPSTTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
@@ -61,27 +60,6 @@ namespace NorraDor.Tests
 
                 Assert.Equal("Successful", MainForm.pstImportList.Values.Single().Status);
             }
-        }
-
-        /// <summary>
-        /// TODO(directory stand-in, issue 16): the FromExchange Source page's Next checks the credentials in the directory
-        /// (Utils.TestAdCreds) and lists its mailboxes (Utils.GetMailboxesFromAd), which needs the directory stand-in.
-        /// Until it lands, this sets what that Next sets when the check passes (its labels and visibility aside); then
-        /// replace it with the DC field filled as the README says and TestStore.Call(form, "NextButton_Click").
-        /// </summary>
-        static void PastDirectoryCheck(MainForm form)
-        {
-            MainForm.smSourceMailboxList = new List<GMMailbox>
-            {
-                new GMMailbox { DisplayName = "admin", PrimarySMTPAddress = "admin@contoso.test" },
-                new GMMailbox { DisplayName = "anna", PrimarySMTPAddress = "anna@contoso.test" },
-            };
-            TestStore.Control<Button>(form, "SelPST").Text = "Select Mailbox";
-            TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<TabPage>(form, "AuthenticationTab");
-            TestStore.Control<GroupBox>(form, "ImportDetailsGroup").Text = "Mailbox Details";
-            TestStore.Control<RadioButton>(form, "RootOfMailbox").Checked = true;
-            TestStore.Control<RadioButton>(form, "MailboxRadio").Checked = true;
-            TestStore.Control<RadioButton>(form, "UsePSTName").Text = "Seperate Folder";
         }
 
         /// <summary>Picks the public folder in the folder picker that "Select Folder" opens.</summary>
@@ -113,7 +91,7 @@ namespace NorraDor.Tests
 
                 // Run again, the program started anew: the items already imported are found and not added twice.
                 for (int run = 0; run < 2; run++)
-                    Import("FromExchange", PastDirectoryCheck, () => AnswerMailboxSelect("anna@contoso.test"), "ben@contoso.test");
+                    Import("FromExchange", () => AnswerMailboxSelect("anna@contoso.test"), "ben@contoso.test");
 
                 var benInbox = Store.OpenMailbox("ben@contoso.test").Root.Child("Inbox");
                 Assert.Equal(new[] { "Budget" }, benInbox.Items.Select(i => i.GetString("Subject")));
@@ -136,7 +114,7 @@ namespace NorraDor.Tests
 
                 // Run again, the program started anew: the posts already imported are found and not added twice.
                 for (int run = 0; run < 2; run++)
-                    Import("pfTreeRadio", form => TestStore.Call(form, "NextButton_Click"), () => AnswerPublicFolderSelect("Sales PF"), "alice@contoso.test");
+                    Import("pfTreeRadio", () => AnswerPublicFolderSelect("Sales PF"), "alice@contoso.test");
 
                 // "Seperate Folder" (the default) puts the chosen folder below a folder named after its store.
                 var imported = Store.OpenMailbox("alice@contoso.test").Root.Child("Public Folders").Child("Sales PF");

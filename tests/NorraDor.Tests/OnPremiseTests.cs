@@ -19,7 +19,7 @@ namespace NorraDor.Tests
             TestStore.Call(form, "NextButton_Click");
             TestStore.Control<TextBox>(form, "dcServerNameValue").Text = TestStore.DomainController;
             TestStore.Control<TextBox>(form, "ExchangeServerValue").Text = System.Environment.MachineName;
-            TestStore.Control<TextBox>(form, "SourceUserName").Text = "admin@contoso.test";
+            TestStore.Control<TextBox>(form, "SourceUserName").Text = "admin";
             TestStore.Control<TextBox>(form, "SourcePassword").Text = password;
             TestStore.Control<TextBox>(form, "SourceDomain").Text = "contoso.test";
             TestStore.Call(form, "NextButton_Click");

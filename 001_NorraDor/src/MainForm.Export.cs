@@ -81,13 +81,10 @@ namespace NorraDor
                 // Items still queued or running when the loop ended were not finished.
                 foreach (ExportQueueItem item in queue.Values)
                     if (item.Status == "Queued" || item.Status == "Processing")
-                        item.Status = "Aborted";
+                        SetExportStatus(item, "Aborted");
                 if (pstExportdt.Columns.Count > 6)
                 {
-                    foreach (DataRow dr in pstExportdt.Rows)
-                        if (dr[6].ToString() == "Queued" || dr[6].ToString() == "Processing")
-                            dr[6] = "Aborted";
-                    BeginInvoke(new Action(() => ImportFinishedGrid.DataSource = pstExportdt));
+                    UpdateGridDataSource(pstExportdt, ImportFinishedGrid);
                     AddGridRow(new DataGridViewLinkColumn { DataPropertyName = pstExportdt.Columns[1].ColumnName, HeaderText = "LogLink", Width = 260 }, ImportFinishedGrid);
                 }
                 UpdateWizardPage(finishedTab);
@@ -305,14 +302,32 @@ namespace NorraDor
             }
         }
 
-        /// <summary>Sets the item's Status and its row's Status column (column 6, present once the export has started in the wizard).</summary>
+        /// <summary>
+        /// Sets the item's Status and its row's Status column (column 6, present once the export has started in the wizard);
+        /// the row on the window's thread, as the processing grid shows the table sorted by Status.
+        /// </summary>
         private void SetExportStatus(ExportQueueItem item, string status)
         {
             item.Status = status;
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action<ExportQueueItem, string>(SetExportStatus), new object[] { item, status });
+                return;
+            }
             if (pstExportdt.Columns.Count > 6)
                 foreach (DataRow dr in pstExportdt.Rows)
                     if (dr[0].ToString() == item.QueueNumber)
                         dr[6] = status;
+        }
+
+        private void UpdateGridDataSource(DataTable value, DataGridView dgView)
+        {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new UpdateDataSource(UpdateGridDataSource), new object[] { value, dgView });
+                return;
+            }
+            dgView.DataSource = value;
         }
 
         /// <summary>A PST file name not yet in use, for a split.</summary>

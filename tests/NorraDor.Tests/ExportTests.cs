@@ -118,6 +118,44 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void SeveralQueuedExportsEndSuccessfulInTheProcessingGridSortedByStatus()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                string[] names = { "anna", "bert", "carl", "dora", "emil", "fred" };
+                form.Show();
+                TestStore.SignIn(form, "admin@contoso.test");
+                // The queue as the export tab's add button leaves it.
+                MainForm.pstExportList.Clear();
+                for (int i = 0; i < names.Length; i++)
+                {
+                    store.Mailbox(names[i] + "@contoso.test");
+                    MainForm.pstExportList.Add(i.ToString(), new ExportQueueItem { QueueNumber = i.ToString(), ExportMailbox = names[i] + "@contoso.test", ExpMailbox = true, DestinationDirectory = store.Directory });
+                    form.pstExportdt.Rows.Add(new object[] { i, names[i] + "@contoso.test", "True", "False", false, store.Directory });
+                }
+                var grid = TestStore.Control<System.Windows.Forms.DataGridView>(form, "pstImportGrid2");
+                for (int run = 0; run < 4; run++)
+                {
+                    TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<System.Windows.Forms.TabPage>(form, "ExportTab");
+
+                    TestStore.Call(form, "NextButton_Click");
+                    // The processing grid, bound to the queue's table and sorted by Status, is painted all along as on a
+                    // screen while the export moves each row from Queued to Processing to Successful.
+                    while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
+                    {
+                        grid.Refresh();
+                        System.Windows.Forms.Application.DoEvents();
+                    }
+                    System.Windows.Forms.Application.DoEvents();
+
+                    Assert.Equal(names.Select(n => "Successful"), form.pstExportdt.Rows.Cast<System.Data.DataRow>().Select(r => r[6]));
+                }
+            }
+        }
+
+        [Fact]
         public void ArchiveDumpsterAndExcludedFoldersEachEndUpAsAsked()
         {
             using (var store = new TestStore())

@@ -797,7 +797,8 @@ namespace NorraDor
 
         private void ExportDumpster_CheckedChanged(object sender, EventArgs e)
         {
-
+            // The mode hides the export tab's dumpster box, whose value the queue items take.
+            exExportDumpsterCheck.Checked = ExportDumpster.Checked;
         }
 
         private void radioButton1_CheckedChanged(object sender, EventArgs e)

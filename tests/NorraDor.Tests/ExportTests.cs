@@ -203,6 +203,44 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void TheDumpsterExportModeWritesTheRecoverableItemsFoldersToThePst()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var mailbox = store.Mailbox("anna@contoso.test");
+                var dumpster = mailbox.Root.AddFolder("Recoverable Items", "IPF.Note");
+                dumpster.Set("http://schemas.microsoft.com/mapi/proptag/0x10F4000B", true);
+                TestStore.AddMail(dumpster.AddFolder("Deletions", "IPF.Note"), "Deleted memo");
+                TestStore.AddMail(dumpster.AddFolder("Purges", "IPF.Note"), "Purged draft");
+                mailbox.Save();
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "ExportDumpster").Checked = true;
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
+                // anna picked in the mailbox dialog, the directory as its dialog leaves it; then queued and started.
+                TestStore.WhenOpen(f => f is NorraDor.Forms.ExportMailboxSelect, dialog =>
+                {
+                    var grid = dialog.Controls.Find("dnDestinationMailboxGrid", true).OfType<System.Windows.Forms.DataGridView>().Single();
+                    grid.ClearSelection();
+                    grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Single(r => r.Cells[1].Value.ToString() == "anna@contoso.test").Selected = true;
+                    dialog.Controls.Find("SelectMailbox", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
+                });
+                TestStore.Call(form, "SelectSourceMailbox_Click");
+                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
+                MainForm.pstExportList.Clear();
+                TestStore.Call(form, "AddToExportQueue_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
+
+                var pst = TestStore.OpenPst(Path.Combine(store.Directory, "anna@contoso.test.pst"));
+                Assert.Equal(new[] { "Deleted memo" }, TestStore.Subjects(pst, @"\Recoverable Items\Deletions"));
+                Assert.Equal(new[] { "Purged draft" }, TestStore.Subjects(pst, @"\Recoverable Items\Purges"));
+            }
+        }
+
+        [Fact]
         public void APstReachingTheSplitPointGoesOnInANewPart()
         {
             using (var store = new TestStore())

@@ -216,29 +216,38 @@ namespace NorraDor.Tests
         }
 
         [Fact]
-        public void APstImportedToAPublicFolderHoldsItsItemsInThePublicFolderStore()
+        public void APstImportedToThePublicFolderPickedInTheWindowHoldsItsItemsThere()
         {
             using (var store = new TestStore())
             using (var form = new MainForm())
             {
                 store.Mailbox("admin@contoso.test");
                 var pf = Store.OpenPublicFolders();
-                string sharedId = pf.Root.AddFolder("Shared", "IPF.Note").Id;
+                pf.Root.AddFolder("Company", "IPF.Note");
                 pf.Save();
                 string pstPath = Pst(store, new[] { "Budget" });
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "ImportPSTToPublicFolder").Checked = true;
+                TestStore.WhenOpen(f => f is NorraDor.Forms.GenericWarning, warning => ((System.Windows.Forms.Button)warning.Controls.Find("gwOkayButton", true)[0]).PerformClick());
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
 
-                // As QueueAdd_Click queues a PST for a public folder destination.
-                TestStore.Call(form, "ResetImportGUI");
-                ImportQueueItem item = MigratorFactor.AddPSTToQueue("admin@contoso.test", "", pstPath, "admin@contoso.test", "secret", false, false, false, 0, new ImportOptionsConfig());
-                item.PublicFolderDestination = true;
-                item.PublicFolders.Add("DestinationPath", "\\Shared");
-                item.PublicFolders.Add("DestinationId", sharedId);
-                MainForm.pstImportList.Add("0", item);
-                form.pstImportdt.Rows.Add(0, item.ImportType, "admin@contoso.test", "old.pst", store.Directory, "Public Folder", "Queued");
-                TestStore.Call(form, "MainImportRoutineOnPrem2010", "admin@contoso.test", "secret", false, "");
+                // The PST chosen in the file dialog, the folder in the program's public folder picker.
+                TestStore.AnswerFileDialog(pstPath);
+                TestStore.Call(form, "SelPST_Click");
+                TestStore.WhenOpen(f => f is NorraDor.Forms.SelectPublicFolderDestination, dialog =>
+                {
+                    var tree = dialog.Controls.Find("nfpPublicFolderSelectTree", true).OfType<System.Windows.Forms.TreeView>().Single();
+                    tree.SelectedNode = tree.Nodes[0].Nodes["Company"];
+                    dialog.Controls.Find("ntfSelectFolder", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
+                });
+                TestStore.Call(form, "SelectDestinationMailbox_Click");
+                TestStore.Call(form, "QueueAdd_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
 
-                Assert.Equal("Successful", item.Status);
-                var imported = Store.OpenPublicFolders().Root.Child("Shared").Child("Projects");
+                Assert.Equal("Successful", MainForm.pstImportList.Values.Single().Status);
+                var imported = Store.OpenPublicFolders().Root.Child("Company").Child("Projects");
                 Assert.Equal(new[] { "Budget" }, imported.Items.Select(i => i.GetString("Subject")));
                 Assert.Null(Store.OpenMailbox("admin@contoso.test").Root.Child("Projects"));
             }

@@ -55,10 +55,11 @@ namespace NorraDor.Forms
 
                     string strPath = nfpPublicFolderSelectTree.SelectedNode.Name;
                     //Build path up to the root parent
-                    for (TreeNode tnPar = nfpPublicFolderSelectTree.SelectedNode; tnPar.Parent != null; tnPar = tnPar.Parent)
+                    for (TreeNode tnPar = nfpPublicFolderSelectTree.SelectedNode; tnPar.Parent != null && tnPar.Parent.Parent != null; tnPar = tnPar.Parent)
                     {
-                        // Prepends each ancestor's Name, root included: B under A under root R
-                        // gives R\A\B, then \R\A\B with the leading backslash below.
+                        // Prepends each ancestor's Name below the root node, which stands for the
+                        // public folder root: B under A gives A\B, then \A\B with the leading
+                        // backslash below.
                         strPath = tnPar.Parent.Name + "\\" + strPath;
                     }
                     string[] strPublivFolder = new string[2];

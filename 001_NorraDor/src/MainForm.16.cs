@@ -1011,11 +1011,11 @@ namespace NorraDor
             if (!(SelectedPublicFolderDestination == null))
             {
                 this.npfDestinationFld.Text = SelectedPublicFolderDestination[0];
-                // For PST exports, the chosen destination also updates the root label, which
-                // AddToExportQueue_Click uses as the queued name.
-                if (ExportPFOnlineToPst.Checked || pfFilteredExport.Checked)
-                    updatePSTLable(SelectedPublicFolderDestination[0], pfExportRootLable);
             }
+            // For PST exports the dialog keeps the chosen folder as the source; its path updates the
+            // root label, which AddToExportQueue_Click uses as the queued name.
+            if (isExportToPST && SelectedPublicFolderSource != null)
+                updatePSTLable(SelectedPublicFolderSource.FolderPath, pfExportRootLable);
 
         }
     }

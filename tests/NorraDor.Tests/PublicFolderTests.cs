@@ -1,9 +1,6 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using LocalStore;
-using NorraDor.Custom_Objects;
-using NorraDor.RedemptionCode;
 using Xunit;
 
 namespace NorraDor.Tests
@@ -11,7 +8,7 @@ namespace NorraDor.Tests
     public class PublicFolderTests
     {
         [Fact]
-        public void APublicFolderExportedToPstHoldsItsItemsWhenTheFileIsOpenedAgain()
+        public void APublicFolderPickedInTheWindowIsExportedToAPstNamedAfterIt()
         {
             using (var store = new TestStore())
             using (var form = new MainForm())
@@ -22,17 +19,26 @@ namespace NorraDor.Tests
                 foreach (string subject in new[] { "Offer", "Order" })
                     TestStore.AddMail(sales, subject);
                 pf.Save();
-                string target = Path.Combine(store.Directory, "out");
-                // As the wizard queues an online public folder: by its source key, neither mailbox nor archive.
-                var queue = new Dictionary<string, ExportQueueItem>
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "ExportPFOnlineToPst").Checked = true;
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
+                // Sales picked in the program's public folder picker, the directory as its dialog leaves it; then queued and started.
+                TestStore.WhenOpen(f => f is NorraDor.Forms.SelectPublicFolderDestination, dialog =>
                 {
-                    ["0"] = new ExportQueueItem { QueueNumber = "0", ExportMailbox = @"\Sales", ExpMailbox = false, ExpArchive = false, DestinationDirectory = target, Folders = new List<string> { sales.Id } }
-                };
+                    var tree = dialog.Controls.Find("nfpPublicFolderSelectTree", true).OfType<System.Windows.Forms.TreeView>().Single();
+                    tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
+                    dialog.Controls.Find("ntfSelectFolder", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
+                });
+                TestStore.Call(form, "pfSelectDestinationPf_Click");
+                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
+                MainForm.pstExportList.Clear();
+                TestStore.Call(form, "AddToExportQueue_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
 
-                form.MainExportQueue(queue, "admin@contoso.test", "secret", false, "", false);
-
-                Assert.Equal("Successful", queue["0"].Status);
-                Assert.Equal(new[] { "Offer", "Order" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "_Sales.pst")), @"\Sales").OrderBy(s => s));
+                Assert.Equal("Successful", MainForm.pstExportList.Values.Single().Status);
+                Assert.Equal(new[] { "Offer", "Order" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(store.Directory, "_Sales.pst")), @"\Sales").OrderBy(s => s));
             }
         }
     }

@@ -797,7 +797,8 @@ namespace NorraDor
 
         private void ExportDumpster_CheckedChanged(object sender, EventArgs e)
         {
-
+            // The mode hides the export tab's dumpster box, whose value the queue items take.
+            exExportDumpsterCheck.Checked = ExportDumpster.Checked;
         }
 
         private void radioButton1_CheckedChanged(object sender, EventArgs e)
@@ -1010,11 +1011,11 @@ namespace NorraDor
             if (!(SelectedPublicFolderDestination == null))
             {
                 this.npfDestinationFld.Text = SelectedPublicFolderDestination[0];
-                // For PST exports, the chosen destination also updates the root label, which
-                // AddToExportQueue_Click uses as the queued name.
-                if (ExportPFOnlineToPst.Checked || pfFilteredExport.Checked)
-                    updatePSTLable(SelectedPublicFolderDestination[0], pfExportRootLable);
             }
+            // For PST exports the dialog keeps the chosen folder as the source; its path updates the
+            // root label, which AddToExportQueue_Click uses as the queued name.
+            if (isExportToPST && SelectedPublicFolderSource != null)
+                updatePSTLable(SelectedPublicFolderSource.FolderPath, pfExportRootLable);
 
         }
     }

@@ -161,6 +161,44 @@ namespace NorraDor.Tests
         }
 
         [Fact]
+        public void SeveralQueuedExportsEndSuccessfulInTheProcessingGridSortedByStatus()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                string[] names = { "anna", "bert", "carl", "dora", "emil", "fred" };
+                form.Show();
+                TestStore.SignIn(form, "admin@contoso.test");
+                // The queue as the export tab's add button leaves it.
+                MainForm.pstExportList.Clear();
+                for (int i = 0; i < names.Length; i++)
+                {
+                    store.Mailbox(names[i] + "@contoso.test");
+                    MainForm.pstExportList.Add(i.ToString(), new ExportQueueItem { QueueNumber = i.ToString(), ExportMailbox = names[i] + "@contoso.test", ExpMailbox = true, DestinationDirectory = store.Directory });
+                    form.pstExportdt.Rows.Add(new object[] { i, names[i] + "@contoso.test", "True", "False", false, store.Directory });
+                }
+                var grid = TestStore.Control<System.Windows.Forms.DataGridView>(form, "pstImportGrid2");
+                for (int run = 0; run < 4; run++)
+                {
+                    TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<System.Windows.Forms.TabPage>(form, "ExportTab");
+
+                    TestStore.Call(form, "NextButton_Click");
+                    // The processing grid, bound to the queue's table and sorted by Status, is painted all along as on a
+                    // screen while the export moves each row from Queued to Processing to Successful.
+                    while (TestStore.Control<System.Threading.Thread>(form, "ProcessThread").IsAlive)
+                    {
+                        grid.Refresh();
+                        System.Windows.Forms.Application.DoEvents();
+                    }
+                    System.Windows.Forms.Application.DoEvents();
+
+                    Assert.Equal(names.Select(n => "Successful"), form.pstExportdt.Rows.Cast<System.Data.DataRow>().Select(r => r[6]));
+                }
+            }
+        }
+
+        [Fact]
         public void ArchiveDumpsterAndExcludedFoldersEachEndUpAsAsked()
         {
             using (var store = new TestStore())
@@ -204,6 +242,44 @@ namespace NorraDor.Tests
                 Assert.Equal(new[] { "From 2019" }, TestStore.Subjects(archivePst, @"\Old Mail"));
                 Assert.Equal(new[] { "Deleted 2019" }, TestStore.Subjects(archivePst, @"\Recoverable Items\Deletions"));
                 Assert.Null(TestStore.Subjects(archivePst, @"\Inbox"));
+            }
+        }
+
+        [Fact]
+        public void TheDumpsterExportModeWritesTheRecoverableItemsFoldersToThePst()
+        {
+            using (var store = new TestStore())
+            using (var form = new MainForm())
+            {
+                store.Mailbox("admin@contoso.test");
+                var mailbox = store.Mailbox("anna@contoso.test");
+                var dumpster = mailbox.Root.AddFolder("Recoverable Items", "IPF.Note");
+                dumpster.Set("http://schemas.microsoft.com/mapi/proptag/0x10F4000B", true);
+                TestStore.AddMail(dumpster.AddFolder("Deletions", "IPF.Note"), "Deleted memo");
+                TestStore.AddMail(dumpster.AddFolder("Purges", "IPF.Note"), "Purged draft");
+                mailbox.Save();
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "ExportDumpster").Checked = true;
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
+                // anna picked in the mailbox dialog, the directory as its dialog leaves it; then queued and started.
+                TestStore.WhenOpen(f => f is NorraDor.Forms.ExportMailboxSelect, dialog =>
+                {
+                    var grid = dialog.Controls.Find("dnDestinationMailboxGrid", true).OfType<System.Windows.Forms.DataGridView>().Single();
+                    grid.ClearSelection();
+                    grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Single(r => r.Cells[1].Value.ToString() == "anna@contoso.test").Selected = true;
+                    dialog.Controls.Find("SelectMailbox", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
+                });
+                TestStore.Call(form, "SelectSourceMailbox_Click");
+                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
+                MainForm.pstExportList.Clear();
+                TestStore.Call(form, "AddToExportQueue_Click");
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.WaitForJob(form);
+
+                var pst = TestStore.OpenPst(Path.Combine(store.Directory, "anna@contoso.test.pst"));
+                Assert.Equal(new[] { "Deleted memo" }, TestStore.Subjects(pst, @"\Recoverable Items\Deletions"));
+                Assert.Equal(new[] { "Purged draft" }, TestStore.Subjects(pst, @"\Recoverable Items\Purges"));
             }
         }
 

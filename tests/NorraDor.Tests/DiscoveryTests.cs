@@ -92,7 +92,6 @@ namespace NorraDor.Tests
                 string target = System.IO.Path.Combine(store.Directory, "out");
                 TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
                 MainForm.SelectedMailboxes = new System.Collections.Generic.List<GMMailbox> { new GMMailbox { PrimarySMTPAddress = "anna@contoso.test" } };
-                MainForm.pstExportList.Clear();
                 TestStore.Call(form, "edExportToMSG_Click");
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.WaitForJob(form);
@@ -112,7 +111,6 @@ namespace NorraDor.Tests
                 string target = System.IO.Path.Combine(store.Directory, "out");
                 TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
                 MainForm.SelectedMailboxes = new System.Collections.Generic.List<GMMailbox> { new GMMailbox { PrimarySMTPAddress = "anna@contoso.test" } };
-                MainForm.pstExportList.Clear();
 
                 TestStore.Call(form, "edExportToMSG_Click");
                 form.MainExportQueue(MainForm.pstExportList, "anna@contoso.test", "secret", false, "", false);

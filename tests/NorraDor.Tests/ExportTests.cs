@@ -98,7 +98,6 @@ namespace NorraDor.Tests
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<System.Windows.Forms.TabPage>(form, "ExportTab");
                 // The queue as the export tab's add button leaves it.
-                MainForm.pstExportList.Clear();
                 MainForm.pstExportList.Add("0", new ExportQueueItem { QueueNumber = "0", ExportMailbox = "anna@contoso.test", ExpMailbox = true, DestinationDirectory = target });
                 form.pstExportdt.Rows.Add(new object[] { 0, "anna@contoso.test", "True", "False", false, target });
 
@@ -135,18 +134,11 @@ namespace NorraDor.Tests
                     contacts.Items.Add(contact);
                 }
                 mailbox.Save();
-                MainForm.pstExportList.Clear();
                 TestStore.Control<System.Windows.Forms.RadioButton>(form, "FixContactItems").Checked = true;
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Call(form, "NextButton_Click");
-                TestStore.WhenOpen(f => f is NorraDor.Forms.ExportMailboxSelect, dialog =>
-                {
-                    var grid = dialog.Controls.OfType<System.Windows.Forms.DataGridView>().Single();
-                    grid.ClearSelection();
-                    grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Single(r => r.Cells[1].Value.ToString() == "dave@contoso.test").Selected = true;
-                    dialog.Controls.OfType<System.Windows.Forms.Button>().Single(b => b.Name == "SelectMailbox").PerformClick();
-                });
+                TestStore.AnswerMailboxSelect("dave@contoso.test");
                 TestStore.Call(form, "SelectSourceMailbox_Click");
                 TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = Path.Combine(store.Directory, "out");
                 TestStore.Call(form, "AddToExportQueue_Click");
@@ -171,7 +163,6 @@ namespace NorraDor.Tests
                 form.Show();
                 TestStore.SignIn(form, "admin@contoso.test");
                 // The queue as the export tab's add button leaves it.
-                MainForm.pstExportList.Clear();
                 for (int i = 0; i < names.Length; i++)
                 {
                     store.Mailbox(names[i] + "@contoso.test");
@@ -263,16 +254,9 @@ namespace NorraDor.Tests
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Call(form, "NextButton_Click");
                 // anna picked in the mailbox dialog, the directory as its dialog leaves it; then queued and started.
-                TestStore.WhenOpen(f => f is NorraDor.Forms.ExportMailboxSelect, dialog =>
-                {
-                    var grid = dialog.Controls.Find("dnDestinationMailboxGrid", true).OfType<System.Windows.Forms.DataGridView>().Single();
-                    grid.ClearSelection();
-                    grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().Single(r => r.Cells[1].Value.ToString() == "anna@contoso.test").Selected = true;
-                    dialog.Controls.Find("SelectMailbox", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
-                });
+                TestStore.AnswerMailboxSelect("anna@contoso.test");
                 TestStore.Call(form, "SelectSourceMailbox_Click");
                 TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
-                MainForm.pstExportList.Clear();
                 TestStore.Call(form, "AddToExportQueue_Click");
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.WaitForJob(form);

@@ -235,12 +235,7 @@ namespace NorraDor.Tests
                 // The PST chosen in the file dialog, the folder in the program's public folder picker.
                 TestStore.AnswerFileDialog(pstPath);
                 TestStore.Call(form, "SelPST_Click");
-                TestStore.WhenOpen(f => f is NorraDor.Forms.SelectPublicFolderDestination, dialog =>
-                {
-                    var tree = dialog.Controls.Find("nfpPublicFolderSelectTree", true).OfType<System.Windows.Forms.TreeView>().Single();
-                    tree.SelectedNode = tree.Nodes[0].Nodes["Company"];
-                    dialog.Controls.Find("ntfSelectFolder", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
-                });
+                TestStore.AnswerPublicFolderPicker("Company");
                 TestStore.Call(form, "SelectDestinationMailbox_Click");
                 TestStore.Call(form, "QueueAdd_Click");
                 TestStore.Call(form, "NextButton_Click");

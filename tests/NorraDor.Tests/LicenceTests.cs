@@ -44,7 +44,6 @@ namespace NorraDor.Tests
                     RegistryKey saved = Registry.CurrentUser.OpenSubKey(key, true);
                     if (before != null) saved.SetValue("LicenceKeyPath", before);
                     else saved?.DeleteValue("LicenceKeyPath", false);
-                    MainForm.IsLicenced = false;
                 }
             }
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using LocalStore;
-using NorraDor.Forms;
 using Xunit;
 
 namespace NorraDor.Tests
@@ -18,18 +16,6 @@ namespace NorraDor.Tests
             TestStore.Control<TextBox>(form, "SourceUserName").Text = "admin";
             TestStore.Control<TextBox>(form, "SourceDomain").Text = "contoso.test";
             TestStore.Control<TextBox>(form, "SourcePassword").Text = "secret";
-        }
-
-        /// <summary>Picks the mailbox in the mailbox list that a select button opens.</summary>
-        static void AnswerMailboxSelect(string smtp)
-        {
-            TestStore.WhenOpen(f => f is ExportMailboxSelect, dialog =>
-            {
-                var grid = (DataGridView)typeof(ExportMailboxSelect).GetField("dnDestinationMailboxGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                grid.ClearSelection();
-                grid.Rows.Cast<DataGridViewRow>().First(r => r.Cells.Cast<DataGridViewCell>().Any(c => smtp.Equals(c.Value))).Selected = true;
-                ((Button)typeof(ExportMailboxSelect).GetField("SelectMailbox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog)).PerformClick();
-            });
         }
 
         /// <summary>
@@ -52,7 +38,7 @@ namespace NorraDor.Tests
 
                 answerSource();
                 TestStore.Call(form, "SelPST_Click");
-                AnswerMailboxSelect(destination);
+                TestStore.AnswerMailboxSelect(destination);
                 TestStore.Call(form, "SelectDestinationMailbox_Click");
                 TestStore.Call(form, "QueueAdd_Click");
                 TestStore.Call(form, "NextButton_Click");
@@ -60,18 +46,6 @@ namespace NorraDor.Tests
 
                 Assert.Equal("Successful", MainForm.pstImportList.Values.Single().Status);
             }
-        }
-
-        /// <summary>Picks the public folder in the folder picker that "Select Folder" opens.</summary>
-        static void AnswerPublicFolderSelect(string name)
-        {
-            MainForm.DestinationPublicFolderEWS = null;
-            TestStore.WhenOpen(f => f is SelectPublicFolderDestination, dialog =>
-            {
-                var tree = (TreeView)typeof(SelectPublicFolderDestination).GetField("nfpPublicFolderSelectTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                tree.SelectedNode = tree.Nodes[0].Nodes[name];
-                typeof(SelectPublicFolderDestination).GetMethod("ntfSelectFolder_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
-            });
         }
 
         [Fact]
@@ -91,7 +65,7 @@ namespace NorraDor.Tests
 
                 // Run again, the program started anew: the items already imported are found and not added twice.
                 for (int run = 0; run < 2; run++)
-                    Import("FromExchange", () => AnswerMailboxSelect("anna@contoso.test"), "ben@contoso.test");
+                    Import("FromExchange", () => TestStore.AnswerMailboxSelect("anna@contoso.test"), "ben@contoso.test");
 
                 var benInbox = Store.OpenMailbox("ben@contoso.test").Root.Child("Inbox");
                 Assert.Equal(new[] { "Budget" }, benInbox.Items.Select(i => i.GetString("Subject")));
@@ -114,7 +88,7 @@ namespace NorraDor.Tests
 
                 // Run again, the program started anew: the posts already imported are found and not added twice.
                 for (int run = 0; run < 2; run++)
-                    Import("pfTreeRadio", () => AnswerPublicFolderSelect("Sales PF"), "alice@contoso.test");
+                    Import("pfTreeRadio", () => TestStore.AnswerPublicFolderPicker("Sales PF"), "alice@contoso.test");
 
                 // "Seperate Folder" (the default) puts the chosen folder below a folder named after its store.
                 var imported = Store.OpenMailbox("alice@contoso.test").Root.Child("Public Folders").Child("Sales PF");

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using LocalStore;
-using NorraDor.Forms;
 using Xunit;
 
 namespace NorraDor.Tests
@@ -12,9 +11,6 @@ namespace NorraDor.Tests
         /// <summary>Chooses the home page's job and fills the Source page as the README says: DC server, Exchange server, account, domain.</summary>
         static void SourcePage(MainForm form, string job, string password)
         {
-            // The export queue and the public folder list live as long as the program: a fresh start has neither.
-            MainForm.pstExportList.Clear();
-            MainForm.DestinationPublicFolderEWS = null;
             TestStore.Control<RadioButton>(form, job).Checked = true;
             TestStore.Call(form, "NextButton_Click");
             TestStore.Control<TextBox>(form, "dcServerNameValue").Text = TestStore.DomainController;
@@ -41,13 +37,7 @@ namespace NorraDor.Tests
 
                 Assert.Equal("ExportTab", TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab.Name);
                 Assert.Equal(new[] { "admin@contoso.test", "anna@contoso.test" }, MainForm.dmDestinationMailboxList.Keys.OrderBy(k => k));
-                TestStore.WhenOpen(f => f is ExportMailboxSelect, dialog =>
-                {
-                    var grid = (DataGridView)dialog.Controls.Find("dnDestinationMailboxGrid", true)[0];
-                    grid.ClearSelection();
-                    grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[1].Value == "anna@contoso.test").Selected = true;
-                    ((Button)dialog.Controls.Find("SelectMailbox", true)[0]).PerformClick();
-                });
+                TestStore.AnswerMailboxSelect("anna@contoso.test");
                 TestStore.Call(form, "SelectSourceMailbox_Click");
                 // As the folder dialog leaves it.
                 TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
@@ -87,12 +77,7 @@ namespace NorraDor.Tests
                 string target = Path.Combine(store.Directory, "out");
 
                 SourcePage(form, "OnPremExportPublicFolder", "secret");
-                TestStore.WhenOpen(f => f is SelectPublicFolderDestination, dialog =>
-                {
-                    var tree = (TreeView)dialog.Controls.Find("nfpPublicFolderSelectTree", true)[0];
-                    tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
-                    ((Button)dialog.Controls.Find("ntfSelectFolder", true)[0]).PerformClick();
-                });
+                TestStore.AnswerPublicFolderPicker("Sales");
                 TestStore.Call(form, "pfSelectDestinationPf_Click");
                 TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
                 TestStore.Call(form, "AddToExportQueue_Click");

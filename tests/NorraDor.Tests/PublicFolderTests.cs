@@ -24,15 +24,9 @@ namespace NorraDor.Tests
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Call(form, "NextButton_Click");
                 // Sales picked in the program's public folder picker, the directory as its dialog leaves it; then queued and started.
-                TestStore.WhenOpen(f => f is NorraDor.Forms.SelectPublicFolderDestination, dialog =>
-                {
-                    var tree = dialog.Controls.Find("nfpPublicFolderSelectTree", true).OfType<System.Windows.Forms.TreeView>().Single();
-                    tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
-                    dialog.Controls.Find("ntfSelectFolder", true).OfType<System.Windows.Forms.Button>().Single().PerformClick();
-                });
+                TestStore.AnswerPublicFolderPicker("Sales");
                 TestStore.Call(form, "pfSelectDestinationPf_Click");
                 TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
-                MainForm.pstExportList.Clear();
                 TestStore.Call(form, "AddToExportQueue_Click");
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.WaitForJob(form);

@@ -1,9 +1,6 @@
-using System;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using LocalStore;
-using NorraDor.Forms;
 using Xunit;
 
 namespace NorraDor.Tests
@@ -27,13 +24,7 @@ namespace NorraDor.Tests
                 TestStore.Control<CheckBox>(form, "pfMigratePermissions").Checked = true;
                 TestStore.Control<RadioButton>(form, "pfMigratePermissionsSMTPAddress").Checked = true;
                 // The source is picked in the dialog that SelectPublicFolder shows, as in the window.
-                MainForm.DestinationPublicFolderEWS = null;
-                TestStore.WhenOpen(f => f is SelectPublicFolderDestination, dialog =>
-                {
-                    var tree = (TreeView)typeof(SelectPublicFolderDestination).GetField("nfpPublicFolderSelectTree", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                    tree.SelectedNode = tree.Nodes[0].Nodes["Sales"];
-                    typeof(SelectPublicFolderDestination).GetMethod("ntfSelectFolder_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
-                });
+                TestStore.AnswerPublicFolderPicker("Sales");
                 form.SelectPublicFolder();
                 MainForm.SelectedPublicFolderDestination = new[] { @"\Migrated", target.Id };
 

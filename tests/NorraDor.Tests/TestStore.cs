@@ -41,6 +41,15 @@ namespace NorraDor.Tests
             Environment.SetEnvironmentVariable("userprofile", Directory);
             // A form closed by an earlier test stops every later job, as quitting the program would.
             MainForm.ApplicationStop = false;
+            // The queues, the mailbox list and the public folder list live as long as the program: a fresh start has none.
+            MainForm.pstExportList.Clear();
+            MainForm.pstImportList.Clear();
+            MainForm.dmDestinationMailboxList.Clear();
+            MainForm.DestinationPublicFolderEWS = null;
+            // A fresh start is unlicensed until it reads the licence file.
+            MainForm.IsLicenced = false;
+            MainForm.Licence = null;
+            MainForm.LicencedDomains.Clear();
         }
 
         /// <summary>Makes a mailbox with this password and returns its store.</summary>
@@ -123,6 +132,29 @@ namespace NorraDor.Tests
             {
                 dialog.Controls.OfType<System.Windows.Forms.ComboBox>().First(c => c.DropDownStyle == System.Windows.Forms.ComboBoxStyle.DropDown).Text = path;
                 dialog.Controls.OfType<System.Windows.Forms.Button>().First(b => b.Text == "Open").PerformClick();
+            });
+        }
+
+        /// <summary>Answers the next mailbox list: this mailbox selected, then Select Mailbox.</summary>
+        public static void AnswerMailboxSelect(string smtp)
+        {
+            WhenOpen(f => f is NorraDor.Forms.ExportMailboxSelect, dialog =>
+            {
+                var grid = (System.Windows.Forms.DataGridView)dialog.Controls.Find("dnDestinationMailboxGrid", true)[0];
+                grid.ClearSelection();
+                grid.Rows.Cast<System.Windows.Forms.DataGridViewRow>().First(r => r.Cells.Cast<System.Windows.Forms.DataGridViewCell>().Any(c => smtp.Equals(c.Value))).Selected = true;
+                ((System.Windows.Forms.Button)dialog.Controls.Find("SelectMailbox", true)[0]).PerformClick();
+            });
+        }
+
+        /// <summary>Answers the next public folder picker: this folder below the public folder root selected, then Select Folder.</summary>
+        public static void AnswerPublicFolderPicker(string name)
+        {
+            WhenOpen(f => f is NorraDor.Forms.SelectPublicFolderDestination, dialog =>
+            {
+                var tree = (System.Windows.Forms.TreeView)dialog.Controls.Find("nfpPublicFolderSelectTree", true)[0];
+                tree.SelectedNode = tree.Nodes[0].Nodes[name];
+                ((System.Windows.Forms.Button)dialog.Controls.Find("ntfSelectFolder", true)[0]).PerformClick();
             });
         }
 

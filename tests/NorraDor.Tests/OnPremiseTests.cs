@@ -84,9 +84,8 @@ namespace NorraDor.Tests
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.WaitForJob(form);
 
-                // The PST's name follows the picker's label, which the picker path fills.
-                var pst = TestStore.OpenPst(Directory.GetFiles(target, "*.pst").Single());
-                Assert.Equal(new[] { "Offer" }, TestStore.Subjects(pst, @"\Sales"));
+                // The PST is named after the folder picked, as the online public folder export names it.
+                Assert.Equal(new[] { "Offer" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "_Sales.pst")), @"\Sales"));
             }
         }
     }

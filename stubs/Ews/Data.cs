@@ -222,8 +222,8 @@ namespace Microsoft.Exchange.WebServices.Data
         {
             Store st;
             StoreFolder f = Resolve(parentFolderId, out st);
-            // The recoverable items lie outside the mailbox folder tree, so a deep search from the root leaves their subfolders out.
-            var all = (view.Traversal == FolderTraversal.Deep ? f.Descendants().Where(x => f.Parent != null || !x.Path.StartsWith("\\Recoverable Items\\", StringComparison.OrdinalIgnoreCase)) : f.Folders)
+            // The recoverable items lie outside the mailbox folder tree, so a deep search from the root leaves them and their subfolders out.
+            var all = (view.Traversal == FolderTraversal.Deep ? f.Descendants().Where(x => f.Parent != null || !(x.Path + "\\").StartsWith("\\Recoverable Items\\", StringComparison.OrdinalIgnoreCase)) : f.Folders)
                 .Select(x => Folder.Wrap(this, st, x)).Where(x => searchFilter == null || searchFilter.Matches(x)).ToList();
             var r = new FindFoldersResults();
             r.Fill(all, view);

@@ -176,7 +176,7 @@ namespace LocalStore
             lock (open)
             {
                 Store s;
-                if (!open.TryGetValue(path, out s)) { s = new Store { FilePath = path }; open[path] = s; }
+                if (!open.TryGetValue(path, out s) || !File.Exists(path)) { s = new Store { FilePath = path }; open[path] = s; }
                 if (displayName != null) s.DisplayName = displayName;
                 if (s.DisplayName == null) s.DisplayName = System.IO.Path.GetFileNameWithoutExtension(path);
                 s.Refresh();
@@ -216,8 +216,9 @@ namespace LocalStore
                 Directory.CreateDirectory(System.IO.Path.GetDirectoryName(FilePath));
                 string tmp = FilePath + "." + Guid.NewGuid().ToString("N") + ".tmp";
                 using (var fs = File.Create(tmp)) serializer.Serialize(fs, root);
-                if (File.Exists(FilePath)) File.Delete(FilePath);
-                File.Move(tmp, FilePath);
+                // Replaced in one step, so another process never finds the file gone and starts it anew.
+                if (File.Exists(FilePath)) File.Replace(tmp, FilePath, null);
+                else File.Move(tmp, FilePath);
                 loaded = File.GetLastWriteTimeUtc(FilePath);
             }
         }

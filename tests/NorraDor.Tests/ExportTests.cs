@@ -172,6 +172,9 @@ namespace NorraDor.Tests
                 var grid = TestStore.Control<System.Windows.Forms.DataGridView>(form, "pstImportGrid2");
                 for (int run = 0; run < 4; run++)
                 {
+                    // The last run's PSTs moved away, as a user does: the next run writes them anew.
+                    foreach (string pst in Directory.GetFiles(store.Directory, "*.pst"))
+                        File.Delete(pst);
                     TestStore.Control<WizardPages>(form, "wizardPages1").SelectedTab = TestStore.Control<System.Windows.Forms.TabPage>(form, "ExportTab");
 
                     TestStore.Call(form, "NextButton_Click");
@@ -245,7 +248,6 @@ namespace NorraDor.Tests
                 store.Mailbox("admin@contoso.test");
                 var mailbox = store.Mailbox("anna@contoso.test");
                 var dumpster = mailbox.Root.AddFolder("Recoverable Items", "IPF.Note");
-                dumpster.Set("http://schemas.microsoft.com/mapi/proptag/0x10F4000B", true);
                 TestStore.AddMail(dumpster.AddFolder("Deletions", "IPF.Note"), "Deleted memo");
                 TestStore.AddMail(dumpster.AddFolder("Purges", "IPF.Note"), "Purged draft");
                 mailbox.Save();

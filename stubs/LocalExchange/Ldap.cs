@@ -118,11 +118,11 @@ namespace LocalExchange
                         {
                             case 0x60:
                                 // BindRequest: version, name, [0] simple password.
-                                account = Account(op[1].Text);
+                                account = Store.Account(op[1].Text);
                                 if (account == null || !Store.CheckPassword(account, op[2].Text))
                                 {
                                     account = null;
-                                    Send(s, id, Result(0x61, 49, "80090308: LdapErr: DSID-0C09042A, comment: AcceptSecurityContext error, data 52e, v3839"));
+                                    Send(s, id, Result(0x61, 49, "Invalid credentials"));
                                 }
                                 else
                                     Send(s, id, Result(0x61, 0, ""));
@@ -133,7 +133,7 @@ namespace LocalExchange
                                 // SearchRequest: base, scope, aliases, size limit, time limit, types only, filter, attributes.
                                 if (account == null)
                                 {
-                                    Send(s, id, Result(0x65, 1, "000004DC: LdapErr: DSID-0C090A5C, comment: In order to perform this operation a successful bind must be completed on the connection., data 0, v3839"));
+                                    Send(s, id, Result(0x65, 1, "A successful bind must come first"));
                                     break;
                                 }
                                 List<KeyValuePair<string, Dictionary<string, List<byte[]>>>> found;
@@ -161,19 +161,6 @@ namespace LocalExchange
                 }
                 catch (IOException) { }
             }
-        }
-
-        /// <summary>
-        /// The mailbox a bind name names: user@domain, DOMAIN\user with DOMAIN the first label of the mailbox's domain, or
-        /// the user alone (the account name that Windows' own sign-in to the domain controller takes).
-        /// </summary>
-        static string Account(string name)
-        {
-            int slash = name.IndexOf('\\');
-            bool prefix = slash > 0 || !name.Contains("@");
-            name = slash > 0 ? name.Substring(slash + 1) + "@" + name.Substring(0, slash) + "." : prefix ? name + "@" : name;
-            return Store.Mailboxes().Where(m => m.Contains("@")).FirstOrDefault(m => m.Equals(name, StringComparison.OrdinalIgnoreCase)
-                || prefix && m.StartsWith(name, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Filter: and [0], or [1], not [2], equalityMatch [3] (values compared ignoring case), present [7].</summary>

@@ -149,6 +149,19 @@ namespace LocalStore
             return Directory.GetDirectories(RootDirectory).Select(System.IO.Path.GetFileName).Where(n => n != PublicFoldersName);
         }
 
+        /// <summary>
+        /// The mailbox a sign-in name names: its address, DOMAIN\user with DOMAIN the first label of the mailbox's domain, or the
+        /// user alone (its alias); null when none.
+        /// </summary>
+        public static string Account(string name)
+        {
+            int slash = name.IndexOf('\\');
+            bool prefix = slash > 0 || !name.Contains("@");
+            name = slash > 0 ? name.Substring(slash + 1) + "@" + name.Substring(0, slash) + "." : prefix ? name + "@" : name;
+            return Mailboxes().Where(m => m.Contains("@")).FirstOrDefault(m => m.Equals(name, StringComparison.OrdinalIgnoreCase)
+                || prefix && m.StartsWith(name, StringComparison.OrdinalIgnoreCase));
+        }
+
         /// <summary>True when the mailbox exists and its password.txt, if any, holds this password.</summary>
         public static bool CheckPassword(string smtp, string password)
         {

@@ -81,9 +81,9 @@ namespace Redemption
             string login = ExchangeConnectionProperties.Credentials_UserName;
             if (Store.MailboxExists(login) && !Store.CheckPassword(login, ExchangeConnectionProperties.Credentials_Password))
                 throw new UnauthorizedAccessException("MAPI_E_LOGON_FAILED: wrong password for " + login);
-            // A mailbox named by its alias (the user name without a domain) is the one whose address starts with it.
-            if (user != null && !user.Contains("@"))
-                user = Store.Mailboxes().FirstOrDefault(m => m.StartsWith(user + "@", StringComparison.OrdinalIgnoreCase)) ?? user;
+            // A mailbox may be named by its alias (the user name without a domain).
+            if (user != null)
+                user = Store.Account(user) ?? user;
             if (!Store.MailboxExists(user)) throw new InvalidOperationException("MAPI_E_NOT_FOUND: no mailbox " + user);
             Logoff();
             Mailbox = user;

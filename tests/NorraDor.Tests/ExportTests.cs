@@ -140,11 +140,7 @@ namespace NorraDor.Tests
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.AnswerMailboxSelect("dave@contoso.test");
                 TestStore.Call(form, "SelectSourceMailbox_Click");
-                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = Path.Combine(store.Directory, "out");
-                TestStore.Call(form, "AddToExportQueue_Click");
-
-                TestStore.Call(form, "NextButton_Click");
-                TestStore.WaitForJob(form);
+                TestStore.StartExport(form, Path.Combine(store.Directory, "out"));
 
                 string name = "http://schemas.microsoft.com/mapi/string/{00062004-0000-0000-C000-000000000046}/DisplayName";
                 Assert.Equal(new[] { "Anna Berg|Berg Anna", "Ben Cole|Cole Ben", "Chris Only|Chris Only", "|" },
@@ -258,10 +254,7 @@ namespace NorraDor.Tests
                 // anna picked in the mailbox dialog, the directory as its dialog leaves it; then queued and started.
                 TestStore.AnswerMailboxSelect("anna@contoso.test");
                 TestStore.Call(form, "SelectSourceMailbox_Click");
-                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
-                TestStore.Call(form, "AddToExportQueue_Click");
-                TestStore.Call(form, "NextButton_Click");
-                TestStore.WaitForJob(form);
+                TestStore.StartExport(form, store.Directory);
 
                 var pst = TestStore.OpenPst(Path.Combine(store.Directory, "anna@contoso.test.pst"));
                 Assert.Equal(new[] { "Deleted memo" }, TestStore.Subjects(pst, @"\Recoverable Items\Deletions"));

@@ -39,11 +39,7 @@ namespace NorraDor.Tests
                 Assert.Equal(new[] { "admin@contoso.test", "anna@contoso.test" }, MainForm.dmDestinationMailboxList.Keys.OrderBy(k => k));
                 TestStore.AnswerMailboxSelect("anna@contoso.test");
                 TestStore.Call(form, "SelectSourceMailbox_Click");
-                // As the folder dialog leaves it.
-                TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
-                TestStore.Call(form, "AddToExportQueue_Click");
-                TestStore.Call(form, "NextButton_Click");
-                TestStore.WaitForJob(form);
+                TestStore.StartExport(form, target);
 
                 Assert.Equal(new[] { "Budget" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "anna@contoso.test.pst")), @"\Inbox"));
             }
@@ -79,10 +75,7 @@ namespace NorraDor.Tests
                 SourcePage(form, "OnPremExportPublicFolder", "secret");
                 TestStore.AnswerPublicFolderPicker("Sales");
                 TestStore.Call(form, "pfSelectDestinationPf_Click");
-                TestStore.Control<Label>(form, "DnDirectoryName").Text = target;
-                TestStore.Call(form, "AddToExportQueue_Click");
-                TestStore.Call(form, "NextButton_Click");
-                TestStore.WaitForJob(form);
+                TestStore.StartExport(form, target);
 
                 // The PST is named after the folder picked, as the online public folder export names it.
                 Assert.Equal(new[] { "Offer" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(target, "_Sales.pst")), @"\Sales"));

@@ -26,10 +26,7 @@ namespace NorraDor.Tests
                 // Sales picked in the program's public folder picker, the directory as its dialog leaves it; then queued and started.
                 TestStore.AnswerPublicFolderPicker("Sales");
                 TestStore.Call(form, "pfSelectDestinationPf_Click");
-                TestStore.Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = store.Directory;
-                TestStore.Call(form, "AddToExportQueue_Click");
-                TestStore.Call(form, "NextButton_Click");
-                TestStore.WaitForJob(form);
+                TestStore.StartExport(form, store.Directory);
 
                 Assert.Equal("Successful", MainForm.pstExportList.Values.Single().Status);
                 Assert.Equal(new[] { "Offer", "Order" }, TestStore.Subjects(TestStore.OpenPst(Path.Combine(store.Directory, "_Sales.pst")), @"\Sales").OrderBy(s => s));

@@ -135,6 +135,18 @@ namespace NorraDor.Tests
             });
         }
 
+        /// <summary>
+        /// The export tab's last steps: this directory as the folder dialog leaves it, the chosen source added to the queue,
+        /// then Start Export, waiting for the export to end.
+        /// </summary>
+        public static void StartExport(MainForm form, string directory)
+        {
+            Control<System.Windows.Forms.Label>(form, "DnDirectoryName").Text = directory;
+            Call(form, "AddToExportQueue_Click");
+            Call(form, "NextButton_Click");
+            WaitForJob(form);
+        }
+
         /// <summary>Answers the next mailbox list: this mailbox selected, then Select Mailbox.</summary>
         public static void AnswerMailboxSelect(string smtp)
         {

@@ -58,9 +58,9 @@ namespace NorraDor
                 root = EWSUtils.FindPSTImportFolderRoot(pstRoot.EntryID, service, fold, pst.Name) ?? EWSUtils.CreateSyncRoot(pstRoot.EntryID, pst.Name, service, fold, "IPF.Note");
                 pfFolders = pfFolders.ToDictionary(kv => kv.Key, kv => "\\\\" + pst.Name + kv.Value.Substring(1));
             }
-            // Public folder paths are indexed from the public folder root, so the PST's folders go below the chosen folder's path.
+            // Public folder paths are indexed from the public folder root, so the PST's folders go below the chosen folder's path (the root's path is "\").
             if (importitem.PublicFolderDestination)
-                pfFolders = pfFolders.ToDictionary(kv => kv.Key, kv => "\\" + importitem.PublicFolders["DestinationPath"] + kv.Value.Substring(1));
+                pfFolders = pfFolders.ToDictionary(kv => kv.Key, kv => "\\" + importitem.PublicFolders["DestinationPath"].TrimEnd('\\') + kv.Value.Substring(1));
             EWSUtils.SyncFolderHierarchyRoot(service, pstRoot, session, pfFolders, EWSUtils.GetFolderHierarchy(service, fold.Id), root);
             Dictionary<string, Folder> ewsFolders = EWSUtils.IndexEWSFolders(EWSUtils.GetFolderHierarchy(service, fold.Id));
             ExtendedPropertyDefinition PR_Entry_Id = new ExtendedPropertyDefinition(0x0FFF, MapiPropertyType.Binary);

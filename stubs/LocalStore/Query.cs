@@ -13,7 +13,7 @@ namespace LocalStore
     /// closer than OR, NOT applies to the term or group after it. A term "name:value" tests that property (a "System." or
     /// "System.Message." prefix is dropped; "~=" or "=" before the value is left off): kind: the item class, to: the recipients,
     /// received/sent/datereceived with an optional &gt;, &gt;=, &lt;, &lt;=, = and a date or a range date..date (both days included),
-    /// size with &gt;, &gt;=, &lt;, &lt;=, = and a number of bytes or kb or mb, any other name the stored value holding the value;
+    /// size with &gt;, &gt;=, &lt;, &lt;=, = and a number of bytes or kb or mb, any other name the stored value holding the value (a * or % in it stands for any text);
     /// a bare word must appear in the subject or body. Text is compared ignoring case; a value in double or single quotes may hold spaces.
     /// </summary>
     public static class StoreQuery
@@ -102,7 +102,8 @@ namespace LocalStore
                 return i => classes.Any(k => (i.Class ?? "").StartsWith(k, StringComparison.OrdinalIgnoreCase));
             Func<StoreItem, string, string> value = (i, p) => p == "to" ? string.Join(";", i.Recipients.Select(r => r.GetString("EmailAddress"))) : i.GetString(p);
             string[] props = name == "" ? new[] { "Subject", "Body" } : new[] { name };
-            return i => props.Any(p => (value(i, p) ?? "").IndexOf(val, StringComparison.OrdinalIgnoreCase) >= 0);
+            var like = new Regex(Regex.Escape(val).Replace(@"\*", ".*").Replace("%", ".*"), RegexOptions.IgnoreCase);
+            return i => props.Any(p => like.IsMatch(value(i, p) ?? ""));
         }
     }
 }

@@ -76,14 +76,14 @@ namespace NorraDor.Tests
         {
             using (var store = new TestStore())
             {
-                MailboxWithInbox(store, "anna@contoso.test", "Invoice March", "Holiday plans");
+                MailboxWithInbox(store, "anna@contoso.test", "Invoice March", "Invoice April", "Holiday plans");
                 string pst = Path.Combine(store.Directory, "out", "anna@contoso.test.pst");
 
-                var result = Pwsh(store, "anna@contoso.test", "Export-CyleRia.FilteredToPST out anna@contoso.test -Credential $cred -Subject 'Invoice March'");
+                var result = Pwsh(store, "anna@contoso.test", "Export-CyleRia.FilteredToPST out anna@contoso.test -Credential $cred -Subject 'Invoice*'");
 
                 Assert.Equal("Successful", result["Result"]);
                 Assert.Equal(pst, result["FileName"]);
-                Assert.Equal(new[] { "Invoice March" }, TestStore.Subjects(TestStore.OpenPst(pst), @"\Inbox"));
+                Assert.Equal(new[] { "Invoice March", "Invoice April" }, TestStore.Subjects(TestStore.OpenPst(pst), @"\Inbox"));
             }
         }
 

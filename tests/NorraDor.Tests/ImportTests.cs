@@ -216,7 +216,7 @@ namespace NorraDor.Tests
         }
 
         [Fact]
-        public void APstImportedToThePublicFolderPickedInTheWindowHoldsItsItemsThere()
+        public void APstImportedToThePublicFolderOrTheRootPickedInTheWindowHoldsItsItemsThere()
         {
             using (var store = new TestStore())
             using (var form = new MainForm())
@@ -238,12 +238,19 @@ namespace NorraDor.Tests
                 TestStore.AnswerPublicFolderPicker("Company");
                 TestStore.Call(form, "SelectDestinationMailbox_Click");
                 TestStore.Call(form, "QueueAdd_Click");
+                // The same PST again, into the public folder root node kept in the picker.
+                TestStore.AnswerFileDialog(pstPath);
+                TestStore.Call(form, "SelPST_Click");
+                TestStore.AnswerPublicFolderPicker(null);
+                TestStore.Call(form, "SelectDestinationMailbox_Click");
+                TestStore.Call(form, "QueueAdd_Click");
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.WaitForJob(form);
 
-                Assert.Equal("Successful", MainForm.pstImportList.Values.Single().Status);
+                Assert.Equal(new[] { "Successful", "Successful" }, MainForm.pstImportList.Values.Select(i => i.Status));
                 var imported = Store.OpenPublicFolders().Root.Child("Company").Child("Projects");
                 Assert.Equal(new[] { "Budget" }, imported.Items.Select(i => i.GetString("Subject")));
+                Assert.Equal(new[] { "Budget" }, Store.OpenPublicFolders().Root.Child("Projects").Items.Select(i => i.GetString("Subject")));
                 Assert.Null(Store.OpenMailbox("admin@contoso.test").Root.Child("Projects"));
             }
         }

@@ -165,7 +165,7 @@ namespace NorraDor.Tests
             WhenOpen(f => f is NorraDor.Forms.SelectPublicFolderDestination, dialog =>
             {
                 var tree = (System.Windows.Forms.TreeView)dialog.Controls.Find("nfpPublicFolderSelectTree", true)[0];
-                tree.SelectedNode = tree.Nodes[0].Nodes[name];
+                tree.SelectedNode = name == null ? tree.Nodes[0] : tree.Nodes[0].Nodes[name];
                 ((System.Windows.Forms.Button)dialog.Controls.Find("ntfSelectFolder", true)[0]).PerformClick();
             });
         }

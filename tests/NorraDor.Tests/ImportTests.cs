@@ -232,18 +232,15 @@ namespace NorraDor.Tests
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Call(form, "NextButton_Click");
 
-                // The PST chosen in the file dialog, the folder in the program's public folder picker.
-                TestStore.AnswerFileDialog(pstPath);
-                TestStore.Call(form, "SelPST_Click");
-                TestStore.AnswerPublicFolderPicker("Company");
-                TestStore.Call(form, "SelectDestinationMailbox_Click");
-                TestStore.Call(form, "QueueAdd_Click");
-                // The same PST again, into the public folder root node kept in the picker.
-                TestStore.AnswerFileDialog(pstPath);
-                TestStore.Call(form, "SelPST_Click");
-                TestStore.AnswerPublicFolderPicker(null);
-                TestStore.Call(form, "SelectDestinationMailbox_Click");
-                TestStore.Call(form, "QueueAdd_Click");
+                // The PST chosen in the file dialog, the folder in the program's public folder picker; then the same PST into the root node kept in the picker.
+                foreach (string folder in new[] { "Company", null })
+                {
+                    TestStore.AnswerFileDialog(pstPath);
+                    TestStore.Call(form, "SelPST_Click");
+                    TestStore.AnswerPublicFolderPicker(folder);
+                    TestStore.Call(form, "SelectDestinationMailbox_Click");
+                    TestStore.Call(form, "QueueAdd_Click");
+                }
                 TestStore.Call(form, "NextButton_Click");
                 TestStore.WaitForJob(form);
 

@@ -81,9 +81,8 @@ namespace NorraDor.EWSCode
 
             Folder currentFolder = rfRootFolder;
 
-            // Once currentFolder becomes null, a later non-empty segment dereferences
-            // currentFolder.Id. The method expects a path that either fully resolves or stops at
-            // its last segment.
+            // Once currentFolder becomes null the walk stops, so a missing or empty segment
+            // anywhere in the path gives null.
             for (int idx = startOfPath; idx < folders.Length; idx++)
             {
                 // An empty segment, such as a doubled or trailing backslash, is treated as not
@@ -104,6 +103,7 @@ namespace NorraDor.EWSCode
                     {
                         Console.WriteLine("Folder Not Found");
                         currentFolder = null;
+                        break;
                     }
                     else
                     {
@@ -114,6 +114,7 @@ namespace NorraDor.EWSCode
                 {
                     Console.WriteLine("Folder Not Found");
                     currentFolder = null; ;
+                    break;
                 }
             }
             if (currentFolder != null)
@@ -337,16 +338,17 @@ namespace NorraDor.EWSCode
                     }
                 }
             }
+            int firstLevelCount = ffiresults.Folders.Count;
             foreach (Folder fn in childFolders)
             {
                 ffiresults.Folders.Add(fn);
             }
 
-            // The offset is taken after child folders were appended, so it counts those children
-            // as well as first-level folders. Later pages are enumerated from that position.
+            // The offset is the count of first-level folders taken before child folders were
+            // appended. Later pages are enumerated from that position.
             if (ffiresults.MoreAvailable)
             {
-                ffifolderview.Offset += ffiresults.Folders.Count;
+                ffifolderview.Offset += firstLevelCount;
                 FindFoldersResults extraresults;
                 do
                 {
@@ -1649,14 +1651,20 @@ namespace NorraDor.EWSCode
             FindFoldersResults ewsfolders = EWSUtils.GetFolderHierarchy(esExchangeService, EwsRootFolder.Id);
 
             Dictionary<String, Folder> deletedFolders = new Dictionary<String, Folder>();
+            HashSet<String> sourcePaths = new HashSet<String>(pstFolders.Values);
             foreach (Folder fn in ewsfolders.Folders)
             {
                 Object oSourceFolderPath = null;
                 fn.TryGetProperty(entryID, out oSourceFolderPath);
                 
-                // The path property is compared as stored, without the byte rewrite used
-                // elsewhere, so it must already match the form of the values in pstFolders.
-                if (!pstFolders.ContainsValue(@"\" + (String)oSourceFolderPath))
+                // The path property is rewritten to the "\" separator form used elsewhere before
+                // it is compared with the values in pstFolders.
+                String ewsPath = @"\";
+                if (oSourceFolderPath != null)
+                {
+                    ewsPath += System.Text.Encoding.Unicode.GetString(Utils.HexStringToByteArray(BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes((String)oSourceFolderPath)).Replace("FE-FF", "5C-00").Replace("-", "")));
+                }
+                if (!sourcePaths.Contains(ewsPath))
                 {
                     // Folders whose parent is already being deleted are not deleted separately
                     if (deletedFolders.ContainsKey(((ServiceId)fn.ParentFolderId).UniqueId))
@@ -1951,8 +1959,8 @@ namespace NorraDor.EWSCode
             System.Net.ServicePointManager.DefaultConnectionLimit = 10;
             // Speeds up the request to autodiscover
             System.Net.ServicePointManager.MaxServicePointIdleTime = 5000;
-            // The protocol is forced to TLS 1.0 only for the whole process.
-            System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls;
+            // TLS 1.2 is added to the protocols enabled for the whole process.
+            System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
 
             string EWSActiveSync = "";
             string EWS = "";
@@ -3277,7 +3285,7 @@ namespace NorraDor.EWSCode
         /// </summary>
         internal static void esExchangeServiceBinding_ExportItemsCompleted(object sender, EWSProxy.ExportItemsCompletedEventArgs exExportArgs)
         {
-            if (!exExportArgs.Cancelled && MainForm.exportBatches.ContainsKey(exExportArgs.UserState.ToString()))
+            if (!exExportArgs.Cancelled && exExportArgs.Error == null && MainForm.exportBatches.ContainsKey(exExportArgs.UserState.ToString()))
             {
                 EWSProxy.ResponseMessageType[] rresp = exExportArgs.Result.ResponseMessages.Items;
                 int succ = 0;

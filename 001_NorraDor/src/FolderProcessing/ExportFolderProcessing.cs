@@ -251,6 +251,7 @@ namespace NorraDor.FolderProcessing
                                     catch (Exception ex1)
                                     {
                                         Utils.DebugLog("Problem with Copy : " + ex1.Message, false);
+                                        CopyItemsSingly(rdRDOSession, ItemIdString, tfTargetFolder);
                                     }
 
                                     // ExportCopy always loops for more than 20 minutes before
@@ -399,6 +400,7 @@ namespace NorraDor.FolderProcessing
                                 Utils.DebugLog("Wait for 60 seconds for network recovery", false);
                                 Thread.Sleep(60000);
                             }
+                            CopyItemsSingly(rdRDOSession, ItemIdString, tfTargetFolder);
                         }
                         if (tCopyItemsPST.IsAlive)
                         {
@@ -451,6 +453,22 @@ namespace NorraDor.FolderProcessing
             FolderEntryIDHash.Clear();
             FolderEntryIDHash = null;
             GC.Collect();
+        }
+
+        private static void CopyItemsSingly(RDOSession rdRDOSession, string[] ItemIdString, RDOFolder tfTargetFolder)
+        {
+            foreach (string id in ItemIdString)
+            {
+                try
+                {
+                    rdRDOSession.GetMessageFromID(id).CopyTo(tfTargetFolder);
+                }
+                catch (Exception exceptionCopies)
+                {
+                    MainForm.errorCount++;
+                    Utils.DebugLog("##### Error in Copy " + exceptionCopies.Message, false);
+                }
+            }
         }
 
         internal static PropertySet GetItemsPropertySet()

@@ -998,17 +998,17 @@ namespace NorraDor.FolderProcessing
                             {
                                 if (rdContactMessage.Email1AddressType == "EX" || rdContactMessage.Email1AddressType == "NGW" || rdContactMessage.Email1AddressType == "NOTES")
                                 {
-                                    // The mapping is looked up again by the new address after the
-                                    // address has been replaced. This works only when exMappings
-                                    // also holds an entry keyed by the SMTP address. Otherwise the
-                                    // lookup throws, and the outer catch skips the rest.
+                                    // The SMTP address is read from the mapping before the
+                                    // address is replaced, and is then used for the one-off
+                                    // entry id.
                                     if (MainForm.exMappings.ContainsKey(rdContactMessage.Email1Address.ToLower()))
                                     {
+                                        string sContactSmtp1 = MainForm.exMappings[rdContactMessage.Email1Address.ToLower()].SMTPAddress;
                                         rdContactMessage.Email1AddressType = "SMTP";
-                                        rdContactMessage.Email1Address = MainForm.exMappings[rdContactMessage.Email1Address.ToLower()].SMTPAddress;
+                                        rdContactMessage.Email1Address = sContactSmtp1;
                                         try
                                         {
-                                            rdContactMessage.Email1EntryID = rdRDOSession.CreateOneOffEntryID(MainForm.exMappings[rdContactMessage.Email1Address.ToLower()].SMTPAddress, "SMTP", MainForm.exMappings[rdContactMessage.Email1Address.ToLower()].SMTPAddress);
+                                            rdContactMessage.Email1EntryID = rdRDOSession.CreateOneOffEntryID(sContactSmtp1, "SMTP", sContactSmtp1);
                                         }
                                         catch { }
                                     }
@@ -1029,11 +1029,12 @@ namespace NorraDor.FolderProcessing
                                 {
                                     if (MainForm.exMappings.ContainsKey(rdContactMessage.Email2Address.ToLower()))
                                     {
+                                        string sContactSmtp2 = MainForm.exMappings[rdContactMessage.Email2Address.ToLower()].SMTPAddress;
                                         rdContactMessage.Email2AddressType = "SMTP";
-                                        rdContactMessage.Email2Address = MainForm.exMappings[rdContactMessage.Email2Address.ToLower()].SMTPAddress;
+                                        rdContactMessage.Email2Address = sContactSmtp2;
                                         try
                                         {
-                                            rdContactMessage.Email2EntryID = rdRDOSession.CreateOneOffEntryID(MainForm.exMappings[rdContactMessage.Email2Address.ToLower()].SMTPAddress, "SMTP", MainForm.exMappings[rdContactMessage.Email2Address.ToLower()].SMTPAddress);
+                                            rdContactMessage.Email2EntryID = rdRDOSession.CreateOneOffEntryID(sContactSmtp2, "SMTP", sContactSmtp2);
                                         }
                                         catch { }
                                     }
@@ -1054,11 +1055,12 @@ namespace NorraDor.FolderProcessing
                                 {
                                     if (MainForm.exMappings.ContainsKey(rdContactMessage.Email3Address.ToLower()))
                                     {
+                                        string sContactSmtp3 = MainForm.exMappings[rdContactMessage.Email3Address.ToLower()].SMTPAddress;
                                         rdContactMessage.Email3AddressType = "SMTP";
-                                        rdContactMessage.Email3Address = MainForm.exMappings[rdContactMessage.Email3Address.ToLower()].SMTPAddress;
+                                        rdContactMessage.Email3Address = sContactSmtp3;
                                         try
                                         {
-                                            rdContactMessage.Email3EntryID = rdRDOSession.CreateOneOffEntryID(MainForm.exMappings[rdContactMessage.Email3Address.ToLower()].SMTPAddress, "SMTP", MainForm.exMappings[rdContactMessage.Email3Address.ToLower()].SMTPAddress);
+                                            rdContactMessage.Email3EntryID = rdRDOSession.CreateOneOffEntryID(sContactSmtp3, "SMTP", sContactSmtp3);
                                         }
                                         catch { }
                                     }

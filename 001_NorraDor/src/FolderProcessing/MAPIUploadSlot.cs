@@ -253,18 +253,14 @@ namespace NorraDor.FolderProcessing
                         catch (Exception)
                         {
                             Utils.DebugLog("##### Mapi upload Failed : " + rdfTempUploadFolder.Items[i].Subject,false);
-                            // A single failed item causes every source file of the batch to be
-                            // counted and saved, not just the one that failed.
-                            foreach (string s in mbBatch.ExportedMSGFile)
-                            {
-                                MainForm.errorCount++;
-                                RDOMail rmMail = null;
-                                rmMail = RDOSession.GetMessageFromMsgFile(s);
-                                String SaveName = MainForm.ImportErrors + "\\" + Guid.NewGuid().ToString() + ".msg";
-                                rmMail.SaveAs(SaveName, rdoSaveAsType.olMSGUnicode);
-                                Utils.DebugLog("##### Message with error " + rmMail.Subject + " : filename " + SaveName,false);
-                                rmMail = null;
-                            }
+                            // Only the staged item that failed is counted and saved.
+                            MainForm.errorCount++;
+                            RDOMail rmMail = null;
+                            rmMail = rdfTempUploadFolder.Items[i];
+                            String SaveName = MainForm.ImportErrors + "\\" + Guid.NewGuid().ToString() + ".msg";
+                            rmMail.SaveAs(SaveName, rdoSaveAsType.olMSGUnicode);
+                            Utils.DebugLog("##### Message with error " + rmMail.Subject + " : filename " + SaveName,false);
+                            rmMail = null;
                             stopWatch.Stop();
                         }
                     }

@@ -303,10 +303,10 @@ namespace NorraDor
                                     {
                                         ex2ms.DebugLog("Problem with Copy : " + copyex.Message,false);
                                     }
-                                    // Still alive means the copy returned within 20 minutes. The
-                                    // watchdog is then aborted so it cannot reset connections for
-                                    // a later batch.
-                                    if (ExportThread.IsAlive)
+                                    // Still alive and not resetting means the copy returned within
+                                    // 20 minutes. The watchdog is then aborted so it cannot reset
+                                    // connections for a later batch.
+                                    if (ExportThread.IsAlive && !ResetConn)
                                     {
                                         ex2ms.DebugLog("Copy Successful",false);
                                         ExportThread.Abort();
@@ -590,7 +590,7 @@ namespace NorraDor
                     {
                         ex2ms.DebugLog("Problems with Copy : " + copyex.Message, false);
                     }
-                    if (ExportThread.IsAlive)
+                    if (ExportThread.IsAlive && !ResetConn)
                     {
                         ExportThread.Abort();
                         ex2ms.DebugLog("Copy Successful", false);
@@ -640,8 +640,8 @@ namespace NorraDor
         /// <summary>
         /// Watchdog for one batch copy. It never returns early; it sleeps in 1 s steps until 20
         /// minutes have passed, then resets connections. The caller treats the thread still being
-        /// alive after CopyMultiple returns as success, and aborts it then. A thread that has
-        /// already ended means the 20 minute limit was reached during the copy.
+        /// alive after CopyMultiple returns, with ResetConn clear, as success, and aborts it then.
+        /// A thread that has already ended means the 20 minute limit was reached during the copy.
         /// </summary>
         public void ExportCopy(RDOFolder SourceFolder, string[] ItemIdString, RDOFolder TargetFolder)
         {

@@ -477,29 +477,29 @@ namespace NorraDor
 
                                             ((CalendarPermissionType)objectPermissions).DeleteItems = PermissionActionType.None;
                                             ((CalendarPermissionType)objectPermissions).DeleteItemsSpecified = true;
-                                            // CanDeleteOwn is checked after CanDeleteAll, so Owned
-                                            // overrides All when both flags are set. The result is
+                                            // CanDeleteOwn applies only when CanDeleteAll is not set,
+                                            // so All wins when both flags are set. The result is
                                             // None only when neither flag is set.
                                             if (pfFolderACE.CanDeleteAll)
                                             {
                                                 ((CalendarPermissionType)objectPermissions).DeleteItems = PermissionActionType.All;
                                             }
 
-                                            if (pfFolderACE.CanDeleteOwn)
+                                            if (pfFolderACE.CanDeleteOwn && !pfFolderACE.CanDeleteAll)
                                             {
                                                 ((CalendarPermissionType)objectPermissions).DeleteItems = PermissionActionType.Owned;
                                             }
 
                                             ((CalendarPermissionType)objectPermissions).EditItems = PermissionActionType.None;
                                             ((CalendarPermissionType)objectPermissions).EditItemsSpecified = true;
-                                            // CanEditOwn is checked after CanEditAll, so Owned
-                                            // overrides All when both flags are set.
+                                            // CanEditOwn applies only when CanEditAll is not set,
+                                            // so All wins when both flags are set.
                                             if (pfFolderACE.CanEditAll)
                                             {
                                                 ((CalendarPermissionType)objectPermissions).EditItems = PermissionActionType.All;
                                             }
 
-                                            if (pfFolderACE.CanEditOwn)
+                                            if (pfFolderACE.CanEditOwn && !pfFolderACE.CanEditAll)
                                             {
                                                 ((CalendarPermissionType)objectPermissions).EditItems = PermissionActionType.Owned;
                                             }
@@ -530,28 +530,28 @@ namespace NorraDor
 
                                             ((PermissionType)objectPermissions).DeleteItems = PermissionActionType.None;
                                             ((PermissionType)objectPermissions).DeleteItemsSpecified = true;
-                                            // CanDeleteOwn is checked after CanDeleteAll, so Owned
-                                            // wins when both are set.
+                                            // CanDeleteOwn applies only when CanDeleteAll is not set,
+                                            // so All wins when both are set.
                                             if (pfFolderACE.CanDeleteAll)
                                             {
                                                 ((PermissionType)objectPermissions).DeleteItems = PermissionActionType.All;
                                             }
 
-                                            if (pfFolderACE.CanDeleteOwn)
+                                            if (pfFolderACE.CanDeleteOwn && !pfFolderACE.CanDeleteAll)
                                             {
                                                 ((PermissionType)objectPermissions).DeleteItems = PermissionActionType.Owned;
                                             }
 
                                             ((PermissionType)objectPermissions).EditItems = PermissionActionType.None;
                                             ((PermissionType)objectPermissions).EditItemsSpecified = true;
-                                            // CanEditOwn is checked after CanEditAll, so Owned
-                                            // wins when both are set.
+                                            // CanEditOwn applies only when CanEditAll is not set,
+                                            // so All wins when both are set.
                                             if (pfFolderACE.CanEditAll)
                                             {
                                                 ((PermissionType)objectPermissions).EditItems = PermissionActionType.All;
                                             }
 
-                                            if (pfFolderACE.CanEditOwn)
+                                            if (pfFolderACE.CanEditOwn && !pfFolderACE.CanEditAll)
                                             {
                                                 ((PermissionType)objectPermissions).EditItems = PermissionActionType.Owned;
                                             }

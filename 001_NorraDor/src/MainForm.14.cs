@@ -202,9 +202,9 @@ namespace NorraDor
 
                 else if (SelPST.Text == "Select Folder")
                 {
-                    // pstFullName.Text is compared with null rather than "", so only the selected
-                    // mailbox actually gates this branch.
-                    if (pstFullName.Text != null && selectedMailbox != "")
+                    // Both the folder path in pstFullName.Text and the selected mailbox gate this
+                    // branch.
+                    if (pstFullName.Text != "" && selectedMailbox != "")
                     {
                         newImportItem = new Custom_Objects.ImportQueueItem();
                         newImportItem.ImportType = "PublicFolder";
@@ -879,13 +879,13 @@ namespace NorraDor
                     if (FilterString != "")
                     {
 
-                        // The comparison is strict and uses the date at midnight, so items
-                        // received on the end date itself are left out.
-                        FilterString = FilterString + "and ReceivedTime <'" + EndDateTimePicker.Value.ToString("yyyy-MM-dd") + "' ";
+                        // The comparison is strict against midnight of the day after the end
+                        // date, so items received on the end date itself are included.
+                        FilterString = FilterString + "and ReceivedTime <'" + EndDateTimePicker.Value.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ";
                     }
                     else
                     {
-                        FilterString = "ReceivedTime <'" + EndDateTimePicker.Value.ToString("yyyy-MM-dd") + "' ";
+                        FilterString = "ReceivedTime <'" + EndDateTimePicker.Value.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ";
                     }
                 }
 

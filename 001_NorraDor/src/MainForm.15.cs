@@ -946,6 +946,7 @@ namespace NorraDor
             if (skSkipGetMailboxes.Checked)
             {
                 MailBoxSearch findUsers = new MailBoxSearch(unUserName.Text, pnPassword.Text, true);
+                selectedMailbox = "";
                 findUsers.ShowDialog();
             }
             else

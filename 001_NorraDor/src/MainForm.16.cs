@@ -91,6 +91,14 @@ namespace NorraDor
                                         {
                                             FilterFolders.Checked = false;
                                         }
+                                        if (exportExcludeFolders.Checked && SkipFilterList.Count > 0)
+                                        {
+                                            item.ExcludeSubFolders = exportExcludeSubFolders.Checked;
+                                            foreach (string excludeFolder in SkipFilterList)
+                                            {
+                                                item.ExcludeFolders.Add(excludeFolder);
+                                            }
+                                        }
                                         item.FolderFilterIncludeSubfolders = FFIncludeSubFolders.Checked;
 
                                         // The queue number string is the dictionary key; Add
@@ -135,19 +143,6 @@ namespace NorraDor
                                                 {
                                                     item.ExcludeFolders.Add(excludeFolder);
                                                 }
-                                            }
-
-                                            // Reset happens inside the per-mailbox loop, so only
-                                            // the first mailbox of a multi-select batch receives
-                                            // the exclusions. Later mailboxes see
-                                            // exportExcludeFolders unchecked and an empty
-                                            // SkipFilterList.
-                                            if (exportResetFiltersAfterAdd.Checked)
-                                            {
-                                                exportResetFiltersAfterAdd.Checked = false;
-                                                exportExcludeFolders.Checked = false;
-                                                exportExcludeSubFolders.Checked = false;
-                                                SkipFilterList.Clear();
                                             }
                                         }
                                         item.FolderFilterIncludeSubfolders = FFIncludeSubFolders.Checked;
@@ -207,17 +202,6 @@ namespace NorraDor
                                                     item.ExcludeFolders.Add(excludeFolder);
                                                 }
                                             }
-                                            // Same reset as in the two-item branch. Once the first
-                                            // selected mailbox has been queued, the exclude
-                                            // options and SkipFilterList are cleared for the rest
-                                            // of the batch.
-                                            if (exportResetFiltersAfterAdd.Checked)
-                                            {
-                                                exportResetFiltersAfterAdd.Checked = false;
-                                                exportExcludeFolders.Checked = false;
-                                                exportExcludeSubFolders.Checked = false;
-                                                SkipFilterList.Clear();
-                                            }
                                         }
                                         item.FolderFilterIncludeSubfolders = FFIncludeSubFolders.Checked;
 
@@ -231,6 +215,15 @@ namespace NorraDor
                                     ExportQueueGrid.DataSource = pstExportdt;
                                     ExportQueueGrid.Columns[0].Visible = false;
                                     ExportQueueGrid.Refresh();
+                                }
+                                // Exclude options are reset only after all selected mailboxes
+                                // are queued, so every mailbox in the batch gets them.
+                                if (exportExcludeFolders.Checked && exportResetFiltersAfterAdd.Checked)
+                                {
+                                    exportResetFiltersAfterAdd.Checked = false;
+                                    exportExcludeFolders.Checked = false;
+                                    exportExcludeSubFolders.Checked = false;
+                                    SkipFilterList.Clear();
                                 }
                                 // Folder-include filters are reset only after all selected
                                 // mailboxes are queued, so every mailbox in the batch gets the

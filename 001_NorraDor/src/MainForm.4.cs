@@ -1114,10 +1114,11 @@ namespace NorraDor
                                                     if (exMappings.ContainsKey(cnMapiContact.Email1Address.ToLower()))
                                                     {
                                                         cnMapiContact.Email1AddressType = "SMTP";
-                                                        cnMapiContact.Email1Address = exMappings[cnMapiContact.Email1Address.ToLower()].SMTPAddress;
+                                                        string strEmail1Smtp = exMappings[cnMapiContact.Email1Address.ToLower()].SMTPAddress;
+                                                        cnMapiContact.Email1Address = strEmail1Smtp;
                                                         try
                                                         {
-                                                            cnMapiContact.Email1EntryID = rdRDOSession.CreateOneOffEntryID(exMappings[cnMapiContact.Email1Address.ToLower()].SMTPAddress, "SMTP", exMappings[cnMapiContact.Email1Address.ToLower()].SMTPAddress, false, false);
+                                                            cnMapiContact.Email1EntryID = rdRDOSession.CreateOneOffEntryID(strEmail1Smtp, "SMTP", strEmail1Smtp, false, false);
                                                         }
                                                         catch { }
                                                     }
@@ -1137,10 +1138,11 @@ namespace NorraDor
                                                     if (exMappings.ContainsKey(cnMapiContact.Email2Address.ToLower()))
                                                     {
                                                         cnMapiContact.Email2AddressType = "SMTP";
-                                                        cnMapiContact.Email2Address = exMappings[cnMapiContact.Email2Address.ToLower()].SMTPAddress;
+                                                        string strEmail2Smtp = exMappings[cnMapiContact.Email2Address.ToLower()].SMTPAddress;
+                                                        cnMapiContact.Email2Address = strEmail2Smtp;
                                                         try
                                                         {
-                                                            cnMapiContact.Email2EntryID = rdRDOSession.CreateOneOffEntryID(exMappings[cnMapiContact.Email2Address.ToLower()].SMTPAddress, "SMTP", exMappings[cnMapiContact.Email2Address.ToLower()].SMTPAddress, false, false);
+                                                            cnMapiContact.Email2EntryID = rdRDOSession.CreateOneOffEntryID(strEmail2Smtp, "SMTP", strEmail2Smtp, false, false);
                                                         }
                                                         catch { }
                                                     }
@@ -1160,10 +1162,11 @@ namespace NorraDor
                                                     if (exMappings.ContainsKey(cnMapiContact.Email3Address.ToLower()))
                                                     {
                                                         cnMapiContact.Email3AddressType = "SMTP";
-                                                        cnMapiContact.Email3Address = exMappings[cnMapiContact.Email3Address.ToLower()].SMTPAddress;
+                                                        string strEmail3Smtp = exMappings[cnMapiContact.Email3Address.ToLower()].SMTPAddress;
+                                                        cnMapiContact.Email3Address = strEmail3Smtp;
                                                         try
                                                         {
-                                                            cnMapiContact.Email3EntryID = rdRDOSession.CreateOneOffEntryID(exMappings[cnMapiContact.Email3Address.ToLower()].SMTPAddress, "SMTP", exMappings[cnMapiContact.Email3Address.ToLower()].SMTPAddress, false, false);
+                                                            cnMapiContact.Email3EntryID = rdRDOSession.CreateOneOffEntryID(strEmail3Smtp, "SMTP", strEmail3Smtp, false, false);
                                                         }
                                                         catch { }
                                                     }
@@ -1236,7 +1239,7 @@ namespace NorraDor
                             // Office 365 target create temp folder create message there then copy and delete temp folder. EWS Fix
                             if (QueuetItem.ImportType == "Mailbox" || QueuetItem.ImportType == "PublicFolder")
                             {
-                                if (Office365Version >= 15)
+                                if (Office365Version >= 15 && TempRDOFolder != null)
                                 {
                                     // For version 15 and later targets, the message is copied into
                                     // an empty scratch folder in the upload store, saved back to
@@ -1752,14 +1755,15 @@ namespace NorraDor
                                         RDOMail cnMapiMessage = rdRDOSession.GetMessageFromID(sEntryID);
 
                                         //move it to the specified oversize directory
+                                        string OverSizeMessage;
                                         if(PSTOverSizeDirectory =="")
-                                            TempMessage = OverSizeDirectory + "\\" + System.Guid.NewGuid().ToString() + ".msg";
+                                            OverSizeMessage = OverSizeDirectory + "\\" + System.Guid.NewGuid().ToString() + ".msg";
                                         else // use the per pst message location if it is specified
-                                            TempMessage = PSTOverSizeDirectory + "\\" + System.Guid.NewGuid().ToString() + ".msg";
+                                            OverSizeMessage = PSTOverSizeDirectory + "\\" + System.Guid.NewGuid().ToString() + ".msg";
 
-                                        Utils.DebugLog("Saving Message to OverSize Directory - " + TempMessage, false);
+                                        Utils.DebugLog("Saving Message to OverSize Directory - " + OverSizeMessage, false);
 
-                                        cnMapiMessage.SaveAs(TempMessage, 9);
+                                        cnMapiMessage.SaveAs(OverSizeMessage, 9);
                                         Marshal.FinalReleaseComObject(cnMapiMessage);
                                         GC.Collect();
                                     }

@@ -44,6 +44,7 @@ namespace NorraDor
             string workingMsg = WorkingDirectory + "\\" + Guid.NewGuid().ToString() + ".msg";
 
             int j = 0;
+            int rowsReached = 0;
             
             while (!rsLocalRecordSet.EOF)
             {
@@ -74,7 +75,7 @@ namespace NorraDor
                         esExchangeServiceBinding.CookieContainer = SharedCookies;
                     }
                     // Without a licence, processing stops after 15 rows. The trailing batch flush
-                    // and the delete step still run afterwards.
+                    // still runs afterwards; the delete step does not.
                     if (!IsLicenced && j >= 15)
                     {
                         break;
@@ -312,7 +313,7 @@ namespace NorraDor
                                     }
                                     // On rewrite, the entry ID is cleared so it no longer points
                                     // at the directory entry.
-                                    if (cbAddress != "")
+                                    if (!string.IsNullOrEmpty(cbAddress))
                                     {
                                         msgMail.SenderEmailType = "SMTP";
                                         msgMail.SenderEmailAddress = cbAddress;
@@ -336,7 +337,7 @@ namespace NorraDor
                                             exAddressList.Add(msgMail.SentOnBehalfOfEmailAddress.ToLower(), cbAddress);
                                         }
                                     }
-                                    if (cbAddress != "")
+                                    if (!string.IsNullOrEmpty(cbAddress))
                                     {
                                         msgMail.SentOnBehalfOfEmailType = "SMTP";
                                         msgMail.SentOnBehalfOfEmailAddress = cbAddress;
@@ -363,7 +364,7 @@ namespace NorraDor
                                             exAddressList.Add(((string)msgMail.get_Fields(7733279)).ToLower(), cbAddress);
                                         }
                                     }
-                                    if (cbAddress != "")
+                                    if (!string.IsNullOrEmpty(cbAddress))
                                     {
                                         msgMail.set_Fields(7667743, "SMTP");
                                         msgMail.set_Fields(7733279, cbAddress);
@@ -387,7 +388,7 @@ namespace NorraDor
                                             exAddressList.Add(((string)msgMail.get_Fields(7864351)).ToLower(), cbAddress);
                                         }
                                     }
-                                    if (cbAddress != "")
+                                    if (!string.IsNullOrEmpty(cbAddress))
                                     {
                                         msgMail.set_Fields(7798815, "SMTP");
                                         msgMail.set_Fields(7864351, cbAddress);
@@ -892,6 +893,7 @@ namespace NorraDor
                     // Advancing in finally guarantees progress even after a failure or a
                     // continue-like exit, so a failing row cannot repeat forever. It also runs
                     // when the licence limit breaks the loop.
+                    rowsReached++;
                     rsLocalRecordSet.MoveNext();
                 }
             }
@@ -917,9 +919,10 @@ namespace NorraDor
                 cnCurrentGuid = Guid.NewGuid().ToString();
                 BatchSize = 0;
             }
-            // If no rows were read, the delete step is skipped, so an empty source does not clear
-            // the target folder.
-            if (keepitems.Count > 0)
+            // The delete step runs only when every row reached recorded its ID, so an empty
+            // source, a row that failed early or the licence limit does not clear the target
+            // folder.
+            if (keepitems.Count > 0 && keepitems.Count == rowsReached)
             {
                 NorraDor.EWSCode.EWSUtils.SyncDeleteItems(ewsFolder.Service, ewsFolder, keepitems);
             }

@@ -411,7 +411,17 @@ namespace NorraDor
                         System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                         xDoc.XmlResolver = null;
                         StreamReader responseReader = new StreamReader(receiveStream);
-                        xDoc.LoadXml(responseReader.ReadToEnd());
+                        string errorBody;
+                        try
+                        {
+                            errorBody = responseReader.ReadToEnd();
+                        }
+                        finally
+                        {
+                            responseReader.Close();
+                            ((WebException)mainex).Response.Close();
+                        }
+                        xDoc.LoadXml(errorBody);
                         XmlNodeList BackOffList = xDoc.GetElementsByTagName("t:Value");
                         for (int bb = 0; bb < BackOffList.Count; bb++)
                         {
@@ -847,7 +857,17 @@ namespace NorraDor
                         System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
                         xDoc.XmlResolver = null;
                         StreamReader responseReader = new StreamReader(receiveStream);
-                        xDoc.LoadXml(responseReader.ReadToEnd());
+                        string errorBody;
+                        try
+                        {
+                            errorBody = responseReader.ReadToEnd();
+                        }
+                        finally
+                        {
+                            responseReader.Close();
+                            ((WebException)ex).Response.Close();
+                        }
+                        xDoc.LoadXml(errorBody);
                         XmlNodeList BackOffList = xDoc.GetElementsByTagName("t:Value");
                         for (int bb = 0; bb < BackOffList.Count; bb++)
                         {

@@ -88,7 +88,7 @@ namespace NorraDor
                                 // advances the cursor, so the loop ends at EOF.
                                 try
                                 {
-                                    if (recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x5FF70102\""].Value != null && recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x5FF70102\""].Value == "")
+                                    if (recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x5FF70102\""].Value != null && recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x5FF70102\""].Value.ToString() == "")
                                     {
                                         updateAttachment = true;
                                     }
@@ -100,7 +100,7 @@ namespace NorraDor
                                     {
                                         updateAttachment = true;
                                     }
-                                    else if (recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x0FF90102\""].Value != null && recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x0FF90102\""].Value == "")
+                                    else if (recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x0FF90102\""].Value != null && recipients.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x0FF90102\""].Value.ToString() == "")
                                     {
                                         updateAttachment = true;
                                     }
@@ -175,7 +175,7 @@ namespace NorraDor
             // Progress fields are claimed only when there are matching items and errors are not
             // being tracked. isCurrentFolder records this so only this call clears them at the
             // end.
-            if (SourceItems.RecordCount > 0 && (!TrackErrors))
+            if (SourceItems != null && SourceItems.RecordCount > 0 && (!TrackErrors))
             {
                 CurrentFolderName = FolderPath;
                 CurrentFolderItemCountCVal = SourceItems.RecordCount;

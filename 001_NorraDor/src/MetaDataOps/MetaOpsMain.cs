@@ -71,7 +71,7 @@ namespace NorraDor.MetaDataOps
                     var iRecipientType = ((IRDONickName) ((RDONickName) entryRDO)).RecipientType;
                     strRecipientType = (((IRDONickName)((RDONickName)entryRDO)).RecipientType.ToString());
 
-                    string newline = "\"" + strSMTPAddress + "\",\"" + strName + "\",\"" + strDisplayAs + "\",\"" +
+                    string newline = "\"" + strSMTPAddress + "\",\"" + strName.Replace("\"", "\"\"") + "\",\"" + strDisplayAs.Replace("\"", "\"\"") + "\",\"" +
                                      strRecipientType + "\",\"" + strWeight + "\",\"" + strAddress + "\",\"" +
                                      strAddressType + "\"";
                     autoCompleteWriter.WriteLine(newline);
@@ -127,7 +127,10 @@ namespace NorraDor.MetaDataOps
                             //load the incoming XML document from the field data to the XmlDoc.
                             xDocument.Load(mStream);
                             //save the document to the filename
-                            xDocument.Save(new FileStream(fnFileName, FileMode.CreateNew));
+                            using (var fsOutput = new FileStream(fnFileName, FileMode.Create))
+                            {
+                                xDocument.Save(fsOutput);
+                            }
 
                         }
                     }

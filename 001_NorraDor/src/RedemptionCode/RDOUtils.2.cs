@@ -141,7 +141,7 @@ namespace NorraDor.RedemptionCode
                     {
                         // A 16-bit value is written as two bytes, low byte first. For example, 5
                         // formats as "0005" and is written as "0500".
-                        int ll = (int)FieldValue;
+                        int ll = Convert.ToInt32(FieldValue);
                         ptPropDataHex = ll.ToString("X4");
                         ptPropDataHex = ptPropDataHex.Substring(2, 2) + ptPropDataHex.Substring(0, 2);
                         if (nameProp) FieldHex = "0200" + ptPropID + MappedGUID  +  npNamedPropType + npNamedPropTag + ptPropDataHex;
@@ -278,9 +278,9 @@ namespace NorraDor.RedemptionCode
                         FieldValueL = FieldValueL.Substring(6, 2) + FieldValueL.Substring(4, 2) + FieldValueL.Substring(2, 2) + FieldValueL.Substring(0, 2);
                         ptPropDataHex = FieldValueL;
 
-                        foreach (Int32 x in (object[])FieldValue)
+                        foreach (object x in (object[])FieldValue)
                         {
-                            string x1 = x.ToString("X16");
+                            string x1 = Convert.ToInt64(x).ToString("X16");
                             x1 = x1.Substring(14, 2) + x1.Substring(12, 2) + x1.Substring(10, 2) + x1.Substring(8, 2) +
                             x1.Substring(6, 2) + x1.Substring(4, 2) + x1.Substring(2, 2) + x1.Substring(0, 2);
                             ptPropDataHex += x1;
@@ -307,7 +307,8 @@ namespace NorraDor.RedemptionCode
                     break;
 
                 case "0B00":
-                    // This case has no null check. A null FieldValue throws on the unboxing cast.
+                    // A null FieldValue gives an empty result, as for the other fixed-size types.
+                    if (FieldValue == null) break;
                     if ((bool)FieldValue == true)
                     {
                         // A boolean takes two bytes, with only the low byte set for true.
@@ -366,9 +367,9 @@ namespace NorraDor.RedemptionCode
                         string FieldValueL = FieldValueLength.ToString("X8");
                         FieldValueL = FieldValueL.Substring(6, 2) + FieldValueL.Substring(4, 2) + FieldValueL.Substring(2, 2) + FieldValueL.Substring(0, 2);
                         ptPropDataHex = FieldValueL;
-                        foreach (Int32 x in (object[])FieldValue)
+                        foreach (object x in (object[])FieldValue)
                         {
-                            string x1 = x.ToString("X16");
+                            string x1 = Convert.ToInt64(x).ToString("X16");
                             x1 = x1.Substring(14, 2) + x1.Substring(12, 2) + x1.Substring(10, 2) + x1.Substring(8, 2) +
                             x1.Substring(6, 2) + x1.Substring(4, 2) + x1.Substring(2, 2) + x1.Substring(0, 2);
                             ptPropDataHex += x1;
@@ -397,9 +398,9 @@ namespace NorraDor.RedemptionCode
                         string FieldValueL = FieldValueLength.ToString("X8");
                         FieldValueL = FieldValueL.Substring(6, 2) + FieldValueL.Substring(4, 2) + FieldValueL.Substring(2, 2) + FieldValueL.Substring(0, 2);
                         ptPropDataHex = FieldValueL;
-                        foreach (Int32 x in (object[])FieldValue)
+                        foreach (object x in (object[])FieldValue)
                         {
-                            string x1 = x.ToString("X16");
+                            string x1 = Convert.ToInt64(x).ToString("X16");
                             x1 = x1.Substring(14, 2) + x1.Substring(12, 2) + x1.Substring(10, 2) + x1.Substring(8, 2) +
                             x1.Substring(6, 2) + x1.Substring(4, 2) + x1.Substring(2, 2) + x1.Substring(0, 2);
                             ptPropDataHex += x1;
@@ -447,6 +448,7 @@ namespace NorraDor.RedemptionCode
                     // FieldValue comes in as an object array of byte-sized values. Each element is
                     // converted one at a time with Convert.ToByte, which throws if a value falls
                     // outside 0 to 255.
+                    if (FieldValue == null) break;
                     byte[] ptPropDataHexNew = new byte[((object[])FieldValue).Length];
                     for (int i = 0; i < ptPropDataHexNew.Length; i++)
                     {

@@ -680,7 +680,7 @@ namespace NorraDor.RedemptionCode
                                     {
                                         securityExchangeAlias = MainForm.exAddressList[((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower()];
                                     }
-                                    else if (securityExchangeAlias != null)
+                                    else if (!string.IsNullOrEmpty(securityExchangeAlias))
                                     {
                                         MainForm.exAddressList.Add(((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower(), securityExchangeAlias);
                                     }

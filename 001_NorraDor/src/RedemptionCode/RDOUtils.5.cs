@@ -129,10 +129,10 @@ namespace NorraDor.RedemptionCode
                                     {
                                         item.DeleteItems = PermissionScope.All;
                                     }
-                                    // This check runs after the delete-all check, so when both
-                                    // flags are set the result is Owned rather than All. The edit
-                                    // flags below follow the same order.
-                                    if (rdoace.CanDeleteOwn)
+                                    // This check applies only when delete-all is not set, so when
+                                    // both flags are set the result is All. The edit flags below
+                                    // follow the same order.
+                                    else if (rdoace.CanDeleteOwn)
                                     {
                                         item.DeleteItems = PermissionScope.Owned;
                                     }
@@ -141,7 +141,7 @@ namespace NorraDor.RedemptionCode
                                     {
                                         item.EditItems = PermissionScope.All;
                                     }
-                                    if (rdoace.CanEditOwn)
+                                    else if (rdoace.CanEditOwn)
                                     {
                                         item.EditItems = PermissionScope.Owned;
                                     }
@@ -367,10 +367,10 @@ namespace NorraDor.RedemptionCode
                                     {
                                         type.DeleteItems = PermissionActionType.All;
                                     }
-                                    // This check runs after the delete-all check, so when both
-                                    // flags are set the result is Owned rather than All. The edit
-                                    // flags below follow the same order.
-                                    if (rdoace.CanDeleteOwn)
+                                    // This check applies only when delete-all is not set, so when
+                                    // both flags are set the result is All. The edit flags below
+                                    // follow the same order.
+                                    else if (rdoace.CanDeleteOwn)
                                     {
                                         type.DeleteItems = PermissionActionType.Owned;
                                     }
@@ -379,7 +379,7 @@ namespace NorraDor.RedemptionCode
                                     {
                                         type.EditItems = PermissionActionType.All;
                                     }
-                                    if (rdoace.CanEditOwn)
+                                    else if (rdoace.CanEditOwn)
                                     {
                                         type.EditItems = PermissionActionType.Owned;
                                     }
@@ -526,7 +526,7 @@ namespace NorraDor.RedemptionCode
                                     {
                                         type.DeleteItems = PermissionActionType.All;
                                     }
-                                    if (rdoace.CanDeleteOwn)
+                                    else if (rdoace.CanDeleteOwn)
                                     {
                                         type.DeleteItems = PermissionActionType.Owned;
                                     }
@@ -535,7 +535,7 @@ namespace NorraDor.RedemptionCode
                                     {
                                         type.EditItems = PermissionActionType.All;
                                     }
-                                    if (rdoace.CanEditOwn)
+                                    else if (rdoace.CanEditOwn)
                                     {
                                         type.EditItems = PermissionActionType.Owned;
                                     }

@@ -367,11 +367,11 @@ namespace NorraDor.RedemptionCode
                                 string PrntFolderPathExport = RecursivePath[f.ParentFolderId.UniqueId];
                                 if (f.DisplayName.Contains(@"\"))
                                 {
-                                    FolderPathExport = PrntFolderPathExport + @"\" + f.DisplayName.Replace(@"\", "-");
+                                    FolderPathExport = PrntFolderPathExport.TrimEnd('\\') + @"\" + f.DisplayName.Replace(@"\", "-");
                                 }
                                 else
                                 {
-                                    FolderPathExport = PrntFolderPathExport + @"\" + f.DisplayName;
+                                    FolderPathExport = PrntFolderPathExport.TrimEnd('\\') + @"\" + f.DisplayName;
                                 }
 
                             }

@@ -642,6 +642,8 @@ namespace NorraDor.RedemptionCode
 							Utils.DebugLog("Added Mapped Deleted Items Folder");
 							dstFolders.Add(srcFolders[key], exportpst.GetDefaultFolder(rdoDefaultFolders.olFolderDeletedItems).EntryID);
 						}
+					} else if (!dstFolders.ContainsKey(srcFolders[srcFolder.Parent.EntryID])) {
+						Utils.DebugLog("***** Skipping folder under skipped parent : " + srcFolder.Name);
 					} else {
 						// Children look up their parent's PST folder by source entry id, then
 						// path, then dstFolders; this only works if srcFolders lists every parent

@@ -368,9 +368,9 @@ namespace NorraDor.RedemptionCode
                                             // For a mask that matches no named role, the rights
                                             // are copied individually. Each Specified flag must be
                                             // set, or the serializer omits the value. If both own
-                                            // and all are set, Owned overrides All because it is
+                                            // and all are set, All overrides Owned because it is
                                             // assigned last, so {CanDeleteAll, CanDeleteOwn}
-                                            // becomes Owned. Reading is either none or full
+                                            // becomes All. Reading is either none or full
                                             // details.
                                             default:
                                                     if (folderClass == "IPF.Appointment")
@@ -381,16 +381,16 @@ namespace NorraDor.RedemptionCode
                                                         ((CalendarPermissionType)cp).CanCreateSubFoldersSpecified = true;
                                                         ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.None;
                                                         ((CalendarPermissionType)cp).DeleteItemsSpecified = true;
-                                                        if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
-                                                            ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.All;
                                                         if (srcPublicFolders[srcpf].Permissions[key].CanDeleteOwn)
                                                             ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.Owned;
+                                                        if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
+                                                            ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.All;
                                                         ((CalendarPermissionType)cp).EditItems = PermissionActionType.None;
                                                         ((CalendarPermissionType)cp).EditItemsSpecified = true;
-                                                        if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
-                                                            ((CalendarPermissionType)cp).EditItems = PermissionActionType.All;
                                                         if (srcPublicFolders[srcpf].Permissions[key].CanEditOwn)
                                                             ((CalendarPermissionType)cp).EditItems = PermissionActionType.Owned;
+                                                        if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
+                                                            ((CalendarPermissionType)cp).EditItems = PermissionActionType.All;
                                                         ((CalendarPermissionType)cp).ReadItems = CalendarPermissionReadAccessType.None;
                                                         ((CalendarPermissionType)cp).ReadItemsSpecified = true;
                                                         if (srcPublicFolders[srcpf].Permissions[key].CanReadItems)
@@ -410,16 +410,16 @@ namespace NorraDor.RedemptionCode
                                                         ((PermissionType)cp).CanCreateSubFoldersSpecified = true;
                                                         ((PermissionType)cp).DeleteItems = PermissionActionType.None;
                                                         ((PermissionType)cp).DeleteItemsSpecified = true;
-                                                        if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
-                                                            ((PermissionType)cp).DeleteItems = PermissionActionType.All;
                                                         if (srcPublicFolders[srcpf].Permissions[key].CanDeleteOwn)
                                                             ((PermissionType)cp).DeleteItems = PermissionActionType.Owned;
+                                                        if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
+                                                            ((PermissionType)cp).DeleteItems = PermissionActionType.All;
                                                         ((PermissionType)cp).EditItems = PermissionActionType.None;
                                                         ((PermissionType)cp).EditItemsSpecified = true;
-                                                        if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
-                                                            ((PermissionType)cp).EditItems = PermissionActionType.All;
                                                         if (srcPublicFolders[srcpf].Permissions[key].CanEditOwn)
                                                             ((PermissionType)cp).EditItems = PermissionActionType.Owned;
+                                                        if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
+                                                            ((PermissionType)cp).EditItems = PermissionActionType.All;
                                                         ((PermissionType)cp).ReadItems = PermissionReadAccessType.None;
                                                         ((PermissionType)cp).ReadItemsSpecified = true;
                                                         if (srcPublicFolders[srcpf].Permissions[key].CanReadItems)
@@ -561,14 +561,16 @@ namespace NorraDor.RedemptionCode
               // parent because the request carries a single ParentFolderId. The first missing
               // folder whose parent exists fixes that parent for the pass, and folders under other
               // parents wait for a later pass. The loop ends when a pass collects nothing, either
-              // because everything exists or because the remaining folders have no created parent.
+              // because everything exists or because the remaining folders have no created parent
+              // or have already failed.
+              HashSet<string> failedKeys = new HashSet<string>();
               do
                {        
                     CreateFolderType createFolder = new CreateFolderType();
                     hfolders.Clear();
                     foreach (string srcpf in srcPublicFolders.Keys)
                     {
-                        if (!dstPublicFolders.ContainsKey(srcpf.ToLower()))
+                        if (!dstPublicFolders.ContainsKey(srcpf.ToLower()) && !failedKeys.Contains(srcPublicFolders[srcpf].SourceKey.ToString()))
                         {
                             string folderClass = srcPublicFolders[srcpf].FolderClass;
                             if (folderClass == null) folderClass = "IPF.Note";
@@ -584,10 +586,8 @@ namespace NorraDor.RedemptionCode
                             {
                                 // The parent is looked up by source key in the unindexed
                                 // srcFolders. The destination lookup then uses that parent's path
-                                // exactly as stored, while created entries are keyed by
-                                // lower-cased paths, so the match depends on how
-                                // IndexPublicFolders formats its keys.
-                                string source = srcFolders[srcPublicFolders[srcpf].ParentSourceKey].FolderPath;
+                                // lower-cased, the same way created entries are keyed.
+                                string source = srcFolders[srcPublicFolders[srcpf].ParentSourceKey].FolderPath.ToLower();
                                 if(dstPublicFolders.ContainsKey(source))
                                 {
                                     // The parent id is resolved once per request. A destination
@@ -855,16 +855,16 @@ namespace NorraDor.RedemptionCode
                                                                 ((CalendarPermissionType)cp).CanCreateSubFoldersSpecified = true;
                                                                 ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.None;
                                                                 ((CalendarPermissionType)cp).DeleteItemsSpecified = true;
-                                                                if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
-                                                                    ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.All;
                                                                 if (srcPublicFolders[srcpf].Permissions[key].CanDeleteOwn)
                                                                     ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.Owned;
+                                                                if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
+                                                                    ((CalendarPermissionType)cp).DeleteItems = PermissionActionType.All;
                                                                 ((CalendarPermissionType)cp).EditItems = PermissionActionType.None;
                                                                 ((CalendarPermissionType)cp).EditItemsSpecified = true;
-                                                                if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
-                                                                    ((CalendarPermissionType)cp).EditItems = PermissionActionType.All;
                                                                 if (srcPublicFolders[srcpf].Permissions[key].CanEditOwn)
                                                                     ((CalendarPermissionType)cp).EditItems = PermissionActionType.Owned;
+                                                                if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
+                                                                    ((CalendarPermissionType)cp).EditItems = PermissionActionType.All;
                                                                 ((CalendarPermissionType)cp).ReadItems = CalendarPermissionReadAccessType.None;
                                                                 ((CalendarPermissionType)cp).ReadItemsSpecified = true;
                                                                 if (srcPublicFolders[srcpf].Permissions[key].CanReadItems)
@@ -884,16 +884,16 @@ namespace NorraDor.RedemptionCode
                                                                 ((PermissionType)cp).CanCreateSubFoldersSpecified = true;
                                                                 ((PermissionType)cp).DeleteItems = PermissionActionType.None;
                                                                 ((PermissionType)cp).DeleteItemsSpecified = true;
-                                                                if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
-                                                                    ((PermissionType)cp).DeleteItems = PermissionActionType.All;
                                                                 if (srcPublicFolders[srcpf].Permissions[key].CanDeleteOwn)
                                                                     ((PermissionType)cp).DeleteItems = PermissionActionType.Owned;
+                                                                if (srcPublicFolders[srcpf].Permissions[key].CanDeleteAll)
+                                                                    ((PermissionType)cp).DeleteItems = PermissionActionType.All;
                                                                 ((PermissionType)cp).EditItems = PermissionActionType.None;
                                                                 ((PermissionType)cp).EditItemsSpecified = true;
-                                                                if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
-                                                                    ((PermissionType)cp).EditItems = PermissionActionType.All;
                                                                 if (srcPublicFolders[srcpf].Permissions[key].CanEditOwn)
                                                                     ((PermissionType)cp).EditItems = PermissionActionType.Owned;
+                                                                if (srcPublicFolders[srcpf].Permissions[key].CanEditAll)
+                                                                    ((PermissionType)cp).EditItems = PermissionActionType.All;
                                                                 ((PermissionType)cp).ReadItems = PermissionReadAccessType.None;
                                                                 ((PermissionType)cp).ReadItemsSpecified = true;
                                                                 if (srcPublicFolders[srcpf].Permissions[key].CanReadItems)
@@ -975,8 +975,8 @@ namespace NorraDor.RedemptionCode
                         ResponseMessageType[] rms = esExchangeServiceBinding.CreateFolder(createFolder).ResponseMessages.Items;
                         hCounter = 0;
                         // Positional matching as in the first batch. Failures here are not logged,
-                        // so a failed folder stays missing and is collected again on the next
-                        // pass. Its parent still exists, so the request will be retried.
+                        // but a failed folder is remembered and not collected again on a later
+                        // pass, so the loop ends even if the server keeps refusing it.
                         foreach (ResponseMessageType rm in rms)
                         {
                             if (rm.ResponseClass == NorraDor.EWSProxy.ResponseClassType.Success)
@@ -990,6 +990,10 @@ namespace NorraDor.RedemptionCode
                                 // As in the first batch, Add throws if the lower-cased path is
                                 // already present, and that ends the sync through the outer catch.
                                 dstPublicFolders.Add(srcFolders[hfolders[hCounter].ExtendedProperty[0].Item.ToString()].FolderPath.ToLower(), ptemFold);
+                            }
+                            else
+                            {
+                                failedKeys.Add(hfolders[hCounter].ExtendedProperty[0].Item.ToString());
                             }
                             hCounter++;
                         }

@@ -295,7 +295,7 @@ namespace NorraDor.RedemptionCode
                     RDOFolder folder = cnCurrentFolder.Folders[j];
                     tnNewChild = tnNew;
 
-                    if (folder.Folders.Count > 0)
+                    if (string.Equals(folder.EntryID, (string)folderEntryID, StringComparison.OrdinalIgnoreCase) && folder.Folders.Count > 0)
                     {   //See if the current folder has any children, and index them recursively
                         // Child folders are added beneath the node created for the current row.
                         ProcessSubPublicFolders(folder, tnNewChild);

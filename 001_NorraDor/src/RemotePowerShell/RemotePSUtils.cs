@@ -534,7 +534,7 @@ namespace NorraDor.RemotePowerShell
                     GMMailbox gMMailbox2 = dictionary[pSObject2.Properties["MailboxGuid"].Value.ToString()];
                     try
                     {
-                        string input = "";
+                        string input = pSObject2.Properties["TotalItemSize"].Value.ToString();
                         string pattern = "(?=\\().*(?=bytes)";
                         long num = long.Parse(Regex.Matches(input, pattern)[0].Value.Replace("(", "").Replace(",", ""));
                         gMMailbox2.MailboxSize = num / 1048576L;
@@ -890,7 +890,13 @@ namespace NorraDor.RemotePowerShell
                 // minutes) and runs the test once more.
                 if (pipeline.Error.Count == 1)
                 {
-                    Collection<ErrorRecord> collection2 = pipeline.Error.Read() as Collection<ErrorRecord>;
+                    Collection<ErrorRecord> collection2 = new Collection<ErrorRecord>();
+                    object errorObject = pipeline.Error.Read();
+                    ErrorRecord errorRecord0 = (errorObject is PSObject ? ((PSObject)errorObject).BaseObject : errorObject) as ErrorRecord;
+                    if (errorRecord0 != null)
+                    {
+                        collection2.Add(errorRecord0);
+                    }
                     if (collection2 != null)
                     {
                         foreach (ErrorRecord errorRecord in collection2)

@@ -448,6 +448,7 @@ namespace NorraDor.cmdlet
 
                     Utils.PrepareStartInfo(startinfo);
                     Process.Start(startinfo);
+                    rpipe.DisposeLocalCopyOfClientHandle();
 
                     using (StreamReader sr = new StreamReader(rpipe))
                     {

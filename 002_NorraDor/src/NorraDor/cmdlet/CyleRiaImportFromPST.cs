@@ -248,6 +248,7 @@ namespace NorraDor.cmdlet
                     // Start process and get output
                     Utils.PrepareStartInfo(startInfo);
                     Process p = Process.Start(startInfo);
+                    pipeStream.DisposeLocalCopyOfClientHandle();
 
                     int count = 0;
                     using (StreamReader sr = new StreamReader(pipeStream))
@@ -317,7 +318,7 @@ namespace NorraDor.cmdlet
             DataContractSerializer serializer = new DataContractSerializer(o == null ? typeof(object) : o.GetType());
             serializer.WriteObject(ms, o);
             long l = ms.Length;
-            ba = ms.GetBuffer();
+            ba = ms.ToArray();
             return (ba.Length + ":" +
               System.Convert.ToBase64String(ba, 0, ba.Length,
               Base64FormattingOptions.None));

@@ -255,10 +255,10 @@ namespace NorraDor.FolderProcessing
                                     }
 
                                     // ExportCopy always loops for more than 20 minutes before
-                                    // returning, so a thread that is still alive means
-                                    // CopyMultiple finished in time and the watchdog can be
-                                    // stopped before it resets any connections.
-                                    if (tCopyItemsPST.IsAlive)
+                                    // returning, so a thread that is still alive and not
+                                    // resetting means CopyMultiple finished in time and the
+                                    // watchdog can be stopped before it resets any connections.
+                                    if (tCopyItemsPST.IsAlive && !MainForm.ResetConn)
                                     {
                                         Utils.DebugLog("Copy Sucessfull", false);
                                         tCopyItemsPST.Abort();
@@ -402,7 +402,7 @@ namespace NorraDor.FolderProcessing
                             }
                             CopyItemsSingly(rdRDOSession, ItemIdString, tfTargetFolder);
                         }
-                        if (tCopyItemsPST.IsAlive)
+                        if (tCopyItemsPST.IsAlive && !MainForm.ResetConn)
                         {
                             tCopyItemsPST.Abort();
                             Utils.DebugLog("Copy Successful", false);

@@ -302,6 +302,7 @@ namespace NorraDor
                                     catch (Exception copyex)
                                     {
                                         ex2ms.DebugLog("Problem with Copy : " + copyex.Message,false);
+                                        FolderProcessing.ExportFolderProcessing.CopyItemsSingly(rdRDOSession, ItemIdString, rdRDOFolder);
                                     }
                                     // Still alive and not resetting means the copy returned within
                                     // 20 minutes. The watchdog is then aborted so it cannot reset
@@ -589,6 +590,7 @@ namespace NorraDor
                     catch (Exception copyex)
                     {
                         ex2ms.DebugLog("Problems with Copy : " + copyex.Message, false);
+                        FolderProcessing.ExportFolderProcessing.CopyItemsSingly(rdRDOSession, ItemIdString, rdRDOFolder);
                     }
                     if (ExportThread.IsAlive && !ResetConn)
                     {

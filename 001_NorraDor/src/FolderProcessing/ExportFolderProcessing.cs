@@ -455,7 +455,7 @@ namespace NorraDor.FolderProcessing
             GC.Collect();
         }
 
-        private static void CopyItemsSingly(RDOSession rdRDOSession, string[] ItemIdString, RDOFolder tfTargetFolder)
+        internal static void CopyItemsSingly(RDOSession rdRDOSession, string[] ItemIdString, RDOFolder tfTargetFolder)
         {
             foreach (string id in ItemIdString)
             {

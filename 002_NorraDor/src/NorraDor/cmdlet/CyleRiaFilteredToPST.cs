@@ -431,6 +431,7 @@ namespace NorraDor.cmdlet
 
                 Utils.PrepareStartInfo(intUPLoad);
                 Process.Start(intUPLoad);
+                resultStream.DisposeLocalCopyOfClientHandle();
                 // Each line from the helper is one base64-encoded ExportResults; a line "End" or
                 // the pipe closing ends the read.
                 using (StreamReader reader = new StreamReader(resultStream))

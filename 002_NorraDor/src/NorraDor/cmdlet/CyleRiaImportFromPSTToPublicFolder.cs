@@ -157,6 +157,7 @@ namespace NorraDor.cmdlet
 
                 Utils.PrepareStartInfo(intUPLoad);
                 Process.Start(intUPLoad);
+                resultStream.DisposeLocalCopyOfClientHandle();
 
                 using (StreamReader reader = new StreamReader(resultStream))
                 {

@@ -188,6 +188,7 @@ namespace NorraDor.cmdlet
                     si.Arguments = "Export " + "\"" + ueqQueuedQueued + "\" " + "\"" + ueqQueuedQueuedO + "\"";
                     Utils.PrepareStartInfo(si);
                     Process p = Process.Start(si);
+                    pipeServer.DisposeLocalCopyOfClientHandle();
                     using (StreamReader sr = new StreamReader(pipeServer))
                     {
                         String temp;

@@ -275,11 +275,11 @@ namespace NorraDor.cmdlet
                 {
                     if (FilterString != "")
                     {
-                        FilterString = FilterString + "and ReceivedTime <'" + ReceivedDateTo.ToString("yyyy-MM-dd") + "' ";
+                        FilterString = FilterString + "and ReceivedTime <'" + ReceivedDateTo.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ";
                     }
                     else
                     {
-                        FilterString = "ReceivedTime <'" + ReceivedDateTo.ToString("yyyy-MM-dd") + "' ";
+                        FilterString = "ReceivedTime <'" + ReceivedDateTo.Date.AddDays(1).ToString("yyyy-MM-dd") + "' ";
                     }
                 }
             }

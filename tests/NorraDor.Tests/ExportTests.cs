@@ -194,6 +194,7 @@ namespace NorraDor.Tests
             using (var store = new TestStore())
             using (var form = new MainForm())
             {
+                store.Mailbox("admin@contoso.test");
                 var mailbox = store.Mailbox("anna@contoso.test");
                 TestStore.AddMail(mailbox.Root.AddFolder("Inbox", "IPF.Note"), "Budget");
                 var junk = mailbox.Root.AddFolder("Junk", "IPF.Note");
@@ -210,18 +211,26 @@ namespace NorraDor.Tests
                 TestStore.AddMail(archiveDumpster.AddFolder("Deletions", "IPF.Note"), "Deleted 2019");
                 archive.Save();
                 string target = Path.Combine(store.Directory, "out");
-                // As the wizard queues a mailbox with its archive: a mailbox-only item, then an archive-only item.
-                var item = new ExportQueueItem { QueueNumber = "0", ExportMailbox = "anna@contoso.test", ExpMailbox = true, ExportDumpster = true, DestinationDirectory = target };
-                item.ExcludeFolders.Add("Junk");
-                var queue = new Dictionary<string, ExportQueueItem>
+                TestStore.Control<System.Windows.Forms.RadioButton>(form, "exportToPST").Checked = true;
+                TestStore.Call(form, "NextButton_Click");
+                TestStore.SignIn(form, "admin@contoso.test");
+                TestStore.Call(form, "NextButton_Click");
+                // anna picked with her archive and dumpster, Junk typed into the exclude list; then queued and started.
+                TestStore.AnswerMailboxSelect("anna@contoso.test");
+                TestStore.Call(form, "SelectSourceMailbox_Click");
+                TestStore.Control<System.Windows.Forms.CheckBox>(form, "expArchive").Checked = true;
+                TestStore.Control<System.Windows.Forms.CheckBox>(form, "exExportDumpsterCheck").Checked = true;
+                TestStore.WhenOpen(f => f is NorraDor.Forms.FolderFilterForm, dialog =>
                 {
-                    ["0"] = item,
-                    ["1"] = new ExportQueueItem { QueueNumber = "1", ExportMailbox = "anna@contoso.test", ExpArchive = true, ExportDumpster = true, DestinationDirectory = target }
-                };
+                    dialog.Controls.Find("NewEntryBox", true)[0].Text = "Junk";
+                    ((System.Windows.Forms.Button)dialog.Controls.Find("AddFldPath", true)[0]).PerformClick();
+                    ((System.Windows.Forms.Button)dialog.Controls.Find("SaveAndClose", true)[0]).PerformClick();
+                });
+                TestStore.Call(form, "ExportExcludeStaticList_Click");
+                TestStore.StartExport(form, target);
 
-                form.MainExportQueue(queue, "anna@contoso.test", "secret", true, "", false);
-
-                Assert.Equal(new[] { "Successful", "Successful" }, queue.Values.Select(q => q.Status));
+                // A mailbox-only item, then an archive-only item, each with the exclusions.
+                Assert.Equal(new[] { "Successful", "Successful" }, MainForm.pstExportList.Values.Select(q => q.Status));
                 var session = RDOUtils.LoadRedemptionDlls();
                 var pst = session.Stores.AddPSTStore(Path.Combine(target, "anna@contoso.test.pst"));
                 Assert.Equal(new[] { "Budget" }, TestStore.Subjects(pst, @"\Inbox"));

@@ -150,17 +150,22 @@ namespace NorraDor.Tests
         }
 
         [Fact]
-        public void AFilteredPstImportBringsOnlyTheItemsWhoseSubjectMatches()
+        public void AFilteredPstImportBringsOnlyTheItemsWhoseSubjectMatchesInTheDateRange()
         {
             using (var store = new TestStore())
             using (var form = new MainForm())
             {
                 store.Mailbox("ben@contoso.test");
-                string pstPath = Pst(store, new[] { "Budget 2024", "Lunch" });
-                // The filter tab as the user fills it; its Next builds the import's restriction.
+                string pstPath = Pst(store, new[] { "Budget 2024", "Budget 2023", "Lunch" }, "DateTimeReceived",
+                    new System.DateTime(2024, 3, 3, 10, 0, 0), new System.DateTime(2023, 3, 3), new System.DateTime(2024, 3, 2));
+                // The filter tab as the user fills it; its Next builds the import's restriction. The range ends on the
+                // day the budget came in.
                 TestStore.Control<System.Windows.Forms.CheckBox>(form, "SubjectFilterEnable").Checked = true;
                 TestStore.Control<System.Windows.Forms.TextBox>(form, "SubjectFilterSearchText").Text = "Budget";
                 TestStore.Control<System.Windows.Forms.RadioButton>(form, "SubjectContainsString").Checked = true;
+                TestStore.Control<System.Windows.Forms.CheckBox>(form, "DateTimeEnabled").Checked = true;
+                TestStore.Control<System.Windows.Forms.DateTimePicker>(form, "StateDateTimePicker").Value = new System.DateTime(2024, 3, 1);
+                TestStore.Control<System.Windows.Forms.DateTimePicker>(form, "EndDateTimePicker").Value = new System.DateTime(2024, 3, 3);
                 TestStore.Call(form, "buildFilterString");
 
                 Assert.Equal("Successful", Import(form, "ben@contoso.test", pstPath, form.FilterString).Status);

@@ -15,9 +15,13 @@ namespace NorraDor.Tests
             {
                 store.Mailbox("admin@contoso.test");
                 store.Mailbox("bert@contoso.test");
+                store.Mailbox("carl@contoso.test");
                 var pf = Store.OpenPublicFolders();
                 var target = pf.Root.AddFolder("Migrated", "IPF.Note");
-                pf.Root.AddFolder("Sales", "IPF.Note").Permissions.Add(new StorePermission { User = "bert@contoso.test", Rights = 0x401 });
+                var sales = pf.Root.AddFolder("Sales", "IPF.Note");
+                sales.Permissions.Add(new StorePermission { User = "bert@contoso.test", Rights = 0x401 });
+                // A custom right, no role's: read, create, and edit and delete all items (each with its own-items flag).
+                sales.Permissions.Add(new StorePermission { User = "carl@contoso.test", Rights = 0x7B });
                 pf.Save();
                 TestStore.SignIn(form, "admin@contoso.test");
                 TestStore.Control<RadioButton>(form, "pfrUseEWS").Checked = true;
@@ -37,9 +41,9 @@ namespace NorraDor.Tests
                 Assert.Equal("Owner", destination.Permissions.Single(p => p.User == "admin@contoso.test").Level);
                 var created = destination.Child("Sales");
                 Assert.NotNull(created);
-                var permission = created.Permissions.Single();
-                Assert.Equal("bert@contoso.test", permission.User);
-                Assert.Equal("Reviewer", permission.Level);
+                Assert.Equal(new[] { "bert@contoso.test", "carl@contoso.test" }, created.Permissions.Select(p => p.User));
+                Assert.Equal("Reviewer", created.Permissions[0].Level);
+                Assert.Equal(0x7B, created.Permissions[1].Rights);
             }
         }
     }

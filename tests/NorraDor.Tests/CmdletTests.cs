@@ -20,7 +20,7 @@ namespace NorraDor.Tests
         /// </summary>
         static Dictionary<string, object> Pwsh(TestStore store, string user, string script)
         {
-            string module = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "NorraDor.Tests"), "001_NorraDor");
+            string module = AppDomain.CurrentDomain.BaseDirectory.Replace(Path.Combine("tests", "NorraDor.Tests"), "NorraDor");
             string run = "Import-Module '" + Path.Combine(module, "NorraDor.Cmdlets.dll") + "'; Set-Location '" + store.Directory + "'\n" +
                 "$cred = [PSCredential]::new('" + user + "', (ConvertTo-SecureString secret -AsPlainText -Force))\n" +
                 "& { " + script + " } | ConvertTo-Json -Compress";

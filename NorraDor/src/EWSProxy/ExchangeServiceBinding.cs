@@ -326,6 +326,6 @@ namespace NorraDor.EWSProxy
 
     public enum CreateActionType { CreateNew }
 
-    /// <summary>Named by a using alias in MainForm.3.cs; no member is used.</summary>
+    /// <summary>Named by a using alias in MainForm.ImportRoutine.cs; no member is used.</summary>
     public class MailboxStatistics { }
 }

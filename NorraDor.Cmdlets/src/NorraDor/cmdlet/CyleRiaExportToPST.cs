@@ -198,7 +198,7 @@ namespace NorraDor.cmdlet
                 }
             }
 
-            if (Class1.testcCreds(excrit.Credentials, this.SourceMailbox))
+            if (CredentialCheck.TestCredentials(excrit.Credentials, this.SourceMailbox))
             {
                 Dictionary<string, ExportQueueItem> dic = new Dictionary<string, ExportQueueItem>();
                 dic.Add("1", excrit);

@@ -390,7 +390,7 @@ namespace NorraDor.cmdlet
                 }
 
 
-                if (Class1.testcCreds(imitem.Credentials, DestinationMailbox))
+                if (CredentialCheck.TestCredentials(imitem.Credentials, DestinationMailbox))
                 {
                     Dictionary<string, ImportQueueItem> dic = new Dictionary<string, ImportQueueItem>();
                     dic.Add("1", imitem);

@@ -364,7 +364,7 @@ namespace NorraDor.cmdlet
 
             // Nothing is started when the credential check fails, and the cmdlet returns without
             // output or error.
-            if (Class1.testcCreds(intExport.Credentials, SourceMailbox)==true)
+            if (CredentialCheck.TestCredentials(intExport.Credentials, SourceMailbox)==true)
             {
                Dictionary<string, ExportQueueItem> intExportList = new Dictionary<string, ExportQueueItem>();
                 intExportList.Add("1", intExport);

@@ -194,7 +194,7 @@ namespace NorraDor.cmdlet
                         intQueueItem.ExcludeSubFolders = true;
                     }
                 }
-                if (ZalraRa.Class1.testcCreds(intQueueItem.Credentials, DestinationMailbox))
+                if (ZalraRa.CredentialCheck.TestCredentials(intQueueItem.Credentials, DestinationMailbox))
                 {
                     Dictionary<string, ImportQueueItem> intQueueList = new Dictionary<string, ImportQueueItem>();
                     intQueueList.Add("1", intQueueItem);

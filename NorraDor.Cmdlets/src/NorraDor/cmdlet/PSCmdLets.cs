@@ -126,7 +126,7 @@ namespace NorraDor.cmdlet
 
                 // The credentials are checked against Office 365 autodiscover before launching. If
                 // the check fails, the method returns without writing any output.
-                if (Class1.testcCreds(eqQueue.Credentials, eqQueue.Credentials.UserName))
+                if (CredentialCheck.TestCredentials(eqQueue.Credentials, eqQueue.Credentials.UserName))
                 {
                     Dictionary<String, ExportQueueItem> queued = new Dictionary<string, ExportQueueItem>();
                     queued.Add("1", eqQueue);

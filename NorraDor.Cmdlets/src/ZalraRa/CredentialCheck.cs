@@ -11,14 +11,14 @@ using Microsoft.Exchange.WebServices.Autodiscover;
 
 namespace ZalraRa
 {
-    public class Class1
+    public class CredentialCheck
     {
         /// <summary>
         /// Tests the credentials with a POX autodiscover request to Office 365. It returns true
         /// only if the response holds at least one Protocol with a Server element. Exceptions are
         /// caught and printed here and never propagate.
         /// </summary>
-        public static bool testcCreds(NetworkCredential Credential, String emEmailAddress)
+        public static bool TestCredentials(NetworkCredential Credential, String emEmailAddress)
         {
             bool returnValue = false;
             try

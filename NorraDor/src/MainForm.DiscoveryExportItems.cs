@@ -13,7 +13,6 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using NorraDor;
-using ex2ms = NorraDor.Utilities.Utils;
 using NorraDor.Utilities;
 using static NorraDor.Utilities.Utils.Diconnector;
 using System.Runtime.InteropServices;
@@ -49,7 +48,7 @@ namespace NorraDor
             DateTime LastExchangeServiceBind = DateTime.Now;
             if (!TrackErrors)
                 LastExchangeServiceBind = DateTime.Now.AddMinutes(-10);
-            ex2ms.DebugLog("Getting Current PST Folder Items",false);
+            Utils.DebugLog("Getting Current PST Folder Items",false);
             Hashtable hshFolderItemIndex = RDOUtils.GetFolderHash(rdRDOFolder);
             // In error-tracking mode with several stores open, the index also takes items from the
             // same folder path in every other PST, so items already written to earlier split files
@@ -77,7 +76,7 @@ namespace NorraDor
                     }
                 }
             }
-            ex2ms.DebugLog("Number of existing Folder Items : " + hshFolderItemIndex.Count,false);
+            Utils.DebugLog("Number of existing Folder Items : " + hshFolderItemIndex.Count,false);
             // Items are paged 990 at a time. The offset advances by the number actually returned.
             ItemView itemRetrievalView = new ItemView(990);
             bool didItAdd = false;
@@ -113,7 +112,7 @@ namespace NorraDor
                 GC.Collect();
                 if (!TrackErrors)
                 {
-                    ex2ms.DebugLog("Current thread count " + exportBatches.Count, false);
+                    Utils.DebugLog("Current thread count " + exportBatches.Count, false);
                 }
                 // Blocks paging while more than one export batch is outstanding, checking every 2
                 // s.
@@ -139,11 +138,11 @@ namespace NorraDor
                         bool Handled = false;
                         if (exm is ServiceResponseException)
                         {
-                            Handled = ex2ms.ProcessBackoff(exm);
+                            Handled = Utils.ProcessBackoff(exm);
                         }
                         if (!Handled)
                         {
-                            ex2ms.DebugLog("Throttle exception wait 60 seconds ",false);
+                            Utils.DebugLog("Throttle exception wait 60 seconds ",false);
                             System.Threading.Thread.Sleep(60 * 1000 * 1);
                         }
                         esExchangeService = EWSUtils.GetExchangeService(ncCred.UserName, ncCred.Password, exQueueItem.ExportMailbox, Office365DestRadio.Checked,exUseImpersonation.Checked);
@@ -171,14 +170,14 @@ namespace NorraDor
                     bool Handled = false;
                     if (exm is ServiceResponseException)
                     {
-                        Handled = ex2ms.ProcessBackoff(exm);
+                        Handled = Utils.ProcessBackoff(exm);
                     }
                     if (!Handled)
                     {
-                        ex2ms.DebugLog("Throttle exception wait 60 seconds ",false);
+                        Utils.DebugLog("Throttle exception wait 60 seconds ",false);
                         System.Threading.Thread.Sleep(60 * 1000 * 1);
                     }
-                    ex2ms.DebugLog("FindItems Error : " + exm.Message,false);
+                    Utils.DebugLog("FindItems Error : " + exm.Message,false);
                     esExchangeService = EWSUtils.GetExchangeService(ncCred.UserName, ncCred.Password, exQueueItem.ExportMailbox, Office365DestRadio.Checked, exUseImpersonation.Checked);
                     esExchangeServiceBinding.Url = esExchangeService.Url.ToString();
                     Microsoft.Exchange.WebServices.Data.Folder.Bind(esExchangeService, ewsFolder.Id);
@@ -224,11 +223,11 @@ namespace NorraDor
                                 bool Handled = false;
                                 if (exm is ServiceResponseException)
                                 {
-                                    Handled = ex2ms.ProcessBackoff(exm);
+                                    Handled = Utils.ProcessBackoff(exm);
                                 }
                                 if (!Handled)
                                 {
-                                    ex2ms.DebugLog("Throttle exception wait 60 seconds ",false);
+                                    Utils.DebugLog("Throttle exception wait 60 seconds ",false);
                                     System.Threading.Thread.Sleep(60 * 1000 * 1);
                                 }
                                 esExchangeService = EWSUtils.GetExchangeService(ncCred.UserName, ncCred.Password, exQueueItem.ExportMailbox, Office365DestRadio.Checked, exUseImpersonation.Checked);
@@ -269,7 +268,7 @@ namespace NorraDor
                             {
                                 itemEntryID = BitConverter.ToString((byte[])objEntryID).Replace("-", "");
                             }
-                            ex2ms.DebugLog("Processing Item : " + itemEmail.Subject,false);
+                            Utils.DebugLog("Processing Item : " + itemEmail.Subject,false);
                             sizebatch += itemEmail.Size;
                             if (!TrackErrors && ItemIDs.Count > 0)
                             {
@@ -288,7 +287,7 @@ namespace NorraDor
                                         ItemIdString[BatchObject] = itemExportKey;
                                         BatchObject++;
                                     }
-                                    ex2ms.DebugLog("Copying batch of " + ItemIDs.Count + " Items to PST",false);
+                                    Utils.DebugLog("Copying batch of " + ItemIDs.Count + " Items to PST",false);
                                     // The watchdog starts before the blocking CopyMultiple call,
                                     // so a hung copy is broken after 20 minutes by resetting its
                                     // connections.
@@ -301,7 +300,7 @@ namespace NorraDor
                                     }
                                     catch (Exception copyex)
                                     {
-                                        ex2ms.DebugLog("Problem with Copy : " + copyex.Message,false);
+                                        Utils.DebugLog("Problem with Copy : " + copyex.Message,false);
                                         FolderProcessing.ExportFolderProcessing.CopyItemsSingly(rdRDOSession, ItemIdString, rdRDOFolder);
                                     }
                                     // Still alive and not resetting means the copy returned within
@@ -309,7 +308,7 @@ namespace NorraDor
                                     // connections for a later batch.
                                     if (ExportThread.IsAlive && !ResetConn)
                                     {
-                                        ex2ms.DebugLog("Copy Successful",false);
+                                        Utils.DebugLog("Copy Successful",false);
                                         ExportThread.Abort();
                                     }
                                     else
@@ -319,7 +318,7 @@ namespace NorraDor
                                         // throw is caught by the per-item catch below, and the
                                         // current item's ID is not queued.
                                         TrackErrors = true;
-                                        ex2ms.DebugLog("Copy Aborted",false);
+                                        Utils.DebugLog("Copy Aborted",false);
                                         throw new Exception("Time Exceeded");
                                     }
                                     ItemIDs.Clear();
@@ -332,17 +331,17 @@ namespace NorraDor
                             // keeps it out of the batch list.
                             if (TrackErrors)
                             {
-                                ex2ms.DebugLog("Copying to PST : " + itemEmail.Subject,false);
+                                Utils.DebugLog("Copying to PST : " + itemEmail.Subject,false);
                                 try
                                 {
                                     rdRDOSession.GetMessageFromID(itemEntryID).CopyTo(rdRDOFolder);
-                                    ex2ms.DebugLog("Copy Successful",false);
+                                    Utils.DebugLog("Copy Successful",false);
                                 }
                                 catch (Exception copyex)
                                 {
                                     errorCount++;
                                     updatePSTLable(errorCount.ToString(), ErrorCountLabel);
-                                    ex2ms.DebugLog("##### Error in Copy " + copyex.Message,false);
+                                    Utils.DebugLog("##### Error in Copy " + copyex.Message,false);
                                    
                                 }
                                 continue;
@@ -352,12 +351,12 @@ namespace NorraDor
                         else
                         {
                             if (!TrackErrors)
-                                ex2ms.DebugLog("Skiping Item exists in PST : " + itemEmail.Subject,false);
+                                Utils.DebugLog("Skiping Item exists in PST : " + itemEmail.Subject,false);
                         }
                     }
                     catch (Exception Procx)
                     {
-                        ex2ms.DebugLog("##### Problem processing Item : " + Procx.Message,false);
+                        Utils.DebugLog("##### Problem processing Item : " + Procx.Message,false);
                         if (TrackErrors)
                             errorCount++;
                     }
@@ -368,7 +367,7 @@ namespace NorraDor
                 if (!TrackErrors)
                 {
                     itemStopWatch.Stop();
-                    ex2ms.DebugLog("----- Processed " + findFolderResults.Items.Count + " Items in " + Math.Round(itemStopWatch.Elapsed.TotalSeconds, 0).ToString() + " Seconds  Offset " + itemRetrievalView.Offset,true);
+                    Utils.DebugLog("----- Processed " + findFolderResults.Items.Count + " Items in " + Math.Round(itemStopWatch.Elapsed.TotalSeconds, 0).ToString() + " Seconds  Offset " + itemRetrievalView.Offset,true);
                     itemStopWatch.Reset();
                 }
                 try
@@ -379,16 +378,16 @@ namespace NorraDor
                     // above that, a new PST is started and the remaining items go there.
                     if (decimal.Parse(finfo.Length.ToString()) > (SplitPoint.Value * BUFFER_SIZE * BUFFER_SIZE))
                     {
-                        ex2ms.DebugLog("File needs to be split wait until all import have finished max 10 minutes",false);
+                        Utils.DebugLog("File needs to be split wait until all import have finished max 10 minutes",false);
                         int.Parse(ImpQueueNumb.Text);
                         PstIsSplit = true;
                         // The new file name comes from the original name so that each split part
                         // gets its own file.
                         string NewPst = MakeUnique(pstOrigFileName);
                         updatePSTLable("PST Name : " + NewPst, cpTargetName);
-                        ex2ms.DebugLog("Export filename " + NewPst,false);
+                        Utils.DebugLog("Export filename " + NewPst,false);
                         pstFile = rdRDOSession.Stores.AddPSTStore(NewPst, 2, pstFile.Name);
-                        ex2ms.DisableFileIndexing(NewPst);
+                        Utils.DisableFileIndexing(NewPst);
                         // When the dumpster is exported, each new PST gets a Recoverable Items
                         // folder before the folders are synced.
                         if (exQueueItem.ExportDumpster)
@@ -429,11 +428,11 @@ namespace NorraDor
                                         bool Handled = false;
                                         if (edum is ServiceResponseException)
                                         {
-                                            Handled = ex2ms.ProcessBackoff(edum);
+                                            Handled = Utils.ProcessBackoff(edum);
                                         }
                                         if (!Handled)
                                         {
-                                            ex2ms.DebugLog("Throttle exception wait 60 seconds ",false);
+                                            Utils.DebugLog("Throttle exception wait 60 seconds ",false);
                                             System.Threading.Thread.Sleep(60 * 1000 * 1);
                                         }
                                         dumpsterFolders2 = EWSUtils.GetFolderHierarchy(esExchangeService, dumpsterFolderId2);
@@ -455,11 +454,11 @@ namespace NorraDor
                                     bool Handled = false;
                                     if (edum is ServiceResponseException)
                                     {
-                                        Handled = ex2ms.ProcessBackoff(edum);
+                                        Handled = Utils.ProcessBackoff(edum);
                                     }
                                     if (!Handled)
                                     {
-                                        ex2ms.DebugLog("Throttle exception wait 60 seconds ",false);
+                                        Utils.DebugLog("Throttle exception wait 60 seconds ",false);
                                         System.Threading.Thread.Sleep(60 * 1000 * 1);
                                     }
                                     rfolderx = Microsoft.Exchange.WebServices.Data.Folder.Bind(esExchangeService, dumpsterFolderId2, binProperty2);
@@ -486,13 +485,13 @@ namespace NorraDor
                                                 // U+FFFE (bytes FE FF) separates levels. It is
                                                 // replaced with a backslash (5C 00) to form a
                                                 // PST-style path.
-                                                FReport = @"\" + System.Text.Encoding.Unicode.GetString(ex2ms.HexStringToByteArray(
+                                                FReport = @"\" + System.Text.Encoding.Unicode.GetString(Utils.HexStringToByteArray(
                                System.BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes((string)objFolderName))
                                .Replace("FE-FF", "5C-00")
                                .Replace("-","")));
                                             }
                                         }
-                                        ex2ms.DebugLog("Adding Dumpster Folder for processing : " + FReport,false);
+                                        Utils.DebugLog("Adding Dumpster Folder for processing : " + FReport,false);
                                         pstFoldersx.Folders.Add(fdum);
 
                                     }
@@ -504,7 +503,7 @@ namespace NorraDor
                         catch (Exception edum)
                         {
                             errorCount++;
-                            ex2ms.DebugLog("Problems processing Dumpster folders" + edum.Message,false);
+                            Utils.DebugLog("Problems processing Dumpster folders" + edum.Message,false);
                         }
                         // The PST folder maps are rebuilt after the sync, so the new folders can
                         // be found by path.
@@ -544,7 +543,7 @@ namespace NorraDor
                                 }
                                 else
                                 {
-                                    FolderPath = @"\" + System.Text.Encoding.Unicode.GetString(ex2ms.HexStringToByteArray(
+                                    FolderPath = @"\" + System.Text.Encoding.Unicode.GetString(Utils.HexStringToByteArray(
                                     System.BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes((string)objFolderId2))
                                     .Replace("FE-FF", "5C-00")
                                     .Replace("-","")));
@@ -561,7 +560,7 @@ namespace NorraDor
                 }
                 catch (Exception edum)
                 {
-                    ex2ms.DebugLog("Problems with Split Code : " + edum.Message, false);
+                    Utils.DebugLog("Problems with Split Code : " + edum.Message, false);
                 }
             }
             while (findFolderResults.MoreAvailable);
@@ -579,7 +578,7 @@ namespace NorraDor
                         ItemIdString[BatchCounter] = ItemID;
                         BatchCounter++;
                     }
-                    ex2ms.DebugLog("Copying batch of " + ItemIDs.Count + " Items to PST", false);
+                    Utils.DebugLog("Copying batch of " + ItemIDs.Count + " Items to PST", false);
                     Thread ExportThread = new Thread(delegate () { ExportCopy(ExportFolder, ItemIdString, rdRDOFolder); });
                     ExportThread.IsBackground = true;
                     ExportThread.Start();
@@ -589,24 +588,24 @@ namespace NorraDor
                     }
                     catch (Exception copyex)
                     {
-                        ex2ms.DebugLog("Problems with Copy : " + copyex.Message, false);
+                        Utils.DebugLog("Problems with Copy : " + copyex.Message, false);
                         FolderProcessing.ExportFolderProcessing.CopyItemsSingly(rdRDOSession, ItemIdString, rdRDOFolder);
                     }
                     if (ExportThread.IsAlive && !ResetConn)
                     {
                         ExportThread.Abort();
-                        ex2ms.DebugLog("Copy Successful", false);
+                        Utils.DebugLog("Copy Successful", false);
                     }
                     else
                     {
                         TrackErrors = true;
-                        ex2ms.DebugLog("Copy Aborted", false);
+                        Utils.DebugLog("Copy Aborted", false);
                     }
                     ItemIDs.Clear();
                 }
                 catch (Exception ex)
                 {
-                    ex2ms.DebugLog("Download Invoke error : " + ex.Message, false);
+                    Utils.DebugLog("Download Invoke error : " + ex.Message, false);
                 }
             }
             
@@ -662,7 +661,7 @@ namespace NorraDor
                     // ResetConn stays true while connections are being closed and is cleared at
                     // the end of this method.
                     ResetConn = true;
-                    ex2ms.DebugLog("---- Copy thread running greator than 20 minutes will abort",false);
+                    Utils.DebugLog("---- Copy thread running greator than 20 minutes will abort",false);
                     
                 }
                 // Logs once when half the limit has passed (600,000 ms, 10 minutes), as a warning
@@ -670,13 +669,13 @@ namespace NorraDor
                 if (elapsedTime > (totalTime / 2) && !OverHalfWay)
                 {
                     OverHalfWay = true;
-                    ex2ms.DebugLog("---- Long running Copy Detected will wait 10 minutes then abort copy",false);
+                    Utils.DebugLog("---- Long running Copy Detected will wait 10 minutes then abort copy",false);
                 }
             }
             if (ThreadEnded)
             {
                 
-                Hashtable addrsOLE31 = new Hashtable();
+                Hashtable remoteAddresses = new Hashtable();
                 try
                 {
                     
@@ -688,9 +687,9 @@ namespace NorraDor
                     {
                         try
                         {
-                            if (Process.GetProcessById(row.ProcessId).ProcessName.Contains("NorraDor") && !addrsOLE31.ContainsKey(row.RemoteEndPoint.Address.ToString()))
+                            if (Process.GetProcessById(row.ProcessId).ProcessName.Contains("NorraDor") && !remoteAddresses.ContainsKey(row.RemoteEndPoint.Address.ToString()))
                             {
-                                addrsOLE31.Add(row.RemoteEndPoint.Address.ToString(),0);
+                                remoteAddresses.Add(row.RemoteEndPoint.Address.ToString(),0);
                             }
                         }
                         catch
@@ -704,13 +703,13 @@ namespace NorraDor
                 {
                     Console.WriteLine(tcpx.Message);
                 }
-                foreach (string addrOLE31 in addrsOLE31.Keys)
+                foreach (string remoteAddress in remoteAddresses.Keys)
                 {
-                    ex2ms.DebugLog("----Resetting Connection to " + addrOLE31,false);
+                    Utils.DebugLog("----Resetting Connection to " + remoteAddress,false);
                     try {
                         // Closing the remote connections makes a hung CopyMultiple on the main
                         // thread fail instead of blocking forever. Failures to close are ignored.
-                        Disconnecter.CloseRemoteIP(addrOLE31);
+                        Disconnecter.CloseRemoteIP(remoteAddress);
                     }catch
                     {
                     }

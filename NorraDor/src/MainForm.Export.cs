@@ -15,7 +15,7 @@ using NorraDor.EWSCode;
 using NorraDor.FolderProcessing;
 using NorraDor.RedemptionCode;
 using NorraDor.RemotePowerShell;
-using ex2ms = NorraDor.Utilities.Utils;
+using NorraDor.Utilities;
 using Folder = Microsoft.Exchange.WebServices.Data.Folder;
 
 namespace NorraDor
@@ -60,18 +60,18 @@ namespace NorraDor
                         break;
                     ExportOneItem(item, unUserName, pnPassword, Office365, QueryString, TrackErrors, logDir);
                 }
-                ex2ms.DebugLog("Finished export process : processed " + TotalItemCount + " Items", true);
+                Utils.DebugLog("Finished export process : processed " + TotalItemCount + " Items", true);
             }
             catch (Exception ex)
             {
-                ex2ms.DebugLog("Unrecoverable error encounted " + ex.Message, false);
+                Utils.DebugLog("Unrecoverable error encounted " + ex.Message, false);
             }
             finally
             {
                 if (granted != null)
                 {
                     try { RemotePSUtils.RemoveAllRights(unUserName, pnPassword, granted); }
-                    catch (Exception ex) { ex2ms.DebugLog("Problems removing export rights " + ex.Message, false); }
+                    catch (Exception ex) { Utils.DebugLog("Problems removing export rights " + ex.Message, false); }
                 }
                 if (Logwriter != null)
                 {
@@ -115,9 +115,9 @@ namespace NorraDor
                 SetExportStatus(item, "Processing");
                 Logwriter = File.AppendText(logFile);
                 LogLink[item.QueueNumber] = logFile;
-                ex2ms.DebugLog("Start Export : " + item.ExportMailbox, true);
-                ex2ms.DebugLog("Username being used for Export : " + unUserName, false);
-                ex2ms.DebugLog("Migrator Version : " + Text, false);
+                Utils.DebugLog("Start Export : " + item.ExportMailbox, true);
+                Utils.DebugLog("Username being used for Export : " + unUserName, false);
+                Utils.DebugLog("Migrator Version : " + Text, false);
                 updatePSTLable("Source : " + item.ExportMailbox, cpSourceName);
                 pstTotalSize = (int)((item.ExpMailbox ? item.MailboxSize : item.ArchiveSize) * 1024);
                 ProgressMax(pstTotalSize, TotalProgressBar);
@@ -129,7 +129,7 @@ namespace NorraDor
                 Func<RDOSession> logon = () => ExportOnPremise.Checked && !Office365
                     ? RDOUtils.OnPremProfileCreate(RDOUtils.LoadRedemptionDlls(), mbUseROH.Checked, unUserName, pnPassword, SourceDomain.Text, ExchangeServerValue.Text, item.ExportMailbox)
                     : RDOUtils.CreateProfile(RDOUtils.LoadRedemptionDlls(), cred, publicFolder ? ewsUser : item.ExportMailbox);
-                ex2ms.DebugLog("Connecting to Exchange Web Services for " + item.ExportMailbox, false);
+                Utils.DebugLog("Connecting to Exchange Web Services for " + item.ExportMailbox, false);
                 service = publicFolder ? EWSUtils.GetExchangeService(ewsUser, pnPassword, ewsUser, Office365, false)
                     : EWSFactor.GetExchangeService(ewsUser, pnPassword, item, Office365, exUseImpersonation.Checked);
                 if (publicFolder)
@@ -154,12 +154,12 @@ namespace NorraDor
             }
             catch (Exception ex)
             {
-                ex2ms.DebugLog("Problems exporting " + item.ExportMailbox + " " + ex.Message, true);
+                Utils.DebugLog("Problems exporting " + item.ExportMailbox + " " + ex.Message, true);
                 SetExportStatus(item, "Failed");
             }
             finally
             {
-                ex2ms.DebugLog("Export of " + item.ExportMailbox + " : " + item.Status + " : " + TotalItemCount + " Items in " + Math.Round((DateTime.Now - started).TotalMinutes, 0) + " Minutes", true);
+                Utils.DebugLog("Export of " + item.ExportMailbox + " : " + item.Status + " : " + TotalItemCount + " Items in " + Math.Round((DateTime.Now - started).TotalMinutes, 0) + " Minutes", true);
                 if (ExportNotificationsEnabled.Checked && service != null)
                     EWSFactor.SendNotificaiton(service, ExportNotificationsText.Text, item.ExportMailbox, errorCount, item.Status, Math.Round((DateTime.Now - started).TotalMinutes, 0).ToString(), pstPath);
                 if (Logwriter != null)
@@ -177,10 +177,10 @@ namespace NorraDor
             string pstPath = Path.Combine(item.DestinationDirectory, fileName);
             if (File.Exists(pstPath) && !UseExisting.Checked)
                 pstPath = MakeUnique(pstPath);
-            ex2ms.DebugLog("Export filename " + pstPath, false);
+            Utils.DebugLog("Export filename " + pstPath, false);
             updatePSTLable("PST Name : " + Path.GetFileName(pstPath), cpTargetName);
             pstFile = session.Stores.AddPSTStore(pstPath, 2, Path.GetFileNameWithoutExtension(pstPath));
-            ex2ms.DisableFileIndexing(pstPath);
+            Utils.DisableFileIndexing(pstPath);
             return pstPath;
         }
 
@@ -241,10 +241,10 @@ namespace NorraDor
                 // After a split pfFoldersIDs indexes the newest PST, so the folder is looked up there.
                 if (!ewsPaths.TryGetValue(folder.Id.UniqueId, out path) || !pfFoldersIDs.ContainsKey(path))
                 {
-                    ex2ms.DebugLog("Folder not in PST, skipped : " + folder.DisplayName, false);
+                    Utils.DebugLog("Folder not in PST, skipped : " + folder.DisplayName, false);
                     continue;
                 }
-                ex2ms.DebugLog("Processing Folder : " + path, true);
+                Utils.DebugLog("Processing Folder : " + path, true);
                 try
                 {
                     // Start Fix: a contacts folder gets its display names fixed before its items are copied.
@@ -259,7 +259,7 @@ namespace NorraDor
                 catch (Exception ex)
                 {
                     errorCount++;
-                    ex2ms.DebugLog("##### Problems exporting folder " + path + " " + ex.Message, false);
+                    Utils.DebugLog("##### Problems exporting folder " + path + " " + ex.Message, false);
                 }
             }
         }
@@ -291,7 +291,7 @@ namespace NorraDor
             {
                 if (ApplicationStop)
                     break;
-                ex2ms.DebugLog("Processing Folder : " + kv.Value, true);
+                Utils.DebugLog("Processing Folder : " + kv.Value, true);
                 try
                 {
                     RDOFolder target = session.GetFolderFromID(dstPSTFoldersIndex[kv.Value.ToLower()], Type.Missing, Type.Missing);
@@ -300,7 +300,7 @@ namespace NorraDor
                 catch (Exception ex)
                 {
                     errorCount++;
-                    ex2ms.DebugLog("##### Problems exporting folder " + kv.Value + " " + ex.Message, false);
+                    Utils.DebugLog("##### Problems exporting folder " + kv.Value + " " + ex.Message, false);
                 }
             }
         }
@@ -336,7 +336,7 @@ namespace NorraDor
         /// <summary>A PST file name not yet in use, for a split.</summary>
         private string MakeUnique(string fileName)
         {
-            return ex2ms.MakeUnique(fileName);
+            return Utils.MakeUnique(fileName);
         }
 
         private void SetFolderSizeVisablity(bool value)
@@ -381,7 +381,7 @@ namespace NorraDor
             }
             catch (Exception ex)
             {
-                ex2ms.DebugLog("Problems sending notification " + ex.Message, false);
+                Utils.DebugLog("Problems sending notification " + ex.Message, false);
             }
         }
     }

@@ -33,18 +33,18 @@ namespace NorraDor
             Stopwatch itemStopWatch = null;
             List<string> ItemIDs = new List<string>();
             RDOFolder ExportFolder = null;
-            ExtendedPropertyDefinition PR_OST_Folder_ID = new ExtendedPropertyDefinition(0xFFF, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition PR_ENTRYID = new ExtendedPropertyDefinition(0xFFF, MapiPropertyType.Binary);
             // get OST Folder to copy IDs
             object objFolderId = null;
             string ExportFolderID = "";
-            if (ewsFolder.TryGetProperty(PR_OST_Folder_ID, out objFolderId))
+            if (ewsFolder.TryGetProperty(PR_ENTRYID, out objFolderId))
             {
                 ExportFolderID = BitConverter.ToString((byte[])objFolderId).Replace("-", "");
             }
             ExportFolder = rdRDOSession.GetFolderFromID(ExportFolderID, rdRDOStore.EntryID);
-            ExtendedPropertyDefinition PR_OST_Subject = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+            ExtendedPropertyDefinition PR_FOLDER_PATHNAME = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
             PropertySet ItemPropSet = new PropertySet(Microsoft.Exchange.WebServices.Data.BasePropertySet.FirstClassProperties);
-            ItemPropSet.Add(PR_OST_Subject);
+            ItemPropSet.Add(PR_FOLDER_PATHNAME);
             DateTime LastExchangeServiceBind = DateTime.Now;
             if (!TrackErrors)
                 LastExchangeServiceBind = DateTime.Now.AddMinutes(-10);
@@ -93,10 +93,10 @@ namespace NorraDor
             Int32 oneUnit = 5242880;
             // At most 49 IDs are queued per CopyMultiple call.
             int maxBatch = 49;
-            ExtendedPropertyDefinition PR_OST_Props = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition PR_SOURCE_KEY = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
             PropertySet propSetProp = new PropertySet(BasePropertySet.IdOnly);
-            propSetProp.Add(PR_OST_Props);
-            propSetProp.Add(PR_OST_Folder_ID);
+            propSetProp.Add(PR_SOURCE_KEY);
+            propSetProp.Add(PR_ENTRYID);
             propSetProp.Add(ItemSchema.Size);
             propSetProp.Add(ItemSchema.Subject);
             itemRetrievalView.PropertySet = propSetProp;
@@ -247,7 +247,7 @@ namespace NorraDor
                             CurrentFolderDataProccessed += itemEmail.Size / BUFFER_SIZE;
                         }
 
-                        if (itemEmail.TryGetProperty(PR_OST_Props, out objSourceID))
+                        if (itemEmail.TryGetProperty(PR_SOURCE_KEY, out objSourceID))
                         {
                             // Maps the hex of the decoded EWS item ID to the hex of its source
                             // key. A repeated ID is only added once.
@@ -264,7 +264,7 @@ namespace NorraDor
                         {
                             string itemEntryID = "";
                             object objEntryID = null;
-                            if (itemEmail.TryGetProperty(PR_OST_Folder_ID, out objEntryID))
+                            if (itemEmail.TryGetProperty(PR_ENTRYID, out objEntryID))
                             {
                                 itemEntryID = BitConverter.ToString((byte[])objEntryID).Replace("-", "");
                             }
@@ -413,8 +413,8 @@ namespace NorraDor
                                 FolderId dumpsterFolderId2 = null;
                                 FindFoldersResults dumpsterFolders2 = null;
                                 PropertySet binProperty2 = new PropertySet(Microsoft.Exchange.WebServices.Data.BasePropertySet.FirstClassProperties);
-                                binProperty2.Add(PR_OST_Subject);
-                                binProperty2.Add(PR_OST_Folder_ID);
+                                binProperty2.Add(PR_FOLDER_PATHNAME);
+                                binProperty2.Add(PR_ENTRYID);
                                 Microsoft.Exchange.WebServices.Data.Folder rfolderx = null;
                                 if (exQueueItem.ExpMailbox)
                                 {
@@ -470,7 +470,7 @@ namespace NorraDor
                                     {
                                         string FReport = "";
                                         object objFolderName = null;
-                                        if (fdum.TryGetProperty(PR_OST_Subject, out objFolderName))
+                                        if (fdum.TryGetProperty(PR_FOLDER_PATHNAME, out objFolderName))
                                         {
                                             // The store root with no path value maps to the single
                                             // backslash path.
@@ -526,7 +526,7 @@ namespace NorraDor
                         }
                         pfFoldersIDs.Clear();
                         pfFoldersIDs = EWSUtils.IndexPSTFolders(pfFolders);
-                        if (ewsFolder.TryGetProperty(PR_OST_Subject, out objFolderId2))
+                        if (ewsFolder.TryGetProperty(PR_FOLDER_PATHNAME, out objFolderId2))
                         {
                             if (ewsFolder.DisplayName == "Top of Information Store"
                               && objFolderId2 == null)

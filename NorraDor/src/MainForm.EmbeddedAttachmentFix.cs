@@ -185,11 +185,11 @@ namespace NorraDor
             // Pages hold 100 items. Offset advances by the number actually returned, and paging
             // stops when the server reports MoreAvailable as false.
             ItemView itemView = new ItemView(100);
-            ExtendedPropertyDefinition entryIDExtProp = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
-            ExtendedPropertyDefinition AttachCheck = new ExtendedPropertyDefinition(0x0FFF, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition sourceKeyProp = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition entryIdProp = new ExtendedPropertyDefinition(0x0FFF, MapiPropertyType.Binary);
             PropertySet propertySet = new PropertySet(BasePropertySet.IdOnly);
-            propertySet.Add(entryIDExtProp);
-            propertySet.Add(AttachCheck);
+            propertySet.Add(sourceKeyProp);
+            propertySet.Add(entryIdProp);
             propertySet.Add(ItemSchema.Size);
             propertySet.Add(ItemSchema.Subject);
             itemView.PropertySet = propertySet;
@@ -261,7 +261,7 @@ namespace NorraDor
                 {
 
                     PropertySet psItemGet = new PropertySet(BasePropertySet.IdOnly);
-                    psItemGet.Add(AttachCheck);
+                    psItemGet.Add(entryIdProp);
                     psItemGet.Add(ItemSchema.Subject);
                     psItemGet.Add(ItemSchema.Attachments);
 
@@ -318,7 +318,7 @@ namespace NorraDor
 
                                 // Items without the binary property cannot be opened in Redemption
                                 // and are skipped silently.
-                                if (rm.TryGetProperty(AttachCheck, out objEntryID))
+                                if (rm.TryGetProperty(entryIdProp, out objEntryID))
                                 {
 
                                     bool ResaveNeeded = false;

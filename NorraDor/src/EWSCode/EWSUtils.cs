@@ -778,9 +778,9 @@ namespace NorraDor.EWSCode
                         Folder newRootFolder = CreateSyncRoot(key, tfFolder.Name, esExchangeService, EwsRootFolder, cfFolderclass);
                         // The property read here is the folder path property, not an entry id. It
                         // is used to index the new folder by its server-side path.
-                        ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+                        ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
                         Object folderId = null;
-                        if (newRootFolder.TryGetProperty(entryID, out folderId))
+                        if (newRootFolder.TryGetProperty(folderPathProp, out folderId))
                         {
                             // The path property is turned into a path string by rewriting one byte
                             // pair of its UTF-16 form, then decoding it again. Only this exact
@@ -807,9 +807,9 @@ namespace NorraDor.EWSCode
                             pfFolder = ewsFolders[mailBoxPath];
                         }
                         Folder newFolder = CreateSyncRoot(key, tfFolder.Name, esExchangeService, pfFolder, cfFolderclass);
-                        ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+                        ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
                         Object folderId = null;
-                        if (newFolder.TryGetProperty(entryID, out folderId))
+                        if (newFolder.TryGetProperty(folderPathProp, out folderId))
                         {
                             String ewsPath = System.Text.Encoding.Unicode.GetString(Utils.HexStringToByteArray(BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes((String)folderId)).Replace("FE-FF", "5C-00").Replace("-", "")));
                             if (!ewsFolders.ContainsKey(ewsPath))
@@ -1646,7 +1646,7 @@ namespace NorraDor.EWSCode
         /// </summary>
         internal static void SyncDeletedFolderHierarchy(ExchangeService esExchangeService, RDOFolder rfPSTRoot, RDOSession rdRDOSession, Dictionary<String, String> pstFolders, FindFoldersResults ewsFolderFFResults, Folder EwsRootFolder)
         {
-            ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+            ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
 
             FindFoldersResults ewsfolders = EWSUtils.GetFolderHierarchy(esExchangeService, EwsRootFolder.Id);
 
@@ -1655,7 +1655,7 @@ namespace NorraDor.EWSCode
             foreach (Folder fn in ewsfolders.Folders)
             {
                 Object oSourceFolderPath = null;
-                fn.TryGetProperty(entryID, out oSourceFolderPath);
+                fn.TryGetProperty(folderPathProp, out oSourceFolderPath);
                 
                 // The path property is rewritten to the "\" separator form used elsewhere before
                 // it is compared with the values in pstFolders.
@@ -1702,7 +1702,7 @@ namespace NorraDor.EWSCode
         internal static Dictionary<string, Folder> IndexEWSFolders(FindFoldersResults ffResults)
         {
             Dictionary<String, String> Folders = new Dictionary<string, string>();
-            ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+            ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
             
             Dictionary<string, Folder> idxFolders = new Dictionary<string, Folder>();
 
@@ -1710,7 +1710,7 @@ namespace NorraDor.EWSCode
             {
                 String path = "";
                 Object oSourceFolderPath = null;
-                if (fn.TryGetProperty(entryID, out oSourceFolderPath))
+                if (fn.TryGetProperty(folderPathProp, out oSourceFolderPath))
                 {
                     // The mailbox root has an empty path property, so it is the path "\" and the
                     // base for all children.
@@ -2113,7 +2113,7 @@ namespace NorraDor.EWSCode
         internal static Dictionary<string, FolderId> IndexEWSFoldersID(FindFoldersResults ffResults)
         {
             Dictionary<String, String> Folders = new Dictionary<string, string>();
-            ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+            ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
 
             Dictionary<string, FolderId> idxFolders = new Dictionary<string, FolderId>();
 
@@ -2121,7 +2121,7 @@ namespace NorraDor.EWSCode
             {
                 String path = "";
                 Object oSourceFolderPath = null;
-                if (fn.TryGetProperty(entryID, out oSourceFolderPath))
+                if (fn.TryGetProperty(folderPathProp, out oSourceFolderPath))
                 {
                     if (fn.DisplayName == "Top of Information Store" && oSourceFolderPath == null)
                     {
@@ -2254,7 +2254,7 @@ namespace NorraDor.EWSCode
             }
             try
             {
-                ExtendedPropertyDefinition entryIDAtt = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
+                ExtendedPropertyDefinition sourceKeyProp = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
                 ExtendedPropertyDefinition pidTagSearchKey = new ExtendedPropertyDefinition(0x300B, MapiPropertyType.Binary);
                 ExtendedPropertyDefinition pidTagEntryId = new ExtendedPropertyDefinition(0x0FFF, MapiPropertyType.Binary);
                 ExtendedPropertyDefinition pstEntryIDAtt = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, "pstImportEntryID", MapiPropertyType.String);
@@ -2265,7 +2265,7 @@ namespace NorraDor.EWSCode
                     PropertySet oldProps = new PropertySet(BasePropertySet.IdOnly);
                     oldProps.Add(pstEntryIDAtt);
                     oldProps.Add(ItemSchema.LastModifiedTime);
-                    oldProps.Add(entryIDAtt);
+                    oldProps.Add(sourceKeyProp);
                     oldProps.Add(pidTagSearchKey);
                     oldProps.Add(pidTagEntryId);
                     props = oldProps;
@@ -2335,7 +2335,7 @@ namespace NorraDor.EWSCode
                         {
                             Object keyVal = null;
                             Object keyValSearch;
-                            if (fItem.TryGetProperty(entryIDAtt, out keyVal))
+                            if (fItem.TryGetProperty(sourceKeyProp, out keyVal))
                             {
                                 // Binary keys are hex-encoded and lowercased so they compare as
                                 // strings with the source side.
@@ -2394,7 +2394,7 @@ namespace NorraDor.EWSCode
             }
             try
             {
-                ExtendedPropertyDefinition entryIDAtt = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
+                ExtendedPropertyDefinition sourceKeyProp = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
                 ExtendedPropertyDefinition pidTagSearchKey = new ExtendedPropertyDefinition(0x300B, MapiPropertyType.Binary);
                 ExtendedPropertyDefinition pidTagEntryId = new ExtendedPropertyDefinition(0x0FFF, MapiPropertyType.Binary);
                 ExtendedPropertyDefinition pstEntryIDAtt = new ExtendedPropertyDefinition(DefaultExtendedPropertySet.PublicStrings, "pstImportEntryID", MapiPropertyType.String);
@@ -2403,7 +2403,7 @@ namespace NorraDor.EWSCode
                 PropertySet oldProps = new PropertySet(BasePropertySet.IdOnly);
                 oldProps.Add(pstEntryIDAtt);
                 oldProps.Add(ItemSchema.LastModifiedTime);
-                oldProps.Add(entryIDAtt);
+                oldProps.Add(sourceKeyProp);
                 oldProps.Add(pidTagSearchKey);
                 oldProps.Add(pidTagEntryId);
                 oldProps.Add(EmailMessageSchema.IsRead);
@@ -2480,7 +2480,7 @@ namespace NorraDor.EWSCode
                         {
                             Object keyVal = null;
                             Object keyValSearch;
-                            if (fItem.TryGetProperty(entryIDAtt, out keyVal))
+                            if (fItem.TryGetProperty(sourceKeyProp, out keyVal))
                             {
                                 String t = Utils.ByteToHex((Byte[])keyVal).ToLower();
                                 if (!ewsFolderItemHash.SourceKeys.ContainsKey(t))
@@ -2787,7 +2787,7 @@ namespace NorraDor.EWSCode
 
             data = data + "<tr><td>" + ewsFolder.DisplayName + "</td>" + Environment.NewLine + "<td>" + defPerms + "</td>" + Environment.NewLine + "<td>" + perms + "</td></tr>";
 
-            ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+            ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
             PropertySet props = new PropertySet(BasePropertySet.FirstClassProperties);
             props.Add(FolderSchema.Permissions);
 
@@ -2795,7 +2795,7 @@ namespace NorraDor.EWSCode
             {
                 String folderPath = "";
                 Object oSourceFolderPath = null;
-                ff.TryGetProperty(entryID, out oSourceFolderPath);
+                ff.TryGetProperty(folderPathProp, out oSourceFolderPath);
 
                 if (folders.ContainsKey(ff.Id.UniqueId))
                 {
@@ -2890,7 +2890,7 @@ namespace NorraDor.EWSCode
         internal static Dictionary<string, Folder> IndexEWSFoldersIDExport(FindFoldersResults ffResults)
         {
             Dictionary<String, String> Folders = new Dictionary<string, string>();
-            ExtendedPropertyDefinition entryID = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
+            ExtendedPropertyDefinition folderPathProp = new ExtendedPropertyDefinition(0x66B5, MapiPropertyType.String);
 
             Dictionary<string, Folder> idxFolders = new Dictionary<string, Folder>();
 
@@ -2898,7 +2898,7 @@ namespace NorraDor.EWSCode
             {
                 String path = "";
                 Object oSourceFolderPath = null;
-                if (fn.TryGetProperty(entryID, out oSourceFolderPath))
+                if (fn.TryGetProperty(folderPathProp, out oSourceFolderPath))
                 {
                     if (fn.DisplayName == "Top of Information Store" && oSourceFolderPath == null)
                     {

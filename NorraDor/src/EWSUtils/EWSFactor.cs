@@ -14,47 +14,47 @@ namespace NorraDor.EWSCode
     internal class EWSFactor
     {
         /// <summary>
-        /// The property set asks only for the item id plus the two delete-after-submit flags. Items
+        /// The property set asks only for the item id plus the two receipt-request flags. Items
         /// bound with it are ready for processReadRecipients or processReadUpdates.
         /// </summary>
         internal static PropertySet getReadRecpPropertySet()
         {
             var Readset = new PropertySet(BasePropertySet.IdOnly);
 
-            var pR_DELETE_AFTER_SUBMIT = new ExtendedPropertyDefinition(3078, MapiPropertyType.Boolean);
-            var pR_TEST_DELETE_AFTER_SUBMIT = new ExtendedPropertyDefinition(41, MapiPropertyType.Boolean);
+            var pR_NON_RECEIPT_NOTIFICATION_REQUESTED = new ExtendedPropertyDefinition(3078, MapiPropertyType.Boolean);
+            var pR_READ_RECEIPT_REQUESTED = new ExtendedPropertyDefinition(41, MapiPropertyType.Boolean);
 
-            Readset.Add(pR_DELETE_AFTER_SUBMIT);
-            Readset.Add(pR_TEST_DELETE_AFTER_SUBMIT);
+            Readset.Add(pR_NON_RECEIPT_NOTIFICATION_REQUESTED);
+            Readset.Add(pR_READ_RECEIPT_REQUESTED);
 
             return Readset;
         }
 
         /// <summary>
-        /// Clears both delete-after-submit flags when either one is true, then marks the message
+        /// Clears both receipt-request flags when either one is true, then marks the message
         /// read. This costs up to two server updates per item.
         /// </summary>
         internal static void processReadUpdates(Item dnItem, string ReceivedTime, string msSubject)
         {
-            var pR_DELETE_AFTER_SUBMIT = new ExtendedPropertyDefinition(3078, MapiPropertyType.Boolean);
-            var pR_TEST_DELETE_AFTER_SUBMIT = new ExtendedPropertyDefinition(41, MapiPropertyType.Boolean);
+            var pR_NON_RECEIPT_NOTIFICATION_REQUESTED = new ExtendedPropertyDefinition(3078, MapiPropertyType.Boolean);
+            var pR_READ_RECEIPT_REQUESTED = new ExtendedPropertyDefinition(41, MapiPropertyType.Boolean);
             bool flgUpdateItem = false;
 
-            object pR_DELETE_AFTER_SUBMITValue = null;
+            object pR_NON_RECEIPT_NOTIFICATION_REQUESTEDValue = null;
             // TryGetProperty returns false when the item does not carry the property, so an absent
             // flag counts as false.
-            if (dnItem.TryGetProperty(pR_DELETE_AFTER_SUBMIT, out pR_DELETE_AFTER_SUBMITValue))
+            if (dnItem.TryGetProperty(pR_NON_RECEIPT_NOTIFICATION_REQUESTED, out pR_NON_RECEIPT_NOTIFICATION_REQUESTEDValue))
             {
-                if ((bool)pR_DELETE_AFTER_SUBMITValue)
+                if ((bool)pR_NON_RECEIPT_NOTIFICATION_REQUESTEDValue)
                 {
                     flgUpdateItem = true;
                 }
             }
 
-            object pR_TEST_DELETE_AFTER_SUBMITValue = null;
-            if (dnItem.TryGetProperty(pR_TEST_DELETE_AFTER_SUBMIT, out pR_TEST_DELETE_AFTER_SUBMITValue))
+            object pR_READ_RECEIPT_REQUESTEDValue = null;
+            if (dnItem.TryGetProperty(pR_READ_RECEIPT_REQUESTED, out pR_READ_RECEIPT_REQUESTEDValue))
             {
-                if ((bool)pR_TEST_DELETE_AFTER_SUBMITValue)
+                if ((bool)pR_READ_RECEIPT_REQUESTEDValue)
                 {
                     flgUpdateItem = true;
                 }
@@ -64,8 +64,8 @@ namespace NorraDor.EWSCode
             // one.
             if (flgUpdateItem)
             {
-                dnItem.SetExtendedProperty(pR_DELETE_AFTER_SUBMIT, false);
-                dnItem.SetExtendedProperty(pR_TEST_DELETE_AFTER_SUBMIT, false);
+                dnItem.SetExtendedProperty(pR_NON_RECEIPT_NOTIFICATION_REQUESTED, false);
+                dnItem.SetExtendedProperty(pR_READ_RECEIPT_REQUESTED, false);
                 dnItem.Update(ConflictResolutionMode.AlwaysOverwrite);
             }
 
@@ -81,23 +81,23 @@ namespace NorraDor.EWSCode
         /// </summary>
         internal static void processReadRecipients(Item dnItem)
         {
-            var pR_DELETE_AFTER_SUBMIT = new ExtendedPropertyDefinition(3078, MapiPropertyType.Boolean);
-            var pR_TEST_DELETE_AFTER_SUBMIT = new ExtendedPropertyDefinition(41, MapiPropertyType.Boolean);
-            object pR_DELETE_AFTER_SUBMITValue = null;
+            var pR_NON_RECEIPT_NOTIFICATION_REQUESTED = new ExtendedPropertyDefinition(3078, MapiPropertyType.Boolean);
+            var pR_READ_RECEIPT_REQUESTED = new ExtendedPropertyDefinition(41, MapiPropertyType.Boolean);
+            object pR_NON_RECEIPT_NOTIFICATION_REQUESTEDValue = null;
             bool flgUpdateItem = false;
 
-            if (dnItem.TryGetProperty(pR_DELETE_AFTER_SUBMIT, out pR_DELETE_AFTER_SUBMITValue))
+            if (dnItem.TryGetProperty(pR_NON_RECEIPT_NOTIFICATION_REQUESTED, out pR_NON_RECEIPT_NOTIFICATION_REQUESTEDValue))
             {
-                if ((bool)pR_DELETE_AFTER_SUBMITValue)
+                if ((bool)pR_NON_RECEIPT_NOTIFICATION_REQUESTEDValue)
                 {
                     flgUpdateItem = true;
                 }
             }
 
-            object pR_TEST_DELETE_AFTER_SUBMITValue = null;
-            if (dnItem.TryGetProperty(pR_TEST_DELETE_AFTER_SUBMIT, out pR_TEST_DELETE_AFTER_SUBMITValue))
+            object pR_READ_RECEIPT_REQUESTEDValue = null;
+            if (dnItem.TryGetProperty(pR_READ_RECEIPT_REQUESTED, out pR_READ_RECEIPT_REQUESTEDValue))
             {
-                if ((bool)pR_TEST_DELETE_AFTER_SUBMITValue)
+                if ((bool)pR_READ_RECEIPT_REQUESTEDValue)
                 {
                     flgUpdateItem = true;
                 }
@@ -105,8 +105,8 @@ namespace NorraDor.EWSCode
 
             if (flgUpdateItem)
             {
-                dnItem.SetExtendedProperty(pR_DELETE_AFTER_SUBMIT, false);
-                dnItem.SetExtendedProperty(pR_TEST_DELETE_AFTER_SUBMIT, false);
+                dnItem.SetExtendedProperty(pR_NON_RECEIPT_NOTIFICATION_REQUESTED, false);
+                dnItem.SetExtendedProperty(pR_READ_RECEIPT_REQUESTED, false);
                 dnItem.Update(ConflictResolutionMode.AlwaysOverwrite);
             }
         }
@@ -119,12 +119,12 @@ namespace NorraDor.EWSCode
         {
             try
             {
-                var pR_FOLDER_TYPE = new ExtendedPropertyDefinition(4095, MapiPropertyType.Binary);
+                var pR_ENTRYID = new ExtendedPropertyDefinition(4095, MapiPropertyType.Binary);
                 var pR_FOLDER_PATH = new ExtendedPropertyDefinition(26293, MapiPropertyType.String);
 
                 var psFolderTreePropSet = new PropertySet(BasePropertySet.FirstClassProperties);
                 psFolderTreePropSet.Add(pR_FOLDER_PATH);
-                psFolderTreePropSet.Add(pR_FOLDER_TYPE);
+                psFolderTreePropSet.Add(pR_ENTRYID);
 
                 if (exQueueItem.ExportDumpster)
                 {

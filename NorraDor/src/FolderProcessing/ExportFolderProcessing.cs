@@ -26,7 +26,7 @@ namespace NorraDor.FolderProcessing
     {
         internal static void ProcessPublicFolderEWSEnum(RDOFolder tfTargetFolder, RDOFolder srSourceFolder, RDOSession rdRDOSession, bool TrackErrors, string FolderPath, string FilterString, Dictionary<string, string> PSTFolderIndex, string pstOrigFileName,string QueryString,ExchangeService esExchangeService)
         {
-            ExtendedPropertyDefinition epIntendedForwardingAddress = new ExtendedPropertyDefinition(4095, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition entryIdProp = new ExtendedPropertyDefinition(4095, MapiPropertyType.Binary);
             ExtendedPropertyDefinition sourcePID = new ExtendedPropertyDefinition(26080, MapiPropertyType.Binary);
             Stopwatch tSpan = null;
             List<string> itemIDstring = new List<string>();
@@ -205,7 +205,7 @@ namespace NorraDor.FolderProcessing
                         {
                             string entryID = "";
                             object entryidobj = null;
-                            if (ewsItem.TryGetProperty(epIntendedForwardingAddress, out entryidobj))
+                            if (ewsItem.TryGetProperty(entryIdProp, out entryidobj))
                             {
                                 entryID = BitConverter.ToString((byte[])entryidobj).Replace("-", "");
                                 // The first 42 hex characters (21 bytes) of the binary property
@@ -473,11 +473,11 @@ namespace NorraDor.FolderProcessing
 
         internal static PropertySet GetItemsPropertySet()
         {
-            ExtendedPropertyDefinition epIntendedForwardingAddress = new ExtendedPropertyDefinition(4095, MapiPropertyType.Binary);
+            ExtendedPropertyDefinition entryIdProp = new ExtendedPropertyDefinition(4095, MapiPropertyType.Binary);
             ExtendedPropertyDefinition sourcePID = new ExtendedPropertyDefinition(26080, MapiPropertyType.Binary);
             PropertySet set = new PropertySet(BasePropertySet.IdOnly);
             set.Add(sourcePID);
-            set.Add(epIntendedForwardingAddress);
+            set.Add(entryIdProp);
             set.Add(ItemSchema.Size);
             set.Add(ItemSchema.Subject);
             return set;

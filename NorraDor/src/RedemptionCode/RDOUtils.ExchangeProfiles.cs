@@ -22,9 +22,9 @@ namespace NorraDor.RedemptionCode
 
 			// These two tags are passed to the ProfMan property bag as the mailbox name and the
 			// server name for the Exchange service.
-			int PROP_ID_SECURE_MIN = 1711734814;
+			int PR_PROFILE_UNRESOLVED_NAME = 1711734814;
 
-			int PROP_ID_SECURE_MAX = 1711800350;
+			int PR_PROFILE_UNRESOLVED_SERVER = 1711800350;
 
 			// The profile name comes from the source user, so each run replaces that user's
 			// earlier "-MOExport" profile instead of adding another.
@@ -76,9 +76,9 @@ namespace NorraDor.RedemptionCode
 
 				ProfMan.PropertyBag pIPropertyBag = new ProfMan.PropertyBagClass();
 
-				pIPropertyBag.Add(PROP_ID_SECURE_MIN, unUserName);
+				pIPropertyBag.Add(PR_PROFILE_UNRESOLVED_NAME, unUserName);
 
-				pIPropertyBag.Add(PROP_ID_SECURE_MAX, ServerName);
+				pIPropertyBag.Add(PR_PROFILE_UNRESOLVED_SERVER, ServerName);
 
 				pIMailService.Configure(0, 0, pIPropertyBag);
 

@@ -66,16 +66,16 @@ namespace NorraDor.RedemptionCode
                 // case-sensitive, and the last matching child wins.
                 for (int i = 1; i < sFolderPath.Length; i++)
                 {
-                    bool bfolderfound = true;
+                    bool folderMissing = true;
                     foreach (RDOFolder Fl in targetFolder.Folders)
                     {
                         if (Fl.Name == sFolderPath[i])
                         {
                             targetFolder = Fl;
-                            bfolderfound = false;
+                            folderMissing = false;
                         }
                     }
-                    if (bfolderfound)
+                    if (folderMissing)
                     {
                         if (trackError)
                         {
@@ -109,7 +109,7 @@ namespace NorraDor.RedemptionCode
                 // before that backslash stands for the root.
                 for (int i = 1; i < sFolderPath.Length; i++)
                 {
-                    bool bfolderfound = true;
+                    bool folderMissing = true;
 
                     // Reads only the display name, subfolder flag and EntryID columns through a
                     // MAPI table query. Opening each folder to compare names costs more.
@@ -127,7 +127,7 @@ namespace NorraDor.RedemptionCode
                             if (folderName.ToString().ToLower() == sFolderPath[i].ToLower())
                             {
                                 targetFolder = rtRootFolder.Session.GetFolderFromID(entryID.ToString());
-                                bfolderfound = false;
+                                folderMissing = false;
                                 break;
                             }
                         }
@@ -143,7 +143,7 @@ namespace NorraDor.RedemptionCode
                         }
                         
                     }
-                    if (bfolderfound)
+                    if (folderMissing)
                     {
                         if (trackError)
                         {

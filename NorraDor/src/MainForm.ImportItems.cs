@@ -68,14 +68,14 @@ namespace NorraDor
             if (UseKeys)
                 if (FilterString == "")
 
-                    adoItems = ((RDOItems)cnCurrentFolder.Items).MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",\"http://schemas.microsoft.com/mapi/proptag/0x65E00102\",\"http://schemas.microsoft.com/mapi/proptag/0x300B0102\",ReceivedTime,Subject,Size from Folder");
+                    adoItems = cnCurrentFolder.Items.MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",\"http://schemas.microsoft.com/mapi/proptag/0x65E00102\",\"http://schemas.microsoft.com/mapi/proptag/0x300B0102\",ReceivedTime,Subject,Size from Folder");
                 else
-                    adoItems = ((RDOItems)cnCurrentFolder.Items).MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",\"http://schemas.microsoft.com/mapi/proptag/0x65E00102\",\"http://schemas.microsoft.com/mapi/proptag/0x300B0102\",ReceivedTime,Subject,Size from Folder Where " + FilterString);
+                    adoItems = cnCurrentFolder.Items.MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",\"http://schemas.microsoft.com/mapi/proptag/0x65E00102\",\"http://schemas.microsoft.com/mapi/proptag/0x300B0102\",ReceivedTime,Subject,Size from Folder Where " + FilterString);
             else
                 if (FilterString == "")
-                adoItems = ((RDOItems)cnCurrentFolder.Items).MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",ReceivedTime,Subject,Size from Folder");
+                adoItems = cnCurrentFolder.Items.MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",ReceivedTime,Subject,Size from Folder");
             else
-                    adoItems = ((RDOItems)cnCurrentFolder.Items).MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",ReceivedTime,Subject,Size from Folder Where " + FilterString);
+                    adoItems = cnCurrentFolder.Items.MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x66700102\",ReceivedTime,Subject,Size from Folder Where " + FilterString);
 
             RDOFolder TempRDOFolder = null;
             // The scratch folder is only needed for mailbox and public folder imports to version

@@ -1098,7 +1098,7 @@ namespace NorraDor.EWSCode
                                 {
                                     // This throws KeyNotFoundException when the parent is not in
                                     // pstFolders, and the catch below then aborts the sync.
-                                    String tstring = pstFolders[((RDOFolder)parentRFolder).EntryID];
+                                    String tstring = pstFolders[parentRFolder.EntryID];
 
                                     if (ewsFolders.ContainsKey(tstring.ToLower()))
                                     {
@@ -1494,7 +1494,7 @@ namespace NorraDor.EWSCode
                             {
                                 RDOFolder parentRFolder = (RDOFolder)(tfFolder.Parent);
                                 {
-                                    String tstring = pstFolders[((RDOFolder)parentRFolder).EntryID];
+                                    String tstring = pstFolders[parentRFolder.EntryID];
                                     if (ewsFolders.ContainsKey(tstring.ToLower()))
                                     {
                                         if (baseFolderqqq.ParentFolderId == null)
@@ -2778,7 +2778,7 @@ namespace NorraDor.EWSCode
                 }
                 else
                 {
-                    perms = perms + (String)fsFolder.UserId.PrimarySmtpAddress + "=" + PermissionToString(fsFolder) + ";";
+                    perms = perms + fsFolder.UserId.PrimarySmtpAddress + "=" + PermissionToString(fsFolder) + ";";
                 }
             }
             FindFoldersResults ffResults = GetFolderHierarchy(ewsFolder.Service, ewsFolder.Id);
@@ -2830,7 +2830,7 @@ namespace NorraDor.EWSCode
                     }
                     else
                     {
-                        perms = perms + (String)fp.UserId.PrimarySmtpAddress + "=" + PermissionToString(fp) + ";";
+                        perms = perms + fp.UserId.PrimarySmtpAddress + "=" + PermissionToString(fp) + ";";
                     }
                 }
                 data = data + "<tr><td>" + Encoding.Unicode.GetString(Utils.HexStringToByteArray(BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes(folderPath)).Replace("FE-FF", "5C-00").Replace("-", ""))) + "</td><td>" + defPerms + "</td>" + Environment.NewLine + "<td>" + perms + "</td></tr>" + Environment.NewLine;
@@ -3320,7 +3320,7 @@ namespace NorraDor.EWSCode
                 {
                     Utils.DebugLog(exExportArgs.UserState.ToString() + " download completed with errors Success count " + succ.ToString() + "  error count " + fail.ToString(), false);
                 }
-                MainForm.exportBatches.Remove((String)exExportArgs.UserState.ToString());
+                MainForm.exportBatches.Remove(exExportArgs.UserState.ToString());
                 GC.Collect();
             }
             GC.Collect();

@@ -785,7 +785,7 @@ namespace NorraDor.FolderProcessing
                                 rdMessage.set_Fields(0x0076001F, sReceiveAddress);
                                 try
                                 {
-                                    rdMessage.set_Fields(0x003F0102, rdRDOSession.CreateOneOffEntryID(sRecevName, "SMTP", (string)sReceiveAddress));
+                                    rdMessage.set_Fields(0x003F0102, rdRDOSession.CreateOneOffEntryID(sRecevName, "SMTP", sReceiveAddress));
                                 }
                                 catch { }
                                 bRecevOver = true;
@@ -916,7 +916,7 @@ namespace NorraDor.FolderProcessing
                                 rdMessage.set_Fields(0x0078001F, sReceiveAddress);
                                 try
                                 {
-                                    rdMessage.set_Fields(0x00430102, rdRDOSession.CreateOneOffEntryID(sRecevName, "SMTP", (string)sReceiveAddress));
+                                    rdMessage.set_Fields(0x00430102, rdRDOSession.CreateOneOffEntryID(sRecevName, "SMTP", sReceiveAddress));
                                 }
                                 catch { }
                                 bRecevOnOver = true;

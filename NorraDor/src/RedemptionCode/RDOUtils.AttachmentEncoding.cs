@@ -51,9 +51,9 @@ namespace NorraDor.RedemptionCode
             int bufferSize = 63360;
 
             // Redemption collections are 1-based, so the index runs from 1 to Count inclusive.
-            for (int i = 1; i <= ((RDOMail)rdoMail).Attachments.Count; i++)
+            for (int i = 1; i <= rdoMail.Attachments.Count; i++)
             {
-                RDOAttachment rdoAttachment = ((RDOMail)rdoMail).Attachments[i];
+                RDOAttachment rdoAttachment = rdoMail.Attachments[i];
                 // AttachmentOffset numbers the attachments from 0. It is written as 8 hex digits,
                 // then reversed byte by byte into little-endian order. For example, 1 becomes
                 // "00000001" and then "01000000".
@@ -181,7 +181,7 @@ namespace NorraDor.RedemptionCode
                                 // and read back. If the file does not appear, bitdata stays null
                                 // and the cast below throws. The catch then falls back to the
                                 // generic property path.
-                                if (((RDOAttachment)rdoAttachment).Type == rdoAttachmentType.olOLE)
+                                if (rdoAttachment.Type == rdoAttachmentType.olOLE)
                                 {
                                     // The random GUID name keeps two extractions from sharing one
                                     // file.
@@ -214,7 +214,7 @@ namespace NorraDor.RedemptionCode
                                 // The header holds a type prefix, the tag, and the data length in
                                 // little-endian byte order. OLE data uses prefix "0d00"; every
                                 // other attachment uses "0201".
-                                if (((RDOAttachment)rdoAttachment).Type == rdoAttachmentType.olOLE)
+                                if (rdoAttachment.Type == rdoAttachmentType.olOLE)
                                 {
                                     BufferSlot = ("0d00" + prstPropertyTag + bitdatalengthstring);
                                 }
@@ -374,7 +374,7 @@ namespace NorraDor.RedemptionCode
                 Marshal.FinalReleaseComObject(rdoAttachment);
                 rdoAttachment = null;
 
-                RDOMail EmbeddedMsg = ((RDOMail)rdoMail).Attachments[i].EmbeddedMsg;
+                RDOMail EmbeddedMsg = rdoMail.Attachments[i].EmbeddedMsg;
                 // Only embedded messages get a nested-message marker, a rewrite pass and a
                 // recursive export. Plain attachments skip straight to the end marker.
                 if (EmbeddedMsg != null)
@@ -432,7 +432,7 @@ namespace NorraDor.RedemptionCode
                         try
                         {
 
-                            foreach (RDORecipient rdoRecipient in ((RDOMail)EmbeddedMsg).Recipients)
+                            foreach (RDORecipient rdoRecipient in EmbeddedMsg.Recipients)
                             {
                                 // This reads the recipient's address type. The switch picks the
                                 // rewrite rule from it.
@@ -614,28 +614,28 @@ namespace NorraDor.RedemptionCode
                             bool SenderDone = false;
                             // Sender rewrite. A null or SMTP type is left as it is. "." marks that
                             // no display name has been found yet.
-                            if (((RDOMail)EmbeddedMsg).SenderEmailType != "SMTP" && ((RDOMail)EmbeddedMsg).SenderEmailType != null)
+                            if (EmbeddedMsg.SenderEmailType != "SMTP" && EmbeddedMsg.SenderEmailType != null)
                             {
                                 string senderName = ".";
-                                if (((RDOMail)EmbeddedMsg).SenderName != null && ((RDOMail)EmbeddedMsg).SenderName != "")
+                                if (EmbeddedMsg.SenderName != null && EmbeddedMsg.SenderName != "")
                                 {
-                                    senderName = ((RDOMail)EmbeddedMsg).SenderName;
+                                    senderName = EmbeddedMsg.SenderName;
                                 }
-                                if (((RDOMail)EmbeddedMsg).SenderEmailType == "EX" || ((RDOMail)EmbeddedMsg).SenderEmailType == "NGW")
+                                if (EmbeddedMsg.SenderEmailType == "EX" || EmbeddedMsg.SenderEmailType == "NGW")
                                 {
                                     string securityExchangeAlias = "";
                                     // The cached mapping takes priority. Otherwise the SMTP
                                     // address field of the message is used and added to the cache.
-                                    if (MainForm.exAddressList.ContainsKey(((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(EmbeddedMsg.SenderEmailAddress.ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[EmbeddedMsg.SenderEmailAddress.ToLower()];
                                     }
                                     else
                                     {
-                                        if (((RDOMail)EmbeddedMsg).get_Fields(1560346655) != null && (string)((RDOMail)EmbeddedMsg).get_Fields(1560346655) != "")
+                                        if (EmbeddedMsg.get_Fields(1560346655) != null && (string)EmbeddedMsg.get_Fields(1560346655) != "")
                                         {
-                                            securityExchangeAlias = (string)((RDOMail)EmbeddedMsg).get_Fields(1560346655);
-                                            MainForm.exAddressList.Add(((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower(), securityExchangeAlias);
+                                            securityExchangeAlias = (string)EmbeddedMsg.get_Fields(1560346655);
+                                            MainForm.exAddressList.Add(EmbeddedMsg.SenderEmailAddress.ToLower(), securityExchangeAlias);
                                         }
                                     }
                                     if (securityExchangeAlias == null)
@@ -644,11 +644,11 @@ namespace NorraDor.RedemptionCode
                                     }
                                     // An NGW sender with no known SMTP address uses its existing
                                     // address string as if it were SMTP.
-                                    if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType == "NGW" && securityExchangeAlias == "")
+                                    if (EmbeddedMsg.SentOnBehalfOfEmailType == "NGW" && securityExchangeAlias == "")
                                     {
-                                        if (((RDOMail)EmbeddedMsg).SenderEmailAddress != null)
+                                        if (EmbeddedMsg.SenderEmailAddress != null)
                                         {
-                                            securityExchangeAlias = ((RDOMail)EmbeddedMsg).SenderEmailAddress;
+                                            securityExchangeAlias = EmbeddedMsg.SenderEmailAddress;
                                         }
                                     }
                                     if (securityExchangeAlias != "")
@@ -658,54 +658,54 @@ namespace NorraDor.RedemptionCode
                                         {
                                             senderName = securityExchangeAlias;
                                         }
-                                        ((RDOMail)EmbeddedMsg).SenderEmailType = "SMTP";
-                                        ((RDOMail)EmbeddedMsg).SenderEmailAddress = securityExchangeAlias;
+                                        EmbeddedMsg.SenderEmailType = "SMTP";
+                                        EmbeddedMsg.SenderEmailAddress = securityExchangeAlias;
                                         // securityExchangeAlias cannot be null here, so this test
                                         // always passes.
                                         if (securityExchangeAlias != null)
                                         {
                                             try
                                             {
-                                                ((RDOMail)EmbeddedMsg).SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
+                                                EmbeddedMsg.SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
                                             }
                                             catch { }
                                             SenderDone = true;
                                         }
                                     }
                                 }
-                                if (((RDOMail)EmbeddedMsg).SenderEmailType == "NOTES")
+                                if (EmbeddedMsg.SenderEmailType == "NOTES")
                                 {
                                     string securityExchangeAlias = "";
-                                    if (MainForm.exAddressList.ContainsKey(((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(EmbeddedMsg.SenderEmailAddress.ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[EmbeddedMsg.SenderEmailAddress.ToLower()];
                                     }
                                     else if (!string.IsNullOrEmpty(securityExchangeAlias))
                                     {
-                                        MainForm.exAddressList.Add(((RDOMail)EmbeddedMsg).SenderEmailAddress.ToLower(), securityExchangeAlias);
+                                        MainForm.exAddressList.Add(EmbeddedMsg.SenderEmailAddress.ToLower(), securityExchangeAlias);
                                     }
-                                    if (((RDOMail)EmbeddedMsg).SenderName.Contains("/"))
+                                    if (EmbeddedMsg.SenderName.Contains("/"))
                                     {
-                                        ((RDOMail)EmbeddedMsg).SenderName = ((RDOMail)EmbeddedMsg).SenderName.Substring(0, ((RDOMail)EmbeddedMsg).SenderName.IndexOf("/"));
+                                        EmbeddedMsg.SenderName = EmbeddedMsg.SenderName.Substring(0, EmbeddedMsg.SenderName.IndexOf("/"));
                                     }
-                                    ((RDOMail)EmbeddedMsg).SenderEmailType = "SMTP";
+                                    EmbeddedMsg.SenderEmailType = "SMTP";
                                     if (securityExchangeAlias == null)
                                     {
                                         securityExchangeAlias = "";
                                     }
                                     else if (securityExchangeAlias != "")
                                     {
-                                        ((RDOMail)EmbeddedMsg).SenderEmailAddress = securityExchangeAlias;
+                                        EmbeddedMsg.SenderEmailAddress = securityExchangeAlias;
                                     }
                                     if (senderName == ".")
                                     {
-                                        senderName = ((RDOMail)EmbeddedMsg).SenderEmailAddress;
+                                        senderName = EmbeddedMsg.SenderEmailAddress;
                                     }
                                     if (securityExchangeAlias != null && securityExchangeAlias != "")
                                     {
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
+                                            EmbeddedMsg.SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
                                         }
                                         catch { }
                                         SenderDone = true;
@@ -714,7 +714,7 @@ namespace NorraDor.RedemptionCode
                                     {
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", ((RDOMail)EmbeddedMsg).SenderEmailAddress, false, false);
+                                            EmbeddedMsg.SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", EmbeddedMsg.SenderEmailAddress, false, false);
                                         }
                                         catch
                                         { }
@@ -723,7 +723,7 @@ namespace NorraDor.RedemptionCode
                                 }
                                 // An UNKNOWN sender type also sets the application-wide stop flag
                                 // before aborting.
-                                if (((RDOMail)EmbeddedMsg).SenderEmailType == "UNKNOWN")
+                                if (EmbeddedMsg.SenderEmailType == "UNKNOWN")
                                 {
                                     MainForm.ApplicationStop = true;
                                     Utils.DebugLog("##### The current PST is unsupported - this PST has been converted by an unsupported conversion mechanism that cannot be imported successfully.", false);
@@ -736,11 +736,11 @@ namespace NorraDor.RedemptionCode
                                 {
                                     if (senderName == ".")
                                     {
-                                        senderName = ((RDOMail)EmbeddedMsg).SenderEmailAddress;
+                                        senderName = EmbeddedMsg.SenderEmailAddress;
                                     }
                                     try
                                     {
-                                        ((RDOMail)EmbeddedMsg).SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, ((RDOMail)EmbeddedMsg).SenderEmailType, ((RDOMail)EmbeddedMsg).SenderEmailAddress, false, false);
+                                        EmbeddedMsg.SenderEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, EmbeddedMsg.SenderEmailType, EmbeddedMsg.SenderEmailAddress, false, false);
                                     }
                                     catch { }
                                 }
@@ -749,26 +749,26 @@ namespace NorraDor.RedemptionCode
                             // Sent-on-behalf rewrite. It follows the same rules as the sender,
                             // using the on-behalf fields.
                             bool SentOnBehalfOfDone = false;
-                            if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType != "SMTP" && ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType != null)
+                            if (EmbeddedMsg.SentOnBehalfOfEmailType != "SMTP" && EmbeddedMsg.SentOnBehalfOfEmailType != null)
                             {
                                 string senderName = ".";
-                                if (((RDOMail)EmbeddedMsg).SentOnBehalfOfName != null && ((RDOMail)EmbeddedMsg).SentOnBehalfOfName != "")
+                                if (EmbeddedMsg.SentOnBehalfOfName != null && EmbeddedMsg.SentOnBehalfOfName != "")
                                 {
-                                    senderName = ((RDOMail)EmbeddedMsg).SentOnBehalfOfName;
+                                    senderName = EmbeddedMsg.SentOnBehalfOfName;
                                 }
-                                if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType == "EX" || ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType == "NGW")
+                                if (EmbeddedMsg.SentOnBehalfOfEmailType == "EX" || EmbeddedMsg.SentOnBehalfOfEmailType == "NGW")
                                 {
                                     string securityExchangeAlias = "";
-                                    if (MainForm.exAddressList.ContainsKey(((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress.ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(EmbeddedMsg.SentOnBehalfOfEmailAddress.ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress.ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[EmbeddedMsg.SentOnBehalfOfEmailAddress.ToLower()];
                                     }
                                     else
                                     {
-                                        if (((RDOMail)EmbeddedMsg).get_Fields(1560412191) != null && (string)((RDOMail)EmbeddedMsg).get_Fields(1560412191) != "")
+                                        if (EmbeddedMsg.get_Fields(1560412191) != null && (string)EmbeddedMsg.get_Fields(1560412191) != "")
                                         {
-                                            securityExchangeAlias = (string)((RDOMail)EmbeddedMsg).get_Fields(1560412191);
-                                            MainForm.exAddressList.Add(((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress.ToLower(), securityExchangeAlias);
+                                            securityExchangeAlias = (string)EmbeddedMsg.get_Fields(1560412191);
+                                            MainForm.exAddressList.Add(EmbeddedMsg.SentOnBehalfOfEmailAddress.ToLower(), securityExchangeAlias);
                                         }
                                     }
                                     if (securityExchangeAlias == null)
@@ -778,74 +778,74 @@ namespace NorraDor.RedemptionCode
                                     // An NGW on-behalf address with no mapping is used directly.
                                     // The type and address are set to SMTP by the block that
                                     // follows.
-                                    if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType == "NGW" && securityExchangeAlias == "" && ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress != null)
+                                    if (EmbeddedMsg.SentOnBehalfOfEmailType == "NGW" && securityExchangeAlias == "" && EmbeddedMsg.SentOnBehalfOfEmailAddress != null)
                                     {
                                         if (senderName == ".")
                                         {
-                                            senderName = ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress;
+                                            senderName = EmbeddedMsg.SentOnBehalfOfEmailAddress;
                                         }
-                                        securityExchangeAlias = ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress;
+                                        securityExchangeAlias = EmbeddedMsg.SentOnBehalfOfEmailAddress;
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).SentOnBehalfOfEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
+                                            EmbeddedMsg.SentOnBehalfOfEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
                                         }
                                         catch { }
                                         SentOnBehalfOfDone = true;
                                     }
                                     if (securityExchangeAlias != "")
                                     {
-                                        ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType = "SMTP";
-                                        ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress = securityExchangeAlias;
+                                        EmbeddedMsg.SentOnBehalfOfEmailType = "SMTP";
+                                        EmbeddedMsg.SentOnBehalfOfEmailAddress = securityExchangeAlias;
                                         if (senderName == ".")
                                         {
                                             senderName = securityExchangeAlias;
                                         }
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).SentOnBehalfOfEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
+                                            EmbeddedMsg.SentOnBehalfOfEntryID = rdoMail.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
                                         }
                                         catch { }
                                         SentOnBehalfOfDone = true;
                                     }
                                 }
-                                if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType == "NOTES")
+                                if (EmbeddedMsg.SentOnBehalfOfEmailType == "NOTES")
                                 {
                                     string securityExchangeAlias = "";
-                                    if (MainForm.exAddressList.ContainsKey(((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress.ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(EmbeddedMsg.SentOnBehalfOfEmailAddress.ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress.ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[EmbeddedMsg.SentOnBehalfOfEmailAddress.ToLower()];
                                     }
-                                    if (((RDOMail)EmbeddedMsg).SentOnBehalfOfName.Contains("/"))
+                                    if (EmbeddedMsg.SentOnBehalfOfName.Contains("/"))
                                     {
-                                        ((RDOMail)EmbeddedMsg).SentOnBehalfOfName = ((RDOMail)EmbeddedMsg).SentOnBehalfOfName.Substring(0, ((RDOMail)EmbeddedMsg).SentOnBehalfOfName.IndexOf("/"));
+                                        EmbeddedMsg.SentOnBehalfOfName = EmbeddedMsg.SentOnBehalfOfName.Substring(0, EmbeddedMsg.SentOnBehalfOfName.IndexOf("/"));
                                     }
                                     if (securityExchangeAlias == null)
                                     {
                                         securityExchangeAlias = "";
                                     }
-                                    ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType = "SMTP";
+                                    EmbeddedMsg.SentOnBehalfOfEmailType = "SMTP";
                                     if (securityExchangeAlias != "")
                                     {
-                                        ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress = securityExchangeAlias;
+                                        EmbeddedMsg.SentOnBehalfOfEmailAddress = securityExchangeAlias;
                                     }
                                     if (senderName == ".")
                                     {
-                                        if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress != null)
+                                        if (EmbeddedMsg.SentOnBehalfOfEmailAddress != null)
                                         {
-                                            senderName = ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress;
+                                            senderName = EmbeddedMsg.SentOnBehalfOfEmailAddress;
                                         }
                                     }
                                     if (securityExchangeAlias != null && securityExchangeAlias != "")
                                     {
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).SentOnBehalfOfEntryID = ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
+                                            EmbeddedMsg.SentOnBehalfOfEntryID = EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false);
                                         }
                                         catch { }
                                         SentOnBehalfOfDone = true;
                                     }
                                 }
-                                if (((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType == "UNKNOWN")
+                                if (EmbeddedMsg.SentOnBehalfOfEmailType == "UNKNOWN")
                                 {
                                     MainForm.ApplicationStop = true;
                                     Utils.DebugLog("##### The current PST is unsupported - this PST has been converted by an unsupported conversion mechanism that cannot be imported successfully.", false);
@@ -856,11 +856,11 @@ namespace NorraDor.RedemptionCode
                                 {
                                     if (senderName == ".")
                                     {
-                                        senderName = ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress;
+                                        senderName = EmbeddedMsg.SentOnBehalfOfEmailAddress;
                                     }
                                     try
                                     {
-                                        ((RDOMail)EmbeddedMsg).SentOnBehalfOfEntryID = ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(senderName, ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailType, ((RDOMail)EmbeddedMsg).SentOnBehalfOfEmailAddress, false, false);
+                                        EmbeddedMsg.SentOnBehalfOfEntryID = EmbeddedMsg.Session.CreateOneOffEntryID(senderName, EmbeddedMsg.SentOnBehalfOfEmailType, EmbeddedMsg.SentOnBehalfOfEmailAddress, false, false);
                                     }
                                     catch { }
                                 }
@@ -869,13 +869,13 @@ namespace NorraDor.RedemptionCode
                             // Received-by rewrite, done through raw field numbers: an address-type
                             // field, an address field and an entry-id field.
                             bool ReceivedDone = false;
-                            object receiverType = ((RDOMail)EmbeddedMsg).get_Fields(7667743);
+                            object receiverType = EmbeddedMsg.get_Fields(7667743);
                             if (receiverType != null && (string)receiverType != "SMTP")
                             {
                                 string senderName = ".";
-                                if (((RDOMail)EmbeddedMsg).ReceivedByName != "" && ((RDOMail)EmbeddedMsg).ReceivedByName != null)
+                                if (EmbeddedMsg.ReceivedByName != "" && EmbeddedMsg.ReceivedByName != null)
                                 {
-                                    senderName = ((RDOMail)EmbeddedMsg).ReceivedByName;
+                                    senderName = EmbeddedMsg.ReceivedByName;
                                 }
                                 if ((string)receiverType == "EX" || (string)receiverType == "NGW")
                                 {
@@ -883,9 +883,9 @@ namespace NorraDor.RedemptionCode
                                     // This assumes the received-by address field is set. A null
                                     // here makes the cast's ToLower throw, and the outer catch
                                     // then skips the rest of the rewrite.
-                                    if (MainForm.exAddressList.ContainsKey(((string)((RDOMail)EmbeddedMsg).get_Fields(7733279)).ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(((string)EmbeddedMsg.get_Fields(7733279)).ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((string)((RDOMail)EmbeddedMsg).get_Fields(7733279)).ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[((string)EmbeddedMsg.get_Fields(7733279)).ToLower()];
                                     }
                                     if (securityExchangeAlias == null)
                                     {
@@ -898,12 +898,12 @@ namespace NorraDor.RedemptionCode
                                     {
                                         if (senderName == ".")
                                         {
-                                            senderName = (string)((RDOMail)EmbeddedMsg).get_Fields(7733279);
+                                            senderName = (string)EmbeddedMsg.get_Fields(7733279);
                                         }
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7667743, "SMTP");
+                                        EmbeddedMsg.set_Fields(7667743, "SMTP");
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).set_Fields(4129026, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", (string)((RDOMail)EmbeddedMsg).get_Fields(7733279), false, false));
+                                            EmbeddedMsg.set_Fields(4129026, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", (string)EmbeddedMsg.get_Fields(7733279), false, false));
                                         }
                                         catch { }
                                     }
@@ -914,11 +914,11 @@ namespace NorraDor.RedemptionCode
                                         {
                                             senderName = securityExchangeAlias;
                                         }
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7667743, "SMTP");
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7733279, securityExchangeAlias);
+                                        EmbeddedMsg.set_Fields(7667743, "SMTP");
+                                        EmbeddedMsg.set_Fields(7733279, securityExchangeAlias);
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).set_Fields(4129026, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
+                                            EmbeddedMsg.set_Fields(4129026, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
                                         }
                                         catch { }
                                         ReceivedDone = true;
@@ -927,9 +927,9 @@ namespace NorraDor.RedemptionCode
                                 else if ((string)receiverType == "NOTES")
                                 {
                                     string securityExchangeAlias = "";
-                                    if (MainForm.exAddressList.ContainsKey(((string)((RDOMail)EmbeddedMsg).get_Fields(7733279)).ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(((string)EmbeddedMsg.get_Fields(7733279)).ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((string)((RDOMail)EmbeddedMsg).get_Fields(7733279)).ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[((string)EmbeddedMsg.get_Fields(7733279)).ToLower()];
                                     }
                                     if (securityExchangeAlias == null)
                                     {
@@ -943,22 +943,22 @@ namespace NorraDor.RedemptionCode
                                         }
                                         else
                                         {
-                                            if (((RDOMail)EmbeddedMsg).get_Fields(7733279) != null)
+                                            if (EmbeddedMsg.get_Fields(7733279) != null)
                                             {
-                                                senderName = (string)((RDOMail)EmbeddedMsg).get_Fields(7733279);
+                                                senderName = (string)EmbeddedMsg.get_Fields(7733279);
                                             }
                                         }
                                     }
-                                    ((RDOMail)EmbeddedMsg).set_Fields(7667743, "SMTP");
+                                    EmbeddedMsg.set_Fields(7667743, "SMTP");
                                     if (securityExchangeAlias != "")
                                     {
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7733279, securityExchangeAlias);
+                                        EmbeddedMsg.set_Fields(7733279, securityExchangeAlias);
                                     }
                                     // If no mapping was found, the entry id is requested with an
                                     // empty address. A failure there is ignored.
                                     try
                                     {
-                                        ((RDOMail)EmbeddedMsg).set_Fields(4129026, ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
+                                        EmbeddedMsg.set_Fields(4129026, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
                                     }
                                     catch { }
                                     ReceivedDone = true;
@@ -973,15 +973,15 @@ namespace NorraDor.RedemptionCode
                                 // change.
                                 if (!ReceivedDone)
                                 {
-                                    if (((RDOMail)EmbeddedMsg).get_Fields(7733279) != null && (string)((RDOMail)EmbeddedMsg).get_Fields(7733279) != "")
+                                    if (EmbeddedMsg.get_Fields(7733279) != null && (string)EmbeddedMsg.get_Fields(7733279) != "")
                                     {
                                         if (senderName == ".")
                                         {
-                                            senderName = (string)((RDOMail)EmbeddedMsg).get_Fields(7733279);
+                                            senderName = (string)EmbeddedMsg.get_Fields(7733279);
                                         }
                                         try
                                         {
-                                            ((RDOMail)EmbeddedMsg).set_Fields(4129026, ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(senderName, (string)receiverType, (string)((RDOMail)EmbeddedMsg).get_Fields(7733279), false, false));
+                                            EmbeddedMsg.set_Fields(4129026, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, (string)receiverType, (string)EmbeddedMsg.get_Fields(7733279), false, false));
                                         }
                                         catch { }
                                     }
@@ -994,20 +994,20 @@ namespace NorraDor.RedemptionCode
                             // received-by, except that none of its entry-id writes are guarded by
                             // try.
                             bool ReceivedOnBehalfOfDone = false;
-                            receiverType = ((RDOMail)EmbeddedMsg).get_Fields(7798815);
+                            receiverType = EmbeddedMsg.get_Fields(7798815);
                             if (receiverType != null && (string)receiverType != "SMTP")
                             {
                                 string senderName = ".";
-                                if (((RDOMail)EmbeddedMsg).ReceivedOnBehalfOfName != null && ((RDOMail)EmbeddedMsg).ReceivedOnBehalfOfName != "")
+                                if (EmbeddedMsg.ReceivedOnBehalfOfName != null && EmbeddedMsg.ReceivedOnBehalfOfName != "")
                                 {
-                                    senderName = ((RDOMail)EmbeddedMsg).ReceivedOnBehalfOfName;
+                                    senderName = EmbeddedMsg.ReceivedOnBehalfOfName;
                                 }
                                 if ((string)receiverType == "EX" || (string)receiverType == "NGW")
                                 {
                                     string securityExchangeAlias = "";
-                                    if (MainForm.exAddressList.ContainsKey(((string)((RDOMail)EmbeddedMsg).get_Fields(7864351)).ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(((string)EmbeddedMsg.get_Fields(7864351)).ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((string)((RDOMail)EmbeddedMsg).get_Fields(7864351)).ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[((string)EmbeddedMsg.get_Fields(7864351)).ToLower()];
                                     }
                                     if (securityExchangeAlias == null)
                                     {
@@ -1017,10 +1017,10 @@ namespace NorraDor.RedemptionCode
                                     {
                                         if (senderName == ".")
                                         {
-                                            senderName = (string)((RDOMail)EmbeddedMsg).get_Fields(7864351);
+                                            senderName = (string)EmbeddedMsg.get_Fields(7864351);
                                         }
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7798815, "SMTP");
-                                        ((RDOMail)EmbeddedMsg).set_Fields(4391170, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", (string)((RDOMail)EmbeddedMsg).get_Fields(7864351), false, false));
+                                        EmbeddedMsg.set_Fields(7798815, "SMTP");
+                                        EmbeddedMsg.set_Fields(4391170, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", (string)EmbeddedMsg.get_Fields(7864351), false, false));
                                     }
                                     if (securityExchangeAlias != "")
                                     {
@@ -1029,25 +1029,25 @@ namespace NorraDor.RedemptionCode
                                         {
                                             senderName = securityExchangeAlias;
                                         }
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7798815, "SMTP");
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7864351, securityExchangeAlias);
-                                        ((RDOMail)EmbeddedMsg).set_Fields(4391170, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
+                                        EmbeddedMsg.set_Fields(7798815, "SMTP");
+                                        EmbeddedMsg.set_Fields(7864351, securityExchangeAlias);
+                                        EmbeddedMsg.set_Fields(4391170, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
                                         ReceivedOnBehalfOfDone = true;
                                     }
                                 }
                                 else if ((string)receiverType == "NOTES")
                                 {
                                     string securityExchangeAlias = "";
-                                    if (MainForm.exAddressList.ContainsKey(((string)((RDOMail)EmbeddedMsg).get_Fields(7864351)).ToLower()))
+                                    if (MainForm.exAddressList.ContainsKey(((string)EmbeddedMsg.get_Fields(7864351)).ToLower()))
                                     {
-                                        securityExchangeAlias = MainForm.exAddressList[((string)((RDOMail)EmbeddedMsg).get_Fields(7864351)).ToLower()];
+                                        securityExchangeAlias = MainForm.exAddressList[((string)EmbeddedMsg.get_Fields(7864351)).ToLower()];
                                     }
                                     else
                                     {
 
                                         // Without a mapping, NOTES falls back to its own address,
                                         // so the address is kept and the type becomes SMTP.
-                                        securityExchangeAlias = (string)((RDOMail)EmbeddedMsg).get_Fields(7864351);
+                                        securityExchangeAlias = (string)EmbeddedMsg.get_Fields(7864351);
                                     }
                                     if (securityExchangeAlias == null)
                                     {
@@ -1061,18 +1061,18 @@ namespace NorraDor.RedemptionCode
                                         }
                                         else
                                         {
-                                            if (((RDOMail)EmbeddedMsg).get_Fields(7864351) != null)
+                                            if (EmbeddedMsg.get_Fields(7864351) != null)
                                             {
-                                                senderName = (string)((RDOMail)EmbeddedMsg).get_Fields(7864351);
+                                                senderName = (string)EmbeddedMsg.get_Fields(7864351);
                                             }
                                         }
                                     }
-                                    ((RDOMail)EmbeddedMsg).set_Fields(7798815, "SMTP");
+                                    EmbeddedMsg.set_Fields(7798815, "SMTP");
                                     if (securityExchangeAlias != "")
                                     {
-                                        ((RDOMail)EmbeddedMsg).set_Fields(7864351, securityExchangeAlias);
+                                        EmbeddedMsg.set_Fields(7864351, securityExchangeAlias);
                                     }
-                                    ((RDOMail)EmbeddedMsg).set_Fields(4391170, ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
+                                    EmbeddedMsg.set_Fields(4391170, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, "SMTP", securityExchangeAlias, false, false));
                                     ReceivedOnBehalfOfDone = true;
                                 }
                                 else if ((string)receiverType == "UNKNOWN")
@@ -1084,13 +1084,13 @@ namespace NorraDor.RedemptionCode
 
                                 if (!ReceivedOnBehalfOfDone)
                                 {
-                                    if (((RDOMail)EmbeddedMsg).get_Fields(7864351) != null && (string)((RDOMail)EmbeddedMsg).get_Fields(7864351) != "")
+                                    if (EmbeddedMsg.get_Fields(7864351) != null && (string)EmbeddedMsg.get_Fields(7864351) != "")
                                     {
                                         if (senderName == ".")
                                         {
-                                            senderName = (string)((RDOMail)EmbeddedMsg).get_Fields(7864351);
+                                            senderName = (string)EmbeddedMsg.get_Fields(7864351);
                                         }
-                                        ((RDOMail)EmbeddedMsg).set_Fields(4391170, ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(senderName, (string)receiverType, (string)((RDOMail)EmbeddedMsg).get_Fields(7864351), false, false));
+                                        EmbeddedMsg.set_Fields(4391170, EmbeddedMsg.Session.CreateOneOffEntryID(senderName, (string)receiverType, (string)EmbeddedMsg.get_Fields(7864351), false, false));
                                     }
 
                                 }
@@ -1100,7 +1100,7 @@ namespace NorraDor.RedemptionCode
                             // address slots.
                             if (QueuetItem.useAddressReWrite)
                             {
-                                if (((RDOMail)EmbeddedMsg).MessageClass == "IPM.Contact")
+                                if (EmbeddedMsg.MessageClass == "IPM.Contact")
                                 {
                                     RDOContactItem rdoContact = (RDOContactItem)EmbeddedMsg;
 
@@ -1116,7 +1116,7 @@ namespace NorraDor.RedemptionCode
                                                 string mappedAddress = MainForm.exMappings[rdoContact.Email1Address.ToLower()].SMTPAddress;
                                                 rdoContact.Email1AddressType = "SMTP";
                                                 rdoContact.Email1Address = mappedAddress;
-                                                rdoContact.Email1EntryID = ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(mappedAddress, "SMTP", mappedAddress, false, false);
+                                                rdoContact.Email1EntryID = EmbeddedMsg.Session.CreateOneOffEntryID(mappedAddress, "SMTP", mappedAddress, false, false);
                                             }
                                             else
                                             {
@@ -1143,7 +1143,7 @@ namespace NorraDor.RedemptionCode
                                                 string mappedAddress = MainForm.exMappings[rdoContact.Email2Address.ToLower()].SMTPAddress;
                                                 rdoContact.Email2AddressType = "SMTP";
                                                 rdoContact.Email2Address = mappedAddress;
-                                                rdoContact.Email2EntryID = ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(mappedAddress, "SMTP", mappedAddress, false, false);
+                                                rdoContact.Email2EntryID = EmbeddedMsg.Session.CreateOneOffEntryID(mappedAddress, "SMTP", mappedAddress, false, false);
                                             }
                                             else
                                             {
@@ -1167,7 +1167,7 @@ namespace NorraDor.RedemptionCode
                                                 string mappedAddress = MainForm.exMappings[rdoContact.Email3Address.ToLower()].SMTPAddress;
                                                 rdoContact.Email3AddressType = "SMTP";
                                                 rdoContact.Email3Address = mappedAddress;
-                                                rdoContact.Email3EntryID = ((RDOMail)EmbeddedMsg).Session.CreateOneOffEntryID(mappedAddress, "SMTP", mappedAddress, false, false);
+                                                rdoContact.Email3EntryID = EmbeddedMsg.Session.CreateOneOffEntryID(mappedAddress, "SMTP", mappedAddress, false, false);
                                             }
                                             else
                                             {
@@ -1185,7 +1185,7 @@ namespace NorraDor.RedemptionCode
                                 }
 
                                 //Distribution Lists
-                                if (((RDOMail)EmbeddedMsg).MessageClass == "IPM.DistList")
+                                if (EmbeddedMsg.MessageClass == "IPM.DistList")
                                 {
                                     // Collects the distinct one-off members, keyed by address,
                                     // before the members are resolved.
@@ -1209,7 +1209,7 @@ namespace NorraDor.RedemptionCode
                                     // Save recipients.
                                     {
                                         Dictionary<string, string> recipAfterSave = new Dictionary<string, string>();
-                                        if (((RDODistListItem)rdoDistrList).Members != null)
+                                        if (rdoDistrList.Members != null)
                                         {
                                             foreach (RDOAddressEntry recipExisting in rdoDistrList.Members)
                                             {
@@ -1246,11 +1246,11 @@ namespace NorraDor.RedemptionCode
                             }
                         }
                     }
-                    ((RDOMail)EmbeddedMsg).Save();
+                    EmbeddedMsg.Save();
                     // The embedded message's properties, recipients and attachments are written in
                     // that order, in the current stream.
                     BufferSlot = ProcessMessage(EmbeddedMsg, Buffers, BufferSlot, SinglePropErrors);
-                    if ((((RDOMail)EmbeddedMsg).Recipients).Count > 0)
+                    if ((EmbeddedMsg.Recipients).Count > 0)
                     {
                         BufferSlot = ProcessRecipients(EmbeddedMsg, Buffers, BufferSlot, SinglePropErrors);
                     }

@@ -332,7 +332,7 @@ namespace NorraDor.RedemptionCode
                         foreach (bool x in (object[])FieldValue)
                         {
                             string x1 = "";
-                            if ((bool)x)
+                            if (x)
                             {
                                 x1 = "0100";
                             }
@@ -433,7 +433,7 @@ namespace NorraDor.RedemptionCode
                         ptPropDataHex = FieldValueL;
                         foreach (DateTime x in (object[])FieldValue)
                         {
-                            DateTime odate = (DateTime)x;
+                            DateTime odate = x;
                             Int64 ll = odate.ToFileTimeUtc();
                             string x1 = ll.ToString("X16");
                             x1 = x1.Substring(14, 2) + x1.Substring(12, 2) + x1.Substring(10, 2) + x1.Substring(8, 2) +

@@ -184,13 +184,13 @@ namespace NorraDor.RedemptionCode
 
                 #endregion Recipients
 
-                if (((Redemption.RDOAttachments)emEmbeedMail.Attachments).Count > 0)
+                if (emEmbeedMail.Attachments.Count > 0)
                 {
                     // Redemption collections are 1-based, so the index runs from 1 to Count
                     // inclusive.
-                    for (int i = 1; i <= ((Redemption.RDOAttachments)emEmbeedMail.Attachments).Count; i++)
+                    for (int i = 1; i <= emEmbeedMail.Attachments.Count; i++)
                     {
-                        Redemption.RDOMail RDOMailAtt = ((Redemption.RDOAttachment)((Redemption.RDOAttachments)emEmbeedMail.Attachments)[i]).EmbeddedMsg;
+                        Redemption.RDOMail RDOMailAtt = ((Redemption.RDOAttachment)emEmbeedMail.Attachments[i]).EmbeddedMsg;
                         if (RDOMailAtt != null)
                         {
                             // Embedded messages are processed recursively, so recipients at any
@@ -253,11 +253,11 @@ namespace NorraDor.RedemptionCode
                 }
 
                 #endregion Recipients
-                if (((Redemption.RDOAttachments)emEmbeedMail.Attachments).Count > 0)
+                if (emEmbeedMail.Attachments.Count > 0)
                 {
-                    for (int i = 1; i <= ((Redemption.RDOAttachments)emEmbeedMail.Attachments).Count; i++)
+                    for (int i = 1; i <= emEmbeedMail.Attachments.Count; i++)
                     {
-                        Redemption.RDOMail RDOMailAtt = ((Redemption.RDOAttachment)((Redemption.RDOAttachments)emEmbeedMail.Attachments)[i]).EmbeddedMsg;
+                        Redemption.RDOMail RDOMailAtt = ((Redemption.RDOAttachment)emEmbeedMail.Attachments[i]).EmbeddedMsg;
                         if (RDOMailAtt != null)
                         {
                             UpdateRecpCld(RDOMailAtt);

@@ -277,8 +277,8 @@ namespace NorraDor
                         object valueID = null;
                         if (TrackErrors == false)
                         {
-                            pstProccessedSized += itItem.Size / 1024;
-                            CurrentFolderDataProccessed += itItem.Size / 1024;
+                            pstProccessedSized += itItem.Size / BUFFER_SIZE;
+                            CurrentFolderDataProccessed += itItem.Size / BUFFER_SIZE;
                         }
                         // An item without a source key keeps sourceKey empty. It is then checked
                         // against the existing keys as "" and treated as new unless "" is already

@@ -184,8 +184,8 @@ namespace NorraDor.FolderProcessing
 
                             // The progress counters add whole kilobytes. Integer division drops
                             // the remainder, so a 1,500-byte item counts as 1.
-                            MainForm.pstProccessedSized = MainForm.pstProccessedSized + (ewsItem.Size / 1024);
-                            MainForm.CurrentFolderDataProccessed = MainForm.CurrentFolderDataProccessed + (ewsItem.Size / 1024);
+                            MainForm.pstProccessedSized = MainForm.pstProccessedSized + (ewsItem.Size / MainForm.BUFFER_SIZE);
+                            MainForm.CurrentFolderDataProccessed = MainForm.CurrentFolderDataProccessed + (ewsItem.Size / MainForm.BUFFER_SIZE);
                         }
                         if (ewsItem.TryGetProperty(sourcePID, out val))
                         {

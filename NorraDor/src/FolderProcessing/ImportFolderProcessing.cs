@@ -98,8 +98,8 @@ namespace NorraDor.FolderProcessing
                     // bar does not go past 100%.
                     if (MainForm.pstProccessedSized < MainForm.pstTotalSize && !TrackErrors)
                     {
-                        MainForm.CurrentFolderDataProccessed += (int)oValue / 1024;
-                        MainForm.pstProccessedSized += (int)oValue / 1024;
+                        MainForm.CurrentFolderDataProccessed += (int)oValue / MainForm.BUFFER_SIZE;
+                        MainForm.pstProccessedSized += (int)oValue / MainForm.BUFFER_SIZE;
                     }
                 }
             }
@@ -1396,7 +1396,7 @@ namespace NorraDor.FolderProcessing
                         // A batch is sent when it reaches BatchCount items, or 1 item on the retry
                         // pass, or when more than 3,145,728 bytes (3 MB) of messages have built
                         // up.
-                        if(prProcessItems.Count >= upCount || MessageSize > 3145728)
+                        if(prProcessItems.Count >= upCount || MessageSize > MainForm.LargeUploadThreshold)
                         {
                             swMessageTiming.Stop();
 

@@ -136,11 +136,10 @@ namespace NorraDor
                 MemoryStream reqStream = new MemoryStream();
                 XmlWriter writer = XmlWriter.Create(reqStream);
 
-                string tempXmlHead = uploadXmlEncoded;
                 // WriteRaw passes the prebuilt envelope through unchanged. Only the Data element
                 // is written by the XmlWriter, so the message bytes are base64-encoded straight
                 // into the stream without building a large string.
-                writer.WriteRaw(tempXmlHead);
+                writer.WriteRaw(uploadXmlEncoded);
 
 
 
@@ -148,8 +147,7 @@ namespace NorraDor
                 writer.WriteBase64(baByteArray, 0, baByteArray.Length);
                 writer.WriteEndElement();
 
-                string tempXmlTail = uploadXmlPost;
-                writer.WriteRaw(tempXmlTail);
+                writer.WriteRaw(uploadXmlPost);
 
                 writer.Flush();
                 writer.Close();
@@ -582,8 +580,7 @@ namespace NorraDor
                 MemoryStream reqStream = new MemoryStream();
                 XmlWriter writer = XmlWriter.Create(reqStream);
 
-                string tempXmlHead = uploadXmlEncoded;
-                writer.WriteRaw(tempXmlHead);
+                writer.WriteRaw(uploadXmlEncoded);
                 // The Items element is written by the XmlWriter so its end tag closes it. The
                 // per-item wrappers are raw text around each base64 Data element.
                 writer.WriteStartElement("Items", "http://schemas.microsoft.com/exchange/services/2006/messages");

@@ -495,8 +495,7 @@ namespace NorraDor
                                 // status update below.
                                 if (!exfolder.Message.ToLower().Contains("abort"))
                                 {
-                                    var sped2 = DateTime.Now;
-                                    var timetaken = sped2.Subtract(sped);
+                                    var timetaken = DateTime.Now.Subtract(sped);
                                     if (exfolder.Message.Contains("CO_E_WRONGOSFORAPP"))
                                     {
                                         Utils.DebugLog(

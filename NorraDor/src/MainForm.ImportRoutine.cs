@@ -178,20 +178,20 @@ namespace NorraDor
                     {
                         var networkcredentials = new NetworkCredential(unUserName, pnPassword);
 
-                        var wrO365REquest = (HttpWebRequest)WebRequest.Create(new Uri(Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + AutoDiscoServerName + "/autodiscover/autodiscover.svc"));
-                        wrO365REquest.Credentials = networkcredentials;
-                        wrO365REquest.PreAuthenticate = true;
-                        wrO365REquest.KeepAlive = true;
-                        wrO365REquest.UnsafeAuthenticatedConnectionSharing = true;
-                        wrO365REquest.UserAgent = "Upload Agent";
-                        wrO365REquest.CookieContainer = new CookieContainer();
-                        wrO365REquest.Method = "GET";
-                        wrO365REquest.Headers.Add("Accept-Language:" + CultureInfo.CurrentCulture.Name);
+                        var connectivityRequest = (HttpWebRequest)WebRequest.Create(new Uri(Environment.GetEnvironmentVariable("NORRADOR_AUTODISCOVER_URL") ?? "https://" + AutoDiscoServerName + "/autodiscover/autodiscover.svc"));
+                        connectivityRequest.Credentials = networkcredentials;
+                        connectivityRequest.PreAuthenticate = true;
+                        connectivityRequest.KeepAlive = true;
+                        connectivityRequest.UnsafeAuthenticatedConnectionSharing = true;
+                        connectivityRequest.UserAgent = "Upload Agent";
+                        connectivityRequest.CookieContainer = new CookieContainer();
+                        connectivityRequest.Method = "GET";
+                        connectivityRequest.Headers.Add("Accept-Language:" + CultureInfo.CurrentCulture.Name);
                         // 900000 ms is 15 minutes.
-                        wrO365REquest.Timeout = 900000;
+                        connectivityRequest.Timeout = 900000;
                         try
                         {
-                            var response = (HttpWebResponse)wrO365REquest.GetResponse();
+                            var response = (HttpWebResponse)connectivityRequest.GetResponse();
                             response.Close();
                         }
                         catch (Exception e)

@@ -54,12 +54,12 @@ namespace NorraDor
             // Two background uploader threads run alongside the reader loop. uploadThreadMAPI
             // receives tfTargetFolder; uploadThread receives only the EWS folder. Both read
             // uploadThreadRun and are stopped at the end or on failure.
-            Thread upld = new Thread(() => uploadThreadMAPI(tfTargetFolder, ewsFolder, QueuetItem));
-            upld.IsBackground = true;
-            upld.Start();
-            Thread upld2 = new Thread(() => uploadThread(ewsFolder, QueuetItem));
-            upld2.IsBackground = true;
-            upld2.Start();
+            Thread mapiUploadThread = new Thread(() => uploadThreadMAPI(tfTargetFolder, ewsFolder, QueuetItem));
+            mapiUploadThread.IsBackground = true;
+            mapiUploadThread.Start();
+            Thread ewsUploadThread = new Thread(() => uploadThread(ewsFolder, QueuetItem));
+            ewsUploadThread.IsBackground = true;
+            ewsUploadThread.Start();
 
             try
             {
@@ -1890,7 +1890,7 @@ namespace NorraDor
                     // uploadThreadRun is cleared before Abort so that a thread checking the flag
                     // can leave on its own. Abort is the fallback for a thread that is blocked.
                     uploadThreadRun = false;
-                    upld2.Abort();
+                    ewsUploadThread.Abort();
                     if (stWatch.IsRunning)
                     {
                         stWatch.Stop();
@@ -1905,7 +1905,7 @@ namespace NorraDor
 
                 try
                 {
-                    upld.Abort();
+                    mapiUploadThread.Abort();
                 }
                 catch
                 {
@@ -1951,24 +1951,24 @@ namespace NorraDor
                 // Any failure stops both upload threads before the exception is rethrown, so
                 // background threads never outlive the call. The original exception is kept as the
                 // inner exception.
-                if (upld2 != null)
+                if (ewsUploadThread != null)
                 {
                     try
                     {
                         uploadThreadRun = false;
-                        upld2.Abort();
+                        ewsUploadThread.Abort();
                     }
                     catch
                     {
 
                     }
                 }
-                if (upld != null)
+                if (mapiUploadThread != null)
                 {
                     try
                     {
                         uploadThreadRun = false;
-                        upld.Abort();
+                        mapiUploadThread.Abort();
                     }
                     catch
                     {

@@ -1060,7 +1060,7 @@ namespace NorraDor.EWSCode
                     // One CreateFolder call accepts only one parent. Each round therefore sends
                     // only the children of the first parent found with a server id, and other
                     // ready folders wait for later rounds.
-                    EWSProxy.CreateFolderType baseFolderqqq = new EWSProxy.CreateFolderType();
+                    EWSProxy.CreateFolderType createFolderRequest = new EWSProxy.CreateFolderType();
 
                     bts.Clear();
                     foreach (String key in pstFolders.Keys)
@@ -1103,18 +1103,18 @@ namespace NorraDor.EWSCode
                                     if (ewsFolders.ContainsKey(tstring.ToLower()))
                                     {
                                         // The first ready child fixes the parent for this round.
-                                        if (baseFolderqqq.ParentFolderId == null)
+                                        if (createFolderRequest.ParentFolderId == null)
                                         {
                                             EWSProxy.FolderIdType targetFolderId = new EWSProxy.FolderIdType();
-                                            baseFolderqqq.ParentFolderId = new EWSProxy.TargetFolderIdType();
+                                            createFolderRequest.ParentFolderId = new EWSProxy.TargetFolderIdType();
 
                                             targetFolderId.Id = ewsFolders[tstring.ToLower()].UniqueId;
-                                            baseFolderqqq.ParentFolderId.Item = targetFolderId;
+                                            createFolderRequest.ParentFolderId.Item = targetFolderId;
                                         }
 
                                         // Children of any other parent are skipped this round and
                                         // picked up later.
-                                        if (((EWSProxy.FolderIdType)(baseFolderqqq.ParentFolderId.Item)).Id == ewsFolders[tstring.ToLower()].UniqueId)
+                                        if (((EWSProxy.FolderIdType)(createFolderRequest.ParentFolderId.Item)).Id == ewsFolders[tstring.ToLower()].UniqueId)
                                         {
                                             EWSProxy.BaseFolderType newBaseFolder2 = null;
                                             switch (cfFolderclass)
@@ -1203,16 +1203,16 @@ namespace NorraDor.EWSCode
                             }
                         }
                     }
-                    baseFolderqqq.Folders = new EWSProxy.BaseFolderType[bts.Count];
+                    createFolderRequest.Folders = new EWSProxy.BaseFolderType[bts.Count];
                     i = 0;
                     foreach (EWSProxy.BaseFolderType nbt in bts)
                     {
-                        baseFolderqqq.Folders[i] = nbt;
+                        createFolderRequest.Folders[i] = nbt;
                         i++;
                     }
                     if (bts.Count > 0)
                     {
-                        EWSProxy.ResponseMessageType[] rs = esExchangeService.CreateFolder(baseFolderqqq).ResponseMessages.Items;
+                        EWSProxy.ResponseMessageType[] rs = esExchangeService.CreateFolder(createFolderRequest).ResponseMessages.Items;
                         i = 0;
                         foreach (EWSProxy.ResponseMessageType rm in rs)
                         {
@@ -1458,7 +1458,7 @@ namespace NorraDor.EWSCode
                 // Add folders when we have found the parent
                 do
                 {
-                    EWSProxy.CreateFolderType baseFolderqqq = new EWSProxy.CreateFolderType();
+                    EWSProxy.CreateFolderType createFolderRequest = new EWSProxy.CreateFolderType();
                     
                     bts.Clear();
                     cFolderr++;
@@ -1497,16 +1497,16 @@ namespace NorraDor.EWSCode
                                     String tstring = pstFolders[parentRFolder.EntryID];
                                     if (ewsFolders.ContainsKey(tstring.ToLower()))
                                     {
-                                        if (baseFolderqqq.ParentFolderId == null)
+                                        if (createFolderRequest.ParentFolderId == null)
                                         {
                                             EWSProxy.FolderIdType targetFolderId = new EWSProxy.FolderIdType();
-                                            baseFolderqqq.ParentFolderId = new EWSProxy.TargetFolderIdType();
+                                            createFolderRequest.ParentFolderId = new EWSProxy.TargetFolderIdType();
 
                                             targetFolderId.Id = ewsFolders[tstring.ToLower()].UniqueId;
-                                            baseFolderqqq.ParentFolderId.Item = targetFolderId;
+                                            createFolderRequest.ParentFolderId.Item = targetFolderId;
                                         }
 
-                                        if (((EWSProxy.FolderIdType)(baseFolderqqq.ParentFolderId.Item)).Id == ewsFolders[tstring.ToLower()].UniqueId)
+                                        if (((EWSProxy.FolderIdType)(createFolderRequest.ParentFolderId.Item)).Id == ewsFolders[tstring.ToLower()].UniqueId)
                                         {
                                             EWSProxy.BaseFolderType newBaseFolder2 = null;
                                             switch (cfFolderclass)
@@ -1595,17 +1595,17 @@ namespace NorraDor.EWSCode
                             }
                         }
                     }
-                    baseFolderqqq.Folders = new EWSProxy.BaseFolderType[bts.Count];
+                    createFolderRequest.Folders = new EWSProxy.BaseFolderType[bts.Count];
                     i = 0;
                     foreach (EWSProxy.BaseFolderType nbt in bts)
                     {
                          
-                        baseFolderqqq.Folders[i] = nbt;
+                        createFolderRequest.Folders[i] = nbt;
                         i++;
                     }
                     if (bts.Count > 0)
                     {
-                        EWSProxy.ResponseMessageType[] rs = esExchangeService.CreateFolder(baseFolderqqq).ResponseMessages.Items;
+                        EWSProxy.ResponseMessageType[] rs = esExchangeService.CreateFolder(createFolderRequest).ResponseMessages.Items;
                         i = 0;
                         foreach (EWSProxy.ResponseMessageType rm in rs)
                         {

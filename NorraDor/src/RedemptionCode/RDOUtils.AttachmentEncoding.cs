@@ -57,14 +57,14 @@ namespace NorraDor.RedemptionCode
                 // AttachmentOffset numbers the attachments from 0. It is written as 8 hex digits,
                 // then reversed byte by byte into little-endian order. For example, 1 becomes
                 // "00000001" and then "01000000".
-                string TayAttachmentid = AttachmentOffset.ToString("X8");
-                string TayAttachment = "0300210E" + TayAttachmentid.Substring(6, 2) + TayAttachmentid.Substring(4, 2) + TayAttachmentid.Substring(2, 2) + TayAttachmentid.Substring(0, 2);
+                string attachNumHex = AttachmentOffset.ToString("X8");
+                string attachNumRecord = "0300210E" + attachNumHex.Substring(6, 2) + attachNumHex.Substring(4, 2) + attachNumHex.Substring(2, 2) + attachNumHex.Substring(0, 2);
                 // The marker plus the attachment-number record is 32 hex characters. If they no
                 // longer fit, the pending slot is flushed first, so a section never grows past
                 // bufferSize.
                 if ((BufferSlot.Length + 32) <= bufferSize)
                 {
-                    BufferSlot += "03000040" + TayAttachment;
+                    BufferSlot += "03000040" + attachNumRecord;
                 }
                 else
                 {
@@ -80,7 +80,7 @@ namespace NorraDor.RedemptionCode
                     Buffer = null;
                     BufferSlot = "";
 
-                    BufferSlot = ("03000040" + TayAttachment);
+                    BufferSlot = ("03000040" + attachNumRecord);
                 }
                 AttachmentOffset += 1;
                 //loop through properties

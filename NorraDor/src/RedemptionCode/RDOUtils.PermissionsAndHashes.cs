@@ -621,9 +621,9 @@ namespace NorraDor.RedemptionCode
                     if (entryId != null && entryId != "" && !entryhashtable.ContainsKey(entryId))
                         entryhashtable.Add(entryId, 0);
 
-                    var sourcey = adoR.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x300B0102\""].Value;
-                    if (sourcey != null && sourcey != "" && !encodedhashtable.ContainsKey(sourcey))
-                        encodedhashtable.Add(sourcey, 0);
+                    var searchKey = adoR.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x300B0102\""].Value;
+                    if (searchKey != null && searchKey != "" && !encodedhashtable.ContainsKey(searchKey))
+                        encodedhashtable.Add(searchKey, 0);
                 }
                 catch
                 {
@@ -676,13 +676,13 @@ namespace NorraDor.RedemptionCode
                     // Column 1 is the second selected property, the same fingerprint that
                     // GetFolderHashOp reads by name; rows where it is null get no hash even if
                     // subject and time are present.
-                    var sourcey = adoR.Fields[1].Value;
+                    var searchKey = adoR.Fields[1].Value;
                     // The duplicate key is the string hash of the fingerprint, subject and
                     // received time joined together. Two items match only when all three agree.
                     // String.GetHashCode is not stable across processes or runtimes, so these keys
                     // must only be compared with keys built in the same run.
-                    var hash = (sourcey + subject + receivedTime).GetHashCode();
-                    if (sourcey != null && !encodedHashtable.ContainsKey(hash))
+                    var hash = (searchKey + subject + receivedTime).GetHashCode();
+                    if (searchKey != null && !encodedHashtable.ContainsKey(hash))
                         encodedHashtable.Add(hash, 0);
                 }
                 catch

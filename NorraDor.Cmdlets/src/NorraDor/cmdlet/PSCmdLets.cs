@@ -136,7 +136,7 @@ namespace NorraDor.cmdlet
                     msqueue.Flush();
                     // The XML is Base64-encoded so it can travel as one quoted command-line
                     // argument without escaping.
-                    var ueqQueuedQueued = Convert.ToBase64String(msqueue.ToArray());
+                    var queueArgument = Convert.ToBase64String(msqueue.ToArray());
 
                     // Setup the process.
                     String Command = "NorraDor.exe";
@@ -150,7 +150,7 @@ namespace NorraDor.cmdlet
                     si.UseShellExecute = false;
                     si.FileName = si.WorkingDirectory + "\\" + Command;
                     si.WindowStyle = ProcessWindowStyle.Normal;
-                    si.Arguments = "Export " + "\"" + ueqQueuedQueued + "\"";
+                    si.Arguments = "Export " + "\"" + queueArgument + "\"";
                     // This is an inbound pipe. The cmdlet only reads, and the child writes one
                     // line per result.
                     AnonymousPipeServerStream pipeServer =
@@ -181,11 +181,11 @@ namespace NorraDor.cmdlet
                     MemoryStream ms2 = new MemoryStream();
                     dcs2.WriteObject(ms2, co);
                     ms2.Flush();
-                    var ueqQueuedQueuedO = Convert.ToBase64String(ms2.ToArray());
+                    var optionsArgument = Convert.ToBase64String(ms2.ToArray());
 
                     // This replaces the arguments set earlier. The second quoted argument carries
                     // the options, including the pipe handle.
-                    si.Arguments = "Export " + "\"" + ueqQueuedQueued + "\" " + "\"" + ueqQueuedQueuedO + "\"";
+                    si.Arguments = "Export " + "\"" + queueArgument + "\" " + "\"" + optionsArgument + "\"";
                     Utils.PrepareStartInfo(si);
                     Process p = Process.Start(si);
                     pipeServer.DisposeLocalCopyOfClientHandle();

@@ -90,7 +90,7 @@ namespace NorraDor
                 didItAdd = true;
             }
             // 5242880 = 5 * 1024 * 1024 bytes, the size that triggers a batch copy.
-            Int32 oneUnit = 5242880;
+            Int32 sizeLimit = 5242880;
             // At most 49 IDs are queued per CopyMultiple call.
             int maxBatch = 49;
             ExtendedPropertyDefinition PR_SOURCE_KEY = new ExtendedPropertyDefinition(0x65E0, MapiPropertyType.Binary);
@@ -278,7 +278,7 @@ namespace NorraDor
                                 // though it is queued after the flush. For example, 49 small items
                                 // flush as 49, and a single 6 MB item after one queued item
                                 // flushes a batch of 1.
-                                if (sizebatch >= oneUnit  || ItemIDs.Count >= maxBatch)
+                                if (sizebatch >= sizeLimit  || ItemIDs.Count >= maxBatch)
                                 {
                                     string[] ItemIdString = new string[ItemIDs.Count];
                                     int BatchObject = 0;

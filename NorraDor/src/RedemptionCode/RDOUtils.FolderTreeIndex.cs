@@ -111,7 +111,7 @@ namespace NorraDor.RedemptionCode
                 {
                     bool folderMissing = true;
 
-                    // Reads only the display name, subfolder flag and EntryID columns through a
+                    // Reads only the display name, parent entry id and EntryID columns through a
                     // MAPI table query. Opening each folder to compare names costs more.
                     ADODB.Recordset foldersTable = (ADODB.Recordset)targetFolder.Folders.MAPITable.ExecSQL("Select EntryId,\"http://schemas.microsoft.com/mapi/proptag/0x3001001F\",\"http://schemas.microsoft.com/mapi/proptag/0x0E090102\" from Folders");
                     while (!foldersTable.EOF) 
@@ -119,7 +119,7 @@ namespace NorraDor.RedemptionCode
                         try
                         {
                             Object folderName = foldersTable.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x3001001F\""].Value;
-                            Object childCount = foldersTable.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x0E090102\""].Value;
+                            Object parentEntryId = foldersTable.Fields["\"http://schemas.microsoft.com/mapi/proptag/0x0E090102\""].Value;
                             Object entryID = foldersTable.Fields["EntryId"].Value;
 
                             // Names are compared without regard to case here, unlike

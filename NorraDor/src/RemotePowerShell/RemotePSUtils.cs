@@ -890,24 +890,17 @@ namespace NorraDor.RemotePowerShell
                 // minutes) and runs the test once more.
                 if (pipeline.Error.Count == 1)
                 {
-                    Collection<ErrorRecord> collection2 = new Collection<ErrorRecord>();
+                    // Read gives the one error, wrapped in a PSObject when it comes from a remote runspace.
                     object errorObject = pipeline.Error.Read();
-                    ErrorRecord errorRecord0 = (errorObject is PSObject ? ((PSObject)errorObject).BaseObject : errorObject) as ErrorRecord;
-                    if (errorRecord0 != null)
+                    ErrorRecord errorRecord = (errorObject is PSObject ? ((PSObject)errorObject).BaseObject : errorObject) as ErrorRecord;
+                    if (errorRecord != null)
                     {
-                        collection2.Add(errorRecord0);
-                    }
-                    if (collection2 != null)
-                    {
-                        foreach (ErrorRecord errorRecord in collection2)
+                        Utils.DebugLog(errorRecord.Exception.Message, false);
+                        if (errorRecord.Exception.Message.Contains("Archive Mailbox is not enabled"))
                         {
-                            Utils.DebugLog(errorRecord.Exception.Message, false);
-                            if (errorRecord.Exception.Message.Contains("Archive Mailbox is not enabled"))
-                            {
-                                // A missing archive is remembered and raised only after cleanup,
-                                // as "Archive Mailbox not enabled".
-                                flag = true;
-                            }
+                            // A missing archive is remembered and raised only after cleanup,
+                            // as "Archive Mailbox not enabled".
+                            flag = true;
                         }
                     }
                     if (!flag)

@@ -15,9 +15,10 @@ namespace NorraDor
     public partial class MainForm
     {
         /// <summary>
-        /// The cmdlet module's run: "Export" or "Import", the Base64 queue and the Base64 cmdletOptions with the pipe
-        /// handle. The queue runs through the same routines as the wizard's Start; each queue item's result goes back
-        /// through the pipe as a Base64 ExportResults or ImportResults line, and "End" closes the exchange.
+        /// The cmdlet module's run: "Export" or "Import", the Base64 queue ("-": one line on standard input, where the
+        /// cmdlets send it, as it holds the credentials) and the Base64 cmdletOptions with the pipe handle. The queue
+        /// runs through the same routines as the wizard's Start; each queue item's result goes back through the pipe
+        /// as a Base64 ExportResults or ImportResults line, and "End" closes the exchange.
         /// </summary>
         private void RunCommandLine(string[] args)
         {
@@ -33,11 +34,12 @@ namespace NorraDor
             ProcessThread = new Thread(() =>
             {
                 DateTime started = DateTime.Now;
+                string queue = args[1] == "-" ? Console.In.ReadLine() : args[1];
                 try
                 {
                     if (export)
                     {
-                        pstExportList = FromBase64<Dictionary<string, ExportQueueItem>>(args[1]);
+                        pstExportList = FromBase64<Dictionary<string, ExportQueueItem>>(queue);
                         ExportQueueItem first = pstExportList.Values.First();
                         // The wizard's licence rule at Start: a licensed export runs only for a domain of the licence.
                         string domain = first.Credentials.UserName.Substring(first.Credentials.UserName.IndexOf('@') + 1);
@@ -49,7 +51,7 @@ namespace NorraDor
                     }
                     else
                     {
-                        pstImportList = FromBase64<Dictionary<string, ImportQueueItem>>(args[1]);
+                        pstImportList = FromBase64<Dictionary<string, ImportQueueItem>>(queue);
                         ImportQueueItem first = pstImportList.Values.First();
                         MainImportRoutineOnPrem2010(first.Credentials.UserName, first.Credentials.Password, true, FilterString);
                         foreach (ImportQueueItem item in pstImportList.Values)

@@ -217,9 +217,11 @@ namespace NorraDor.cmdlet
                 startinfo.WorkingDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
                 startinfo.CreateNoWindow = false;
                 startinfo.UseShellExecute = false;
+                // The queue holds the credentials: it goes to the child on its standard input, not its command line.
+                startinfo.RedirectStandardInput = true;
                 startinfo.FileName = startinfo.WorkingDirectory + @"\" + FileName;
                 startinfo.WindowStyle = ProcessWindowStyle.Normal;
-                startinfo.Arguments = "Export \"" + obj + "\"";
+                startinfo.Arguments = "Export -";
 
                 //Pipe
                 AnonymousPipeServerStream rpipe = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
@@ -252,10 +254,12 @@ namespace NorraDor.cmdlet
                 moptdc.Flush();
                 String optdc = Convert.ToBase64String(moptdc.ToArray());
 
-                startinfo.Arguments = "Export \"" + obj + "\" \"" + optdc + "\"";
+                startinfo.Arguments = "Export - \"" + optdc + "\"";
 
                 Utils.PrepareStartInfo(startinfo);
-                Process.Start(startinfo);
+                Process p = Process.Start(startinfo);
+                p.StandardInput.WriteLine(obj);
+                p.StandardInput.Close();
                 rpipe.DisposeLocalCopyOfClientHandle();
 
                 using (StreamReader sr = new StreamReader(rpipe))

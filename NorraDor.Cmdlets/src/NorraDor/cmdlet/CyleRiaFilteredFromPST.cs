@@ -409,9 +409,11 @@ namespace NorraDor.cmdlet
                     startinfo.WorkingDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
                     startinfo.CreateNoWindow = false;
                     startinfo.UseShellExecute = false;
+                    // The queue holds the credentials: it goes to the child on its standard input, not its command line.
+                    startinfo.RedirectStandardInput = true;
                     startinfo.FileName = startinfo.WorkingDirectory + @"\" + FileName;
                     startinfo.WindowStyle = ProcessWindowStyle.Normal;
-                    startinfo.Arguments = "Import \"" + obj + "\"";
+                    startinfo.Arguments = "Import -";
 
                     //Pipe
                     AnonymousPipeServerStream rpipe = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
@@ -444,10 +446,12 @@ namespace NorraDor.cmdlet
 
                     String optbase64 = Convert.ToBase64String(memopt.ToArray());
 
-                    startinfo.Arguments = "Import \"" + obj + "\" \"" + optbase64 + "\"";
+                    startinfo.Arguments = "Import - \"" + optbase64 + "\"";
 
                     Utils.PrepareStartInfo(startinfo);
-                    Process.Start(startinfo);
+                    Process p = Process.Start(startinfo);
+                    p.StandardInput.WriteLine(obj);
+                    p.StandardInput.Close();
                     rpipe.DisposeLocalCopyOfClientHandle();
 
                     using (StreamReader sr = new StreamReader(rpipe))

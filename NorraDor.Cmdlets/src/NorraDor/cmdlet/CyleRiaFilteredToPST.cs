@@ -369,8 +369,8 @@ namespace NorraDor.cmdlet
                Dictionary<string, ExportQueueItem> intExportList = new Dictionary<string, ExportQueueItem>();
                 intExportList.Add("1", intExport);
                         
-                // The job dictionary is sent as base64 of its DataContract XML, so it can sit in
-                // one quoted command-line argument.
+                // The job dictionary is sent as base64 of its DataContract XML, so it can travel as
+                // one line.
                 DataContractSerializer ser = new DataContractSerializer(typeof(Dictionary<string,ExportQueueItem>));
                 MemoryStream stream1 = new MemoryStream();
                
@@ -384,10 +384,12 @@ namespace NorraDor.cmdlet
                 intUPLoad.WorkingDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
                 intUPLoad.CreateNoWindow = false;
                 intUPLoad.UseShellExecute = false;
+                // The queue holds the credentials: it goes to the child on its standard input, not its command line.
+                intUPLoad.RedirectStandardInput = true;
                 intUPLoad.FileName = intUPLoad.WorkingDirectory + "\\" + intFile;
                 intUPLoad.WindowStyle = ProcessWindowStyle.Normal;
 
-                intUPLoad.Arguments = "Export" + " " + "\"" + serString + "\"";
+                intUPLoad.Arguments = "Export" + " " + "-";
                 // The helper writes results into this inheritable pipe; its client handle is
                 // passed to it inside the options blob.
                 AnonymousPipeServerStream resultStream = new AnonymousPipeServerStream(PipeDirection.In,HandleInheritability.Inheritable);
@@ -427,10 +429,12 @@ namespace NorraDor.cmdlet
 
                 // This replaces the earlier argument string, adding the options blob as a second
                 // quoted argument.
-                intUPLoad.Arguments = "Export" + " " + "\""+serString+"\"" + " " + "\"" + serString1 + "\"";
+                intUPLoad.Arguments = "Export" + " " + "-" + " " + "\"" + serString1 + "\"";
 
                 Utils.PrepareStartInfo(intUPLoad);
-                Process.Start(intUPLoad);
+                Process p = Process.Start(intUPLoad);
+                p.StandardInput.WriteLine(serString);
+                p.StandardInput.Close();
                 resultStream.DisposeLocalCopyOfClientHandle();
                 // Each line from the helper is one base64-encoded ExportResults; a line "End" or
                 // the pipe closing ends the read.

@@ -211,9 +211,11 @@ namespace NorraDor.cmdlet
                     startInfo.WorkingDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
                     startInfo.CreateNoWindow = false;
                     startInfo.UseShellExecute = false;
+                    // The queue holds the credentials: it goes to the child on its standard input, not its command line.
+                    startInfo.RedirectStandardInput = true;
                     startInfo.FileName = startInfo.WorkingDirectory + "\\" + fileName;
                     startInfo.WindowStyle = ProcessWindowStyle.Normal;
-                    startInfo.Arguments = "Import \"" + intSendObject + "\"";
+                    startInfo.Arguments = "Import -";
                     AnonymousPipeServerStream pipeStream = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
                     string clientHandle = pipeStream.GetClientHandleAsString();
 
@@ -244,10 +246,12 @@ namespace NorraDor.cmdlet
                     memStreamOptions.Flush();
                     string ForceMAPI = Convert.ToBase64String(memStreamOptions.ToArray());
 
-                    startInfo.Arguments = "Import \"" + intSendObject + "\" \""+ ForceMAPI + "\"";
+                    startInfo.Arguments = "Import - \""+ ForceMAPI + "\"";
                     // Start process and get output
                     Utils.PrepareStartInfo(startInfo);
                     Process p = Process.Start(startInfo);
+                    p.StandardInput.WriteLine(intSendObject);
+                    p.StandardInput.Close();
                     pipeStream.DisposeLocalCopyOfClientHandle();
 
                     int count = 0;

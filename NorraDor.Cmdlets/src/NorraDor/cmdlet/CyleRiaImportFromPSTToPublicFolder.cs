@@ -121,10 +121,12 @@ namespace NorraDor.cmdlet
                 intUPLoad.WorkingDirectory = new FileInfo(Assembly.GetExecutingAssembly().Location).DirectoryName;
                 intUPLoad.CreateNoWindow = false;
                 intUPLoad.UseShellExecute = false;
+                // The queue holds the credentials: it goes to the child on its standard input, not its command line.
+                intUPLoad.RedirectStandardInput = true;
                 intUPLoad.FileName = intUPLoad.WorkingDirectory + "\\" + intFile;
                 intUPLoad.WindowStyle = ProcessWindowStyle.Normal;
 
-                intUPLoad.Arguments = "Import" + " " + "\"" + serString + "\"";
+                intUPLoad.Arguments = "Import" + " " + "-";
                 AnonymousPipeServerStream resultStream = new AnonymousPipeServerStream(PipeDirection.In, HandleInheritability.Inheritable);
                 String resultPipeHandle = resultStream.GetClientHandleAsString();
 
@@ -153,10 +155,12 @@ namespace NorraDor.cmdlet
 
                 // Replaces the first argument string, adding the options blob; the filter string
                 // is empty because imports are not filtered.
-                intUPLoad.Arguments = "Import" + " " + "\"" + serString + "\"" + " " + "\"" + serString1 + "\"";
+                intUPLoad.Arguments = "Import" + " " + "-" + " " + "\"" + serString1 + "\"";
 
                 Utils.PrepareStartInfo(intUPLoad);
-                Process.Start(intUPLoad);
+                Process p = Process.Start(intUPLoad);
+                p.StandardInput.WriteLine(serString);
+                p.StandardInput.Close();
                 resultStream.DisposeLocalCopyOfClientHandle();
 
                 using (StreamReader reader = new StreamReader(resultStream))

@@ -134,8 +134,7 @@ namespace NorraDor.cmdlet
                     MemoryStream msqueue = new MemoryStream();
                     dcs.WriteObject(msqueue, queued);
                     msqueue.Flush();
-                    // The XML is Base64-encoded so it can travel as one quoted command-line
-                    // argument without escaping.
+                    // The XML is Base64-encoded so it can travel as one line without escaping.
                     var queueArgument = Convert.ToBase64String(msqueue.ToArray());
 
                     // Setup the process.
@@ -148,9 +147,11 @@ namespace NorraDor.cmdlet
                     // UseShellExecute must be false so the child process can inherit the pipe
                     // handle passed to it.
                     si.UseShellExecute = false;
+                    // The queue holds the credentials: it goes to the child on its standard input, not its command line.
+                    si.RedirectStandardInput = true;
                     si.FileName = si.WorkingDirectory + "\\" + Command;
                     si.WindowStyle = ProcessWindowStyle.Normal;
-                    si.Arguments = "Export " + "\"" + queueArgument + "\"";
+                    si.Arguments = "Export -";
                     // This is an inbound pipe. The cmdlet only reads, and the child writes one
                     // line per result.
                     AnonymousPipeServerStream pipeServer =
@@ -185,9 +186,11 @@ namespace NorraDor.cmdlet
 
                     // This replaces the arguments set earlier. The second quoted argument carries
                     // the options, including the pipe handle.
-                    si.Arguments = "Export " + "\"" + queueArgument + "\" " + "\"" + optionsArgument + "\"";
+                    si.Arguments = "Export - " + "\"" + optionsArgument + "\"";
                     Utils.PrepareStartInfo(si);
                     Process p = Process.Start(si);
+                    p.StandardInput.WriteLine(queueArgument);
+                    p.StandardInput.Close();
                     pipeServer.DisposeLocalCopyOfClientHandle();
                     using (StreamReader sr = new StreamReader(pipeServer))
                     {

@@ -210,22 +210,22 @@ namespace NorraDor.cmdlet
                 {
                     if (this.Subject.Contains("*") || this.Subject.Contains("%"))
                     {
-                        FilterString = FilterString + "and Subject like '" + this.Subject + "' ";
+                        FilterString = FilterString + "and Subject like '" + this.Subject.Replace("'", "''") + "' ";
                     }
                     else
                     {
-                        FilterString = FilterString + "and Subject = '" + this.Subject + "' ";
+                        FilterString = FilterString + "and Subject = '" + this.Subject.Replace("'", "''") + "' ";
                     }
                 }
                 else
                 {
                     if ( this.Subject.Contains("*") || this.Subject.Contains("%") )
                     {
-                        FilterString = "Subject like '" + this.Subject + "' ";
+                        FilterString = "Subject like '" + this.Subject.Replace("'", "''") + "' ";
                     }
                     else
                     {
-                        FilterString = "Subject = '" + this.Subject + "' ";
+                        FilterString = "Subject = '" + this.Subject.Replace("'", "''") + "' ";
                     }
                 }
             }
@@ -237,22 +237,22 @@ namespace NorraDor.cmdlet
                 {
                     if ( this.Attachments.Contains("*") || this.Attachments.Contains("%") )
                     {
-                        FilterString = FilterString + "and Attachments  like '" + this.Attachments + "' ";
+                        FilterString = FilterString + "and Attachments  like '" + this.Attachments.Replace("'", "''") + "' ";
                     }
                     else
                     {
-                        FilterString = FilterString + "and Attachments  = '" + this.Attachments + "' ";
+                        FilterString = FilterString + "and Attachments  = '" + this.Attachments.Replace("'", "''") + "' ";
                     }
                 }
                 else
                 {
                     if (this.Attachments.Contains("*") || this.Attachments.Contains("%") )
                     {
-                        FilterString = "Attachments  like '" + this.Attachments + "' ";
+                        FilterString = "Attachments  like '" + this.Attachments.Replace("'", "''") + "' ";
                     }
                     else
                     {
-                        FilterString = "Attachments  = '" + this.Attachments + "' ";
+                        FilterString = "Attachments  = '" + this.Attachments.Replace("'", "''") + "' ";
                     }
                 }
             }
@@ -261,11 +261,11 @@ namespace NorraDor.cmdlet
             {
                 if (FilterString != "")
                 {
-                    FilterString = FilterString + "and Body like '%" + this.Body + "%' ";
+                    FilterString = FilterString + "and Body like '%" + this.Body.Replace("'", "''") + "%' ";
                 }
                 else
                 {
-                    FilterString = "Body like '%" + this.Body + "%' ";
+                    FilterString = "Body like '%" + this.Body.Replace("'", "''") + "%' ";
                 }
             }
 

@@ -314,12 +314,10 @@ namespace NorraDor
                                     else
                                     {
                                         // The watchdog finished first, so the copy hit the time
-                                        // limit. From here on items are copied one by one. The
-                                        // throw is caught by the per-item catch below, and the
-                                        // current item's ID is not queued.
+                                        // limit. From here on items are copied one by one, the
+                                        // current item first.
                                         TrackErrors = true;
                                         Utils.DebugLog("Copy Aborted",false);
-                                        throw new Exception("Time Exceeded");
                                     }
                                     ItemIDs.Clear();
                                     sizebatch = 0;

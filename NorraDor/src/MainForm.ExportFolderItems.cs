@@ -321,12 +321,12 @@ namespace NorraDor
                                 }
                                 Utils.DebugLog("Copying batch of " + ExportItems.Count + " Items to PST", false);
                                 // ExportCopy runs on a background thread while CopyMultiple runs
-                                // on this one. The thread's state afterwards decides what happens
-                                // next. If it is still alive, the copy is treated as done and the
-                                // thread is aborted. If it has already ended, TrackErrors is set
-                                // and the exception leaves the item catch below. Because
-                                // TrackErrors is a parameter, the rest of the folder then switches
-                                // to copying items one at a time.
+                                // on this one. A copy that throws is copied item by item. The
+                                // thread's state afterwards decides what happens next. If it is
+                                // still alive, the copy is treated as done and the thread is
+                                // aborted. If it has already ended, TrackErrors is set. Because
+                                // TrackErrors is a parameter, the rest of the folder, this item
+                                // first, then switches to copying items one at a time.
                                 Thread CopyThread = new System.Threading.Thread(delegate () { ExportCopy(ExportFolder, ItemIdString, rdRDOFolder); });
                                 CopyThread.IsBackground = true;
                                 CopyThread.Start();
@@ -346,6 +346,7 @@ namespace NorraDor
                                         Utils.DebugLog("Wait for 60 seconds for network recovery", false);
                                         Thread.Sleep(60000);
                                     }
+                                    FolderProcessing.ExportFolderProcessing.CopyItemsSingly(rdRDOSession, ItemIdString, rdRDOFolder);
                                 }
 
                                 if (CopyThread.IsAlive)
@@ -362,12 +363,8 @@ namespace NorraDor
                                     }
                                     else
                                     {
-                                        // This throw is caught by the item catch below. The
-                                        // ExportItems batch is not cleared, so it is still sent by
-                                        // the final flush after the loop.
                                         TrackErrors = true;
                                         Utils.DebugLog("Copy Aborted", false);
-                                        throw new Exception("Time Exceeded");
                                     }
 
                                 ExportItems.Clear();
@@ -603,8 +600,8 @@ namespace NorraDor
                 }
             } while (impres.MoreAvailable);
             // Items left over after the last page are sent with the same two-thread copy. A
-            // failure here only sets TrackErrors locally and logs it, so those items are not
-            // retried by one-at-a-time copies.
+            // copy that throws is copied item by item; a watchdog that ended only sets
+            // TrackErrors locally and logs it.
             if(ExportItems.Count > 0 )
             {
                 try
@@ -627,6 +624,7 @@ namespace NorraDor
                     catch(Exception ex)
                     {
                         Utils.DebugLog("Problems with Copy : " + ex.Message, false);
+                        FolderProcessing.ExportFolderProcessing.CopyItemsSingly(rdRDOSession, ItemIdString, rdRDOFolder);
                     }
                     if (CopyThread.IsAlive)
                     {

@@ -268,7 +268,6 @@ namespace NorraDor.FolderProcessing
                                         TrackErrors = true;
                                         
                                         Utils.DebugLog("Copy Aborted", false);
-                                        throw new Exception("Time Exceeded");
                                     }
                                     itemIDstring.Clear();
                                     currentSize = 0;

@@ -274,8 +274,10 @@ namespace NorraDor
                             ImportFinishedGrid.Columns[0].Visible = false;
 
                             // Logwriter is shared state. It is closed and cleared here per item on
-                            // normal completion; one left open by a failed item is closed in the
-                            // outer finally.
+                            // normal completion; one left open by a failed item is closed here by
+                            // the next item, or in the outer finally.
+                            if (Logwriter != null)
+                                Logwriter.Close();
                             TextWriter txtWritr = File.AppendText(logFile);
                             Logwriter = txtWritr;
                             Utils.DebugLog("Start Import : ", true);

@@ -1132,7 +1132,7 @@ namespace NorraDor
         /// <summary>
         /// Toggles a control through UI Automation. If the state still reads Off afterwards, it
         /// focuses the control and sends a space key, then waits in one-second steps until the
-        /// state reads On.
+        /// state reads On, at most ten seconds.
         /// </summary>
         public void ToggleAuth(System.Windows.Automation.AutomationElement appElement, string vnValue)
         {
@@ -1165,11 +1165,9 @@ namespace NorraDor
                         // send <space> to toggle button
                         System.Windows.Forms.SendKeys.SendWait(" ");
 
-                        // wait for the toggle state to be on
-                        while ((t.Current.ToggleState == System.Windows.Automation.ToggleState.Off))
+                        // wait for the toggle state to be on, for at most ten seconds
+                        for (int wait = 0; wait < 10 && t.Current.ToggleState == System.Windows.Automation.ToggleState.Off; wait++)
                         {
-                            // This loop has no limit; it only ends once the toggle state stops
-                            // reading Off.
                             Thread.Sleep(1000);
                         }
                     }

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Web.Script.Serialization;
 using LocalStore;
 using Xunit;
@@ -16,7 +17,8 @@ namespace NorraDor.Tests
         /// <summary>
         /// Runs the script in /tmp/pwsh/pwsh with the built module imported, $cred signed in as user and the location the
         /// test's folder, which is also the home (Mono's registry) of PowerShell and of the NorraDor.exe it starts; returns
-        /// the result object the script writes.
+        /// the result object the script writes. NorraDor.exe is started through a mono that keeps its command line, where
+        /// the signed-in password must not be, even in Base64.
         /// </summary>
         static Dictionary<string, object> Pwsh(TestStore store, string user, string script)
         {
@@ -29,12 +31,18 @@ namespace NorraDor.Tests
                 UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             };
             start.EnvironmentVariables["HOME"] = store.Directory;
+            string commandLine = Path.Combine(store.Directory, "mono-args");
+            File.WriteAllText(Path.Combine(store.Directory, "mono"), "#!/bin/sh\nprintf '%s\\n' \"$@\" >> '" + commandLine + "'\nexec /usr/bin/mono \"$@\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(store.Directory, "mono")).WaitForExit();
+            start.EnvironmentVariables["PATH"] = store.Directory + ":" + Environment.GetEnvironmentVariable("PATH");
             using (Process pwsh = Process.Start(start))
             {
                 var errors = pwsh.StandardError.ReadToEndAsync();
                 string output = pwsh.StandardOutput.ReadToEnd() + errors.Result;
                 string result = output.Split('\n').LastOrDefault(l => l.StartsWith("{"));
                 Assert.True(result != null, output);
+                foreach (string argument in File.ReadAllLines(commandLine).Where(a => a.Length % 4 == 0 && Regex.IsMatch(a, "^[A-Za-z0-9+/]+=*$")))
+                    Assert.DoesNotContain("secret", Encoding.UTF8.GetString(Convert.FromBase64String(argument)));
                 return new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(result);
             }
         }
@@ -126,17 +134,21 @@ namespace NorraDor.Tests
         }
 
         [Fact]
-        public void FilteredImportWithAWildcardSubjectImportsTheMatchingItems()
+        public void FilteredImportWithAWildcardOrAnApostropheInTheSubjectImportsTheMatchingItems()
         {
             using (var store = new TestStore())
             {
                 store.Mailbox("ben@contoso.test");
-                ImportTests.Pst(store, new[] { "Invoice March", "Invoice April", "Holiday plans" });
+                ImportTests.Pst(store, new[] { "Invoice March", "Invoice April", "Holiday plans", "Ann's notes" });
 
                 var result = Pwsh(store, "ben@contoso.test", "Import-CyleRia.FilteredFromPST old.pst ben@contoso.test -Credential $cred -Subject 'Invoice*'");
 
                 Assert.Equal("Successful", result["Result"]);
                 Assert.Equal(new[] { "Invoice April", "Invoice March" }, MailboxSubjects("ben@contoso.test"));
+                // A subject with an apostrophe.
+                result = Pwsh(store, "ben@contoso.test", "Import-CyleRia.FilteredFromPST old.pst ben@contoso.test -Credential $cred -Subject \"Ann's notes\"");
+                Assert.Equal("Successful", result["Result"]);
+                Assert.Equal(new[] { "Ann's notes", "Invoice April", "Invoice March" }, MailboxSubjects("ben@contoso.test"));
             }
         }
 
